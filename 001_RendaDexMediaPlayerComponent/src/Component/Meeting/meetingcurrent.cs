@@ -1,0 +1,241 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+using System.Windows;
+using RendaDex.Media.Constant;
+using RendaDex.Media.Model.Other;
+using RendaDex.Media.PlayerComponent.Core;
+using RendaDex.Media.PlayerComponent.Implements;
+using RendaDex.Media.PlayerComponent.Meeting.Elements;
+using System.Windows.Media;
+using System.Drawing;
+using System.Windows.Forms;
+using RendaDex.Media.NetWork;
+
+namespace RendaDex.Media.PlayerComponent.Component.Meeting
+{
+    [Description("meetingcurrent")]
+    public class MeetingCurrent : BaseElementView, IStatusable
+    {
+        CurrentTableElement table;
+
+        private ElementStatus CurrentStatus;
+
+        private RendaDex.Media.Model.ProgramData.ElementData data;
+
+        private bool flag;
+
+        private Thread thread;
+
+        private const string urlPart = "{0}sw.aspx?responderId=booking&action=getcurrentbookingbydeviceid&deviceid={1}";
+
+        private string CurrentPlayItem;
+
+        public override void Prepare()
+        {
+            data = element.ElementData;
+            CurrentStatus = new ElementStatus();
+            CurrentStatus.ID = data["id"];
+            CurrentStatus.Typename = data["type"];
+            if (thread != null)
+            {
+                thread.Abort();
+                thread = null;
+            }
+            flag = true;
+            thread = new Thread(ThreadRun);
+            thread.IsBackground = true;
+            thread.Start();
+            base.Prepare();
+        }
+
+        public override void Play()
+        {
+            if (data == null)
+            {
+                Dispatcher.BeginInvoke(new Action(() => element.EmptyComplate()));
+                return;
+            }
+            if (CurrentState == PlayState.PLAYING)
+            {
+                return;
+            }
+            if (CurrentState != PlayState.NOTYETSTARTED)
+            {
+                flag = true;
+                if (thread != null)
+                {
+                    thread.Abort();
+                    thread = null;
+                }
+                thread = new Thread(ThreadRun);
+                thread.IsBackground = true;
+                thread.Start();
+                Visibility = Visibility.Visible;
+            }
+            base.Play();
+        }
+
+        private void ThreadRun()
+        {
+            while (flag)
+            {
+                try
+                {
+                    Model.SecondaryDB.Booking booking = LoadCurrentMeeting();
+                    Dispatcher.BeginInvoke(new Action(() => ShowTable(booking)));
+                }
+                catch (ThreadAbortException)
+                {
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                catch (Exception e)
+                {
+                    LogManger.log.Error(e);
+                }
+                finally
+                {
+                    system_clear.FlushMemory();
+                }
+                int refreshInter = 900000;
+                int.TryParse(data["refreshInterval"], out refreshInter);
+                Thread.Sleep(TimeSpan.FromSeconds(refreshInter));
+            }
+        }
+
+        private Model.SecondaryDB.Booking LoadCurrentMeeting()
+        {
+            Model.SecondaryDB.Booking booking = null;
+            try
+            {
+                string id = element.DataProvider.DeviceID;
+
+                string url = data["url"];
+                if (!(url.Trim().EndsWith("/")))
+                {
+                    url += "/";
+                }
+                string targetUrl = string.Format(urlPart, url, id);
+                HttpClient httpClient = new HttpClient();
+                string response = httpClient.Get(targetUrl, 300000, null);
+                Model.Web.ResponseModel model = new Model.Web.ResponseModel();
+                if (!string.IsNullOrEmpty(response))
+                {
+                    Newtonsoft.Json.Linq.JToken secondDBModels = ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(response))["second"];
+                    if (secondDBModels != null)
+                    {
+                        Newtonsoft.Json.Linq.JArray jArrUser = secondDBModels as Newtonsoft.Json.Linq.JArray;
+                        if (jArrUser.Count > 0)
+                        {
+                            booking = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.SecondaryDB.Booking>(System.Text.RegularExpressions.Regex.Replace(
+                            (jArrUser[0]).ToString(),
+                            @"\\/Date\((\d+)\)\\/",
+                            match =>
+                            {
+                                DateTime dt = new DateTime(1970, 1, 1);
+                                dt = dt.AddMilliseconds(long.Parse(match.Groups[1].Value));
+                                dt = dt.ToLocalTime();
+                                return dt.ToString("yyyy-MM-dd HH:mm:ss");
+                            }));
+                        }
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception e)
+            {
+                LogManger.log.Error(e);
+            }
+            return booking;
+        }
+
+        private void ShowTable(Model.SecondaryDB.Booking booking)
+        {
+            if (booking == null)
+            {
+                bool border = false;
+                BorderTextElement border2 = new BorderTextElement();
+                if (this.Children.Count == 1)
+                {
+                    UIElement logo1 = this.Children[0];
+                    Type space1 = typeof(BorderTextElement);
+                    if (logo1.GetType().Name == space1.Name)
+                    {
+                        border2 = (BorderTextElement)logo1;
+                        border = true;
+                    }
+                }
+                double fontSize1 = 15.0D;
+                double.TryParse(data["textSize"], out fontSize1);
+                string textColor1 = "#000000";
+                if (!string.IsNullOrEmpty(data["textColor"]))
+                {
+                    textColor1 = data["textColor"];
+                }
+                System.Drawing.Color color1 = ColorTranslator.FromHtml(textColor1);
+                System.Windows.Media.Color testColor1 = System.Windows.Media.Color.FromArgb(color1.A, color1.R, color1.G,
+                    color1.B);
+                border2.TextFontSize = fontSize1;
+                border2.Foreground = new SolidColorBrush(testColor1);
+                border2.IsScroll = false;
+                border2.IsFixFontSize = true;
+                border2.Border = new Thickness(0, 0, 0, 0);
+                border2.Text = data["text"];
+                if (!border)
+                {
+                    this.Children.Clear();
+                    this.Children.Add(border2);
+                }
+                return;
+            }
+            CurrentPlayItem = data["id"];
+            System.Windows.Size elementSize = new System.Windows.Size(element.width, element.height);
+            table = new CurrentTableElement(booking, data["content"], elementSize);
+            this.Children.Clear();
+            this.Children.Add(table);
+        }
+
+        public override void Pause()
+        {
+            if (CurrentState == PlayState.PLAYING)
+            {
+                flag = false;
+                if (thread != null)
+                {
+                    thread.Abort();
+                    thread = null;
+                }
+                base.Pause();
+            }
+        }
+
+        public override void Stop()
+        {
+            ResetPlayStatus(ref CurrentStatus);
+            if (CurrentState == PlayState.PLAYING || CurrentState == PlayState.PAUSED)
+            {
+                if (table != null)
+                {
+                    table.Visibility = Visibility.Hidden;
+                }
+                Visibility = Visibility.Hidden;
+                this.table = null;
+                if (thread != null)
+                {
+                    thread.Abort();
+                    thread = null;
+                }
+                base.Stop();
+            }
+        }
+
+        public ElementStatus GetStatus()
+        {
+            return CurrentStatus;
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+using RendaDex.Media.Model.ProgramData;
+using RendaDex.Media.PlayerComponent.Core;
+using RendaDex.Media.PlayerComponent.Implements;
+using RendaDex.Media.PlayerComponent.Util;
+using RendaDex.Media.Util;
+using System.Windows.Controls;
+
+namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
+{
+    /// <summary>
+    /// 透屏窗口控件
+    /// </summary>
+    [Description("throughscreenwindow")]
+    public class ThroughScreenWindow: BaseElementView
+    {
+        /// <summary>
+        /// 背景图片的全路径
+        /// </summary>
+        private string background;
+
+        private string windowNumber;
+
+        private string _DEFAULT_BORDER_COLOR = "#000000";
+
+        private string _DEFAULT_BORDER_WIDTH = "1";
+
+        public ThroughScreenWindow()
+        {
+            Visibility = Visibility.Visible;
+        }
+
+        public override void Prepare()
+        {
+            string bg = element.ElementData["background"];
+            string windNum = element.ElementData["windowNumber"];
+
+            #region 读取背景
+
+            if (!string.IsNullOrEmpty(bg))
+            {
+                bg = bg.Replace(@"/", @"\");
+                bg = element.DataProvider.FilePrefix + bg;
+                if (File.Exists(bg))
+                {
+                    BitmapPool.RegisterBitmap(bg);
+                    background = bg;
+                }
+            }
+
+            #endregion
+
+            double borderWidth = 0;
+            _DEFAULT_BORDER_COLOR = element.ElementData["borderColor"];
+            _DEFAULT_BORDER_WIDTH = element.ElementData["borderWidth"];     //边框宽度
+
+            Color borderColor = new Color();
+            if (!string.IsNullOrEmpty(_DEFAULT_BORDER_COLOR))
+            {
+                borderColor = (Color)ColorConverter.ConvertFromString(_DEFAULT_BORDER_COLOR);
+            }
+            if (!string.IsNullOrEmpty(_DEFAULT_BORDER_WIDTH))
+            {
+                borderWidth = Double.Parse(_DEFAULT_BORDER_WIDTH);
+            }
+            if (borderWidth > 0)
+            {
+                var model = new Border();
+                model.BorderBrush = new SolidColorBrush(borderColor);
+                model.BorderThickness = new Thickness(borderWidth);
+                model.Width = this.Width;
+                model.Height = this.Height;
+                Children.Add(model);
+            }
+
+            windowNumber = string.IsNullOrEmpty(windNum) ? "" : windNum;
+        }
+
+        public override void Play()
+        {
+            if (element.Children.Count == 0)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    element.EmptyComplate();
+                }));
+            }
+           
+            if (!string.IsNullOrEmpty(background))
+            {
+                Background = new ImageBrush(BitmapPool.GetBitmap(background));
+                Visibility = Visibility.Visible;
+            }
+        }
+
+        public override bool DoAction(ActionData action)
+        {
+            return true;
+        }
+
+        public override void Stop()
+        {
+            Background = null;
+            Visibility = Visibility.Hidden;
+        }
+
+        public override void Release()
+        {
+            Stop();
+            base.Release();
+        }
+
+        public override void DoDraw()
+        {
+         }
+
+        public override bool TopMost()
+        {
+            return false;
+        }
+
+
+        public string GetWinNumber()
+        {
+            return windowNumber;
+        }
+
+        public Element GetElement()
+        {
+            return element;
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RendaDex.Media.PlayerComponent.Controls.Img
+{
+    public delegate void gifPlayEndHandler();
+}

@@ -1,0 +1,6 @@
+namespace RendaDex.Media.PlayerComponent.Controls
+{
+    public delegate void MediaEndEventHandle(object sender);
+
+    public delegate void MediaFailedEventHandle(object sender);
+}

@@ -1,0 +1,10 @@
+namespace RendaDex.Media.PlayerComponent.Controls
+{
+    public enum MediaStatus
+    {
+        None,
+        Stopped,
+        Paused,
+        Running
+    }
+}

@@ -1,0 +1,8 @@
+namespace RendaDex.Media.PlayerComponent.Controls.PictureTranition.Utils
+{
+    public enum EmTransitionType
+    {
+        Walkoff,
+        Transition
+    }
+}

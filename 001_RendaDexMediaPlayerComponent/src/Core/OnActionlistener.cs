@@ -1,0 +1,7 @@
+namespace RendaDex.Media.PlayerComponent.Core
+{
+    public interface OnActionlistener
+    {
+        bool OnAction(string eventString);
+    }
+}

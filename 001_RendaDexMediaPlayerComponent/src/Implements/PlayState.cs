@@ -1,0 +1,11 @@
+namespace RendaDex.Media.PlayerComponent.Implements
+{
+    public enum PlayState
+    {
+        NONE,
+        PREPARED,
+        PLAYING,
+        PAUSED,
+        STOPED
+    }
+}

@@ -1,0 +1,291 @@
+using RendaDex.Media.Model.Other;
+using RendaDex.Media.Model.ProgramData;
+using RendaDex.Media.PlayerComponent.Implements;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using RendaDex.Media.PlayerComponent.Controls.Img;
+using RendaDex.Media.Constant;
+
+namespace RendaDex.Media.PlayerComponent.Picture
+{
+    [Description("gif")]
+    public class GifPlayer : BaseElementView, RendaDex.Media.PlayerComponent.Core.IStatusable
+    {
+        private RendaDex.Media.Model.Other.ElementStatus CurrentStatus;
+        private ElementData data;
+        private Grid GifPanel;
+        private List<string> srcList = new List<string>();
+        private string CurrentPlayItem;
+        private bool topmost;
+        private string mFilePrefix;
+        private List<GifImage> Images = new List<GifImage>();
+        private int index;
+
+        private void InitSrc()
+        {
+            foreach (var src in srcList)
+            {
+                var tmpImage = new GifImage();
+                tmpImage.GIFPlayEnd += tmpImage_GIFPlayEnd;
+                GifPanel.Children.Add(tmpImage);
+                Images.Add(tmpImage);
+
+                tmpImage.Source = src;
+                tmpImage.Tag = Path.GetFileNameWithoutExtension(src);
+                tmpImage.Stretch = Stretch.Fill;
+                tmpImage.Visibility = Visibility.Hidden;
+                tmpImage.Stop();
+            }
+        }
+
+        private void Start(string src)
+        {
+            for (int i = 0; i < Images.Count; i++)
+            {
+                Images[i].Stop();
+                Images[i].Visibility = Visibility.Hidden;
+                var tag = Images[i].Tag as string;
+                if (Path.GetFileNameWithoutExtension(src) == tag)
+                {
+                    Images[i].Visibility = Visibility.Visible;
+                    Images[i].Start();
+                }
+            }
+        }
+
+        private void Stop(string src)
+        {
+            for (int i = 0; i < Images.Count; i++)
+            {
+                Images[i].Stop();
+                Images[i].Visibility = Visibility.Hidden;
+                var tag = Images[i].Tag as string;
+                if (Path.GetFileNameWithoutExtension(src) == tag)
+                {
+                    Images[i].Visibility = Visibility.Visible;
+                    Images[i].Stop();
+                }
+            }
+        }
+
+        private void Pause(string src)
+        {
+            for (int i = 0; i < Images.Count; i++)
+            {
+                Images[i].Stop();
+                Images[i].Visibility = Visibility.Hidden;
+                var tag = Images[i].Tag as string;
+                if (Path.GetFileNameWithoutExtension(src) == tag)
+                {
+                    Images[i].Visibility = Visibility.Visible;
+                    Images[i].Pause();
+                }
+            }
+        }
+
+        public GifPlayer()
+        {
+            GifPanel = new Grid();
+            Children.Add(GifPanel);
+            GifPanel.VerticalAlignment = VerticalAlignment.Stretch;
+            GifPanel.HorizontalAlignment = HorizontalAlignment.Stretch;
+            GifPanel.Background = System.Windows.Media.Brushes.Transparent;
+            GifPanel.Visibility = Visibility.Visible;
+        }
+
+        public override void Prepare()
+        {
+            data = element.ElementData;
+            CurrentStatus = new ElementStatus();
+            CurrentStatus.ID = data["id"];
+            CurrentStatus.Typename = data["type"];
+            foreach (ItemData item in data.Items)
+            {
+                var filepath = element.DataProvider.FilePrefix + item["src"].Replace("/", "\\");
+                if (!string.IsNullOrEmpty(filepath) && System.IO.File.Exists(filepath))
+                {
+                    srcList.Add(filepath);
+                }
+                var es = new ElementItemStatus();
+                es.ID = item["id"];
+                es.Src = item["src"];
+                es.Status = "WAITING";
+                CurrentStatus.ProgramChildNodeAttrs.Add(es);
+            }
+
+            CurrentPlayItem = "";
+            mFilePrefix = element.DataProvider.FilePrefix;
+            bool.TryParse(data["topmost"], out topmost);
+            if (topmost)
+            {
+                Panel.SetZIndex(this, 1000);
+            }
+
+            InitSrc();
+        }
+
+        public override void Play()
+        {
+            if (data == null || data.Items == null || data.Items.Count == 0)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    element.EmptyComplate();
+                }));
+                return;
+            }
+            if (CurrentState == PlayState.PLAYING)
+            {
+                return;
+            }
+            if (CurrentState == PlayState.PAUSED)
+            {
+                Start(srcList[index]);
+            }
+            else
+            {
+                ShowPicture();
+            }
+
+            Visibility = Visibility.Visible;
+
+            CurrentState = PlayState.PLAYING;
+
+            base.Play();
+        }
+
+        private void ShowPicture()
+        {
+            var child = data.Items[index];
+            CurrentPlayItem = child["id"];
+            foreach (ElementItemStatus ess in CurrentStatus.ProgramChildNodeAttrs)
+            {
+                if (ess.ID == CurrentPlayItem)
+                {
+                    ess.Status = "PLAYING";
+                }
+                else
+                {
+                    ess.Status = "WAITING";
+                }
+            }
+            var src = child["src"];
+
+            if (!string.IsNullOrEmpty(src))
+            {
+                src = src.Replace("/", "\\");
+                src = mFilePrefix + src;
+                if (System.IO.File.Exists(src))
+                {
+
+                    system_clear.FlushMemory();
+
+                    Start(src);
+                }
+            }
+        }
+
+        public override void Pause()
+        {
+            if (CurrentState == PlayState.PLAYING)
+            {
+                Pause(srcList[index]);
+                base.Pause();
+            }
+        }
+
+        public override void Stop()
+        {
+            ResetPlayStatus(ref CurrentStatus);
+            if (CurrentState == PlayState.PLAYING || CurrentState == PlayState.PAUSED)
+            {
+                Stop(srcList[index]);
+                base.Stop();
+                Visibility = Visibility.Hidden;
+                index = 0;
+            }
+        }
+
+        public override void Release()
+        {
+            Stop();
+            base.Release();
+        }
+
+        public override void DoDraw()
+        {
+        }
+
+        public override bool TopMost()
+        {
+            return topmost;
+        }
+
+        public int IntParse(string s)
+        {
+            try
+            {
+                return int.Parse(s);
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        private void tryWriteLog()
+        {
+            try
+            {
+                var id = index % data.Items.Count;
+                var item = data.Items[id];
+                this.CurrentPlayItem = item["id"];
+                var len = IntParse(item["len"]);
+                var src = item["src"];
+                PlayerLog.Statistic_WriteLog(cfg.LogSize, "gif", this.element.DataProvider.ProgramID, src, len * 1000);
+            }
+            catch (Exception e)
+            {
+                RendaDex.Media.Constant.NTrace.LogAppError("Player", e);
+            }
+        }
+
+        private void tmpImage_GIFPlayEnd()
+        {
+            tryWriteLog();
+            try
+            {
+                index++;
+                index %= data.Items.Count;
+                var arePlayd = false;
+                if (index == 0)
+                {
+                    arePlayd = element.OnComplate();
+                }
+                if (!arePlayd)
+                {
+                    Start(srcList[index]);
+                }
+            }
+            catch (Exception e)
+            {
+                RendaDex.Media.Constant.NTrace.LogAppError("Player", e);
+                Thread.Sleep(1000);
+                RendaDex.Media.Constant.NTrace.LogAppMessage("Player", "Restart");
+                index = 0;
+                Play();
+            }
+        }
+
+        public RendaDex.Media.Model.Other.ElementStatus GetStatus()
+        {
+            return CurrentStatus;
+        }
+    }
+}

@@ -1,0 +1,304 @@
+using RendaDex.Media.Constant;
+using RendaDex.Media.Model.ProgramData;
+using RendaDex.Media.Model.ProgramData.Element;
+using RendaDex.Media.PlayerComponent.Core;
+using RendaDex.Media.PlayerComponent.Implements;
+using RendaDex.Media.PlayerComponent.InteractData;
+using RendaDex.Media.PlayerComponent.Util;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Color = System.Drawing.Color;
+
+namespace RendaDex.Media.PlayerComponent.Queue
+{
+    /// <summary>
+    /// 取号按钮
+    /// </summary>
+    [Description("taketicketgroupbutton")]
+    public class TakeTicketGroupButton : BaseInterationElementView, OnActionlistener
+    {
+
+        private const string STATE_UP = "up";
+
+        private const string STATE_DOWN = "down";
+
+        private string DEFAULT_UP = AppDomain.CurrentDomain.BaseDirectory + @"BtnImage\up.png";
+
+        private string DEFAULT_DOWN = AppDomain.CurrentDomain.BaseDirectory + @"BtnImage\down.png";
+
+        private ElementData mData;
+
+        // 停留5s后完成播放
+        private DispatcherTimer complateTimer;
+
+        private string mDownImageSrc = "";
+
+        private string mUpImageSrc = "";
+
+        public TakeTicketGroupButton()
+        {
+            //设置事件监听
+            SetOnActionlistener(this);
+            //完成计时器
+            complateTimer = new DispatcherTimer();
+            complateTimer.Tick += complateTimer_Tick;
+            // 5秒触发
+            complateTimer.Interval = TimeSpan.FromSeconds(5);
+        }
+
+        private void complateTimer_Tick(object sender, EventArgs e)
+        {
+            if (element.OnComplate())
+            {
+                //完成播放
+                complateTimer.Stop();
+            }
+        }
+
+        public override void Prepare()
+        {
+            base.Prepare();
+            mData = element.ElementData;
+
+            string uimageSrc = string.Empty;
+            string dimageSrc = string.Empty;
+
+            foreach (var item in mData.Items)
+            {
+                if (item["state"] == STATE_UP)
+                {
+                    uimageSrc = item["src"];
+                }
+                else if (item["state"] == STATE_DOWN)
+                {
+                    dimageSrc = item["src"];
+                }
+            }
+            //拼接图片资源路径
+            string filePrefix = element.DataProvider.FilePrefix;
+            //默认图片路径
+            string imageSource = string.Empty;
+            //在抬起图片资源存在时，flag为true,否则使用默认图片资源
+            bool flag = false;
+            bool flag1 = false;
+            if (!string.IsNullOrWhiteSpace(uimageSrc))
+            {
+                imageSource = filePrefix + uimageSrc;
+                imageSource = imageSource.Replace("/", @"\");
+                if (File.Exists(imageSource))
+                {
+                    flag = true;
+                }
+            }
+            if (flag)
+            {
+                mUpImageSrc = imageSource;
+            }
+            else
+            {
+                mUpImageSrc = DEFAULT_UP;
+            }
+
+            string imageSource1 = string.Empty;
+            if (!string.IsNullOrWhiteSpace(dimageSrc))
+            {
+                imageSource1 = filePrefix + dimageSrc;
+                imageSource1 = imageSource1.Replace("/", @"\");
+                if (File.Exists(imageSource1))
+                {
+                    flag1 = true;
+                }
+            }
+            if (flag1)
+            {
+                mDownImageSrc = imageSource1;
+            }
+            else if (flag)
+            {
+                mDownImageSrc = imageSource;
+            }
+            else
+            {
+                mDownImageSrc = DEFAULT_DOWN;
+            }
+
+            BitmapPool.RegisterBitmap(mUpImageSrc);
+            BitmapPool.RegisterBitmap(mDownImageSrc);
+
+            bool isTop = false;
+            bool.TryParse(mData["topmost"], out isTop);
+            if (isTop)
+            {
+                SetZIndex(this, 1000);
+            }
+        }
+
+        public override void Play()
+        {
+            if (CurrentState == PlayState.PLAYING)
+            {
+                return;
+            }
+
+            if (CurrentState == PlayState.PAUSED)
+            {
+                complateTimer.IsEnabled = true;
+            }
+            else
+            {
+                complateTimer.Start();
+            }
+
+            Visibility = Visibility.Visible;
+
+            InitButton();
+            SetBackground(STATE_UP);
+
+            base.Play();
+        }
+
+        public override void Pause()
+        {
+            if (CurrentState == PlayState.PLAYING)
+            {
+                complateTimer.IsEnabled = false;
+                base.Pause();
+            }
+        }
+
+        public override void Stop()
+        {
+            if (CurrentState == PlayState.PLAYING || CurrentState == PlayState.PAUSED)
+            {
+                complateTimer.Stop();
+                Visibility = Visibility.Hidden;
+                base.Stop();
+            }
+        }
+
+        #region 按钮显示方式
+
+        // 设置按钮样式
+        private void InitButton()
+        {
+            string content = mData["buttonText"];
+            string fontType = mData["font"];
+            if (string.IsNullOrEmpty(fontType))
+            {
+                fontType = "SimHei";
+            }
+
+            //文字大小
+            double fontSize = 40;
+            if (!string.IsNullOrEmpty(mData["fontSize"]))
+            {
+                double.TryParse(mData["fontSize"], out fontSize);
+            }
+
+
+            string colorStr = "#000000";
+            if (!string.IsNullOrEmpty(mData["textColor"]))
+            {
+                colorStr = mData["textColor"];
+            }
+            Color color = ColorTranslator.FromHtml(colorStr);
+            System.Windows.Media.Color Color = System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+
+            string fontStyle = mData["style"];
+            //显示文字
+            TextBlock txt = new TextBlock();
+            txt.Text = content;
+            txt.FontSize = fontSize;
+            txt.Foreground = new SolidColorBrush(Color);
+            txt.HorizontalAlignment = HorizontalAlignment.Center;
+            txt.VerticalAlignment = VerticalAlignment.Center;
+            txt.FontFamily = new System.Windows.Media.FontFamily(fontType);
+            if (!string.IsNullOrEmpty(fontStyle))
+            {
+                if (fontStyle.ToLower() == "bold")
+                {
+                    //加粗
+                    txt.FontWeight = FontWeights.Bold;
+                }
+                else if (fontStyle.ToLower() == "italic")
+                {
+                    //斜体
+                    txt.FontStyle = FontStyles.Italic;
+                }
+                else if (fontStyle.ToLower() == "underline")
+                {
+                    //下划线
+                    txt.TextDecorations = TextDecorations.Underline;
+                }
+            }
+
+            //平均3行布局
+            Grid grid = new Grid();
+            for (int i = 0; i < 3; i++)
+            {
+                RowDefinition row = new RowDefinition();
+                row.Height = new GridLength(1, GridUnitType.Star);
+                grid.RowDefinitions.Add(row);
+            }
+            grid.Children.Add(txt);
+            //设置文字布局为grid中间一行
+            Grid.SetRow(txt, 1);
+
+            Children.Clear();
+            Children.Add(grid);
+        }
+
+        // 设置按钮样式
+        private void SetBackground(string state)
+        {
+            if (state == STATE_UP)
+            {
+                this.Background = new ImageBrush(BitmapPool.GetBitmap(mUpImageSrc));
+            }
+            else if (state == STATE_DOWN)
+            {
+                this.Background = new ImageBrush(BitmapPool.GetBitmap(mDownImageSrc));
+            }
+        }
+
+        #endregion
+
+        public override bool DoAction(ActionData action)
+        {
+            return true;
+        }
+
+        public bool OnAction(string eventString)
+        {
+            //默认为true,不拦截事件
+            bool flag = true;
+            //处理完成播放逻辑
+            complateTimer.IsEnabled = false;
+            complateTimer.IsEnabled = true;
+
+            if (eventString == "click")
+            {
+                flag = Handle(eventString);
+                //交互日志
+                PlayerLog.InteractionInfo_WriteLog(cfg.LogSize, "button", element.DataProvider.ProgramID,
+                    mData["name"], "click");
+            }
+            else if (eventString == STATE_DOWN)
+            {
+                SetBackground(STATE_DOWN);
+            }
+            else if (eventString == STATE_UP)
+            {
+                SetBackground(STATE_UP);
+            }
+
+            return flag;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace RendaDex.Media.PlayerComponent.Text
+{
+    public enum MoveDirection
+    {
+        still,
+        RightToLeft,
+        LeftToRight,
+        Bouncing,
+        DownToUp,
+        UpToDown
+    }
+}

@@ -1,0 +1,9 @@
+namespace RendaDex.Media.PlayerComponent.Text
+{
+    public enum VerticlePosition
+    {
+        Top,
+        Center,
+        Botom
+    }
+}

@@ -1,0 +1,9 @@
+namespace RendaDex.Media.PlayerComponent.Util
+{
+    /// <summary>
+    /// 资源池类
+    /// </summary>
+    class Pool
+    {
+    }
+}
