@@ -4,7 +4,7 @@ using ixneNor;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Queue.Helper;
+using RendaDex.Media.Constant;
 using RendaDex.Media.Serialization;
 using System.IO;
 using System.Drawing.Drawing2D;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using ixneNor;
 using nyTXPrint;
-using Queue.Helper;
+using RendaDex.Media.Constant;
 using RendaDex.Media.Serialization;
 
 namespace IxneNor.Printer
