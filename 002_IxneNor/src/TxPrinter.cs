@@ -256,7 +256,7 @@ namespace ixneNor
             try
             {
                 // 必须生成 png,因为打印机能打印的格式只有3种：bmp/png/gif . 
-                using (var img = this.pConfig.CreateQueueBitmap(ticket, serverTypeName, waitPersion, waitingWindow, winname, idCardNo, cardName, config, "", avgwaittime))
+                using (var img = this.pConfig.CreateQueueBitmap(ticket, serverTypeName, waitPersion, waitingWindow, winname, idCardNo, cardName, config, ewmaddress, avgwaittime))
                 {
                     // 必须翻转，否则打印出来的图片相反。  
                     img.RotateFlip(RotateFlipType.Rotate180FlipNone);
