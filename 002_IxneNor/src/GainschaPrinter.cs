@@ -288,10 +288,6 @@ namespace IxneNor
         {
             try
             {
-                if (_elementData != null)
-                {
-                    return _elementData;
-                }
                 string json = config;
                 if (string.IsNullOrWhiteSpace(json))
                 {
