@@ -126,6 +126,11 @@ namespace RendaDex.Media.Terminal.Player.Manager
             {
                 try
                 {
+                    ids.Clear();
+                    lock (lockList)
+                        foreach (var pair in advertisementlists)
+                            if (pair.Value.Getlistenersize() > 0)
+                                ids.Add(pair.Key);
                     if (Adapter != null)
                         Adapter.RegisterAdIds(ids);
                 }
