@@ -49,7 +49,7 @@ namespace RendaDex.Media.PlayerComponent.Weather
 
             for (int i = 0; i < data.Items.Count;i++)
             {
-                ItemData Current = data.Items[index];
+                ItemData Current = data.Items[i];
                 var data_weather = dp.GetData("weather", Current["cityId"]);
                 var data_current_weather = dp.GetData("current_weather", Current["cityId"]);
             }
