@@ -146,7 +146,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             }
             if (CurrentState == PlayState.PAUSED)
             {
-                Start(srcList[index]);
+                Start(data.Items[index]["src"]);
             }
             else
             {
@@ -195,7 +195,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
         {
             if (CurrentState == PlayState.PLAYING)
             {
-                Pause(srcList[index]);
+                Pause(data.Items[index]["src"]);
                 base.Pause();
             }
         }
@@ -205,7 +205,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             ResetPlayStatus(ref CurrentStatus);
             if (CurrentState == PlayState.PLAYING || CurrentState == PlayState.PAUSED)
             {
-                Stop(srcList[index]);
+                Stop(data.Items[index]["src"]);
                 base.Stop();
                 Visibility = Visibility.Hidden;
                 index = 0;
@@ -270,7 +270,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 }
                 if (!arePlayd)
                 {
-                    Start(srcList[index]);
+                    Start(data.Items[index]["src"]);
                 }
             }
             catch (Exception e)

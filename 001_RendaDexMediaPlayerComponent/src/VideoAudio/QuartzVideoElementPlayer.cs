@@ -132,12 +132,9 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         }
         private string tryGetItemFileSrc(int index)
         {
-            if (data.Items.Count > 0)
-            {
-                var tmpIndex = index % data.Items.Count;
-                return data.Items[tmpIndex]["src"];
-            }
-            return null;
+            var itemID = tryGetFileID_FromsrcFileList(index);
+            var item = data.Items.Find(it => it["id"] == itemID);
+            return item == null ? null : item["src"];
         }
         #region errorTimer
 
@@ -707,10 +704,10 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     NTrace.LogAppMessage(LogFileTag.Player, "srcFileList.Count == 0");
                     return;
                 }
-                var item = data.Items[CurrentIndex];
+                var itemID = tryGetFileID_FromsrcFileList(CurrentIndex);
                 foreach (ElementItemStatus tmpItemStatus in CurrentStatus.ProgramChildNodeAttrs)
                 {
-                    if (tmpItemStatus.ID == item["id"])
+                    if (tmpItemStatus.ID == itemID)
                     {
                         tmpItemStatus.Status = "PLAYING";
                     }
