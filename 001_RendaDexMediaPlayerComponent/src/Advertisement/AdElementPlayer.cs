@@ -136,7 +136,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                         NTrace.LogAppMessage("Player", $"1tryGetWindows=>{win.GetType().Namespace}");
                         NTrace.LogAppMessage("Player", $"2tryGetWindows=>{win.Name}");
                         NTrace.LogAppMessage("Player", $"3tryGetWindows=>{win.GetType().ToString()}");
-                        if (win.GetType().Namespace.ToLower().Equals("RendaDex.Media.Terminal.Player.MainWindow".ToLower()))
+                        if (win.GetType().FullName.ToLower().Equals("RendaDex.Media.Terminal.Player.MainWindow".ToLower()))
                         {
                             tmpWindow = win;
                             break;

@@ -435,7 +435,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                         NTrace.LogAppMessage(LogFileTag.Player, "1tryGetWindows=>{0}", item.GetType().Namespace);
                         NTrace.LogAppMessage(LogFileTag.Player, "2tryGetWindows=>{0}", item.Name);
                         NTrace.LogAppMessage(LogFileTag.Player, "3tryGetWindows=>{0}", item.GetType().ToString());
-                        if (item.GetType().Namespace.ToLower() == ("RendaDex.Media.Terminal.Player.MainWindow").ToLower())
+                        if (item.GetType().FullName.ToLower() == ("RendaDex.Media.Terminal.Player.MainWindow").ToLower())
                         {
                             tmpWindow = item;
                             break;
