@@ -116,9 +116,9 @@ namespace RendaDex.Media.PlayerComponent.Web
 
                 var val = rk.GetValue("Player.exe");
 
-                if (!(val != null && Convert.ToInt32(val) == 1100))
+                if (!(val != null && Convert.ToInt32(val) == 11000))
                 {
-                    val = 1100;
+                    val = 11000;
                     rk.SetValue("Player.exe", val);
                 }
             }
