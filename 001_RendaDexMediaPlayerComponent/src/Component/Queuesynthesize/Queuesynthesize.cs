@@ -627,7 +627,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         public override void Stop()
         {
             ResetPlayStatus(ref CurrentStatus);
-            base.Pause();
+            base.Stop();
             if (timer != null)
             {
                 timer.Stop();
