@@ -169,7 +169,7 @@ namespace RendaDex.Media.PlayerComponent.Date
         private void LoadColor()
         {
             int foreColor = 0xFF0000;
-            int.TryParse(data["forecolor"], out foreColor);
+            if (!int.TryParse(data["forecolor"], out foreColor)) foreColor = 0xFF0000;
             Color fore = Color.FromRgb((byte)(foreColor >> 16), (byte)((foreColor & 0x00FF00) >>
 8), (byte)foreColor);
             txtTime.Foreground = new SolidColorBrush(fore);

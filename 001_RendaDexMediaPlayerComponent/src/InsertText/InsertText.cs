@@ -113,7 +113,7 @@ namespace RendaDex.Media.PlayerComponent.InsertText
             var data = this.data.Items[0];
             //设置字体颜色
             var forcolor = 0xff0000;
-            int.TryParse(data["forecolor"], out forcolor);
+            if (!int.TryParse(data["forecolor"], out forcolor)) forcolor = 0xff0000;
             System.Windows.Media.Color fcolor = System.Windows.Media.Color.FromRgb((byte)(forcolor >> 16),
                 (byte)((forcolor & 0xff00) >> 8),
                 (byte)(forcolor));

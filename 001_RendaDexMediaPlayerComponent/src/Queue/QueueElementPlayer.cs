@@ -103,7 +103,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             //字体颜色
             int temp = 0xff0000; //红色字体
-            int.TryParse(data["forecolor"], out temp);
+            if (!int.TryParse(data["forecolor"], out temp)) temp = 0xff0000;
             ForeColor = Color.FromRgb((byte)(temp >> 16), (byte)((temp & 0xff00) >> 8), (byte)(temp));
 
             bool isTransparent = false; //是否透明
@@ -112,14 +112,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 //背景颜色
                 int tr = 0xff0000; //红色背景
-                int.TryParse(data["backcolor"], out tr);
+                if (!int.TryParse(data["backcolor"], out tr)) tr = 0xff0000;
                 Color bcolor = Color.FromRgb((byte)(tr >> 16), (byte)((tr & 0xff00) >> 8), (byte)(tr));
                 MainPanel.Background = new SolidColorBrush(bcolor);
             }
 
             //闪烁字体颜色取值
             int fc = 0xff0000; //红色字体
-            int.TryParse(data["flashcolor"], out fc);
+            if (!int.TryParse(data["flashcolor"], out fc)) fc = 0xff0000;
             FlashColor = Color.FromRgb((byte)(fc >> 16), (byte)((fc & 0xff00) >> 8), (byte)(fc));
             int.TryParse(data["fontsize"], out ForeSize);
             int.TryParse(data["showcount"], out ShowCount);

@@ -129,7 +129,7 @@ namespace RendaDex.Media.PlayerComponent.Text
         {
             int forecolor = 0xff0000;
             int backcolor = 0x000000;
-            int.TryParse(item["forecolor"], out forecolor);
+            if (!int.TryParse(item["forecolor"], out forecolor)) forecolor = 0xff0000;
             int.TryParse(item["backcolor"], out backcolor);
             model.Background = Color.FromRgb((byte)((backcolor & 0xff0000) >> 16), (byte)((backcolor & 0x00ff00) >> 8), (byte)(backcolor & 0x0000ff));
             model.Foreground = Color.FromRgb((byte)((forecolor & 0xff0000) >> 16), (byte)((forecolor & 0x00ff00) >> 8), (byte)(forecolor & 0x0000ff));
@@ -452,7 +452,7 @@ namespace RendaDex.Media.PlayerComponent.Text
         private void LoadColor(ItemData item, TextBlock txtBlock)
         {
             int color = 0xff0000;
-            int.TryParse(item["forecolor"], out color);
+            if (!int.TryParse(item["forecolor"], out color)) color = 0xff0000;
             var drawColor = Color.FromRgb((byte)((color & 0xff0000) >> 16), (byte)((color & 0x00ff00) >> 8), (byte)(color & 0x0000ff));
             txtBlock.Foreground = new SolidColorBrush(drawColor);
             bool temp = false;

@@ -61,7 +61,7 @@ namespace RendaDex.Media.PlayerComponent.WeiXin
         {
             int forecolor = unchecked((int)0xff0000);
             int backcolor = 0;
-            int.TryParse(data["forecolor"], out forecolor);
+            if (!int.TryParse(data["forecolor"], out forecolor)) forecolor = 0xff0000;
             int.TryParse(data["backcolor"], out backcolor);
             model.Background = Color.FromRgb((byte)(backcolor >> 16), (byte)((backcolor & 0x00ff00) >> 8), (byte)backcolor);
             model.Foreground = Color.FromRgb((byte)(forecolor >> 16), (byte)((forecolor & 0x00ff00) >> 8), (byte)forecolor);

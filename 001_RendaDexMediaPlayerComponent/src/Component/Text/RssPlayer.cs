@@ -297,7 +297,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
         {
             //设置字体颜色
             int color = 0xff0000;
-            int.TryParse(item["forecolor"], out color);
+            if (!int.TryParse(item["forecolor"], out color)) color = 0xff0000;
             System.Windows.Media.Color c3 = System.Windows.Media.Color.FromRgb((byte)(color >> 0x10), (byte)((color & 0xff00) >> 8), (byte)color);
             txtBlock.Foreground = new SolidColorBrush(c3);
 

@@ -162,11 +162,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Week
         private void LoadModel(ElementData item, string content, ref TextModel model)
         {
             // Colours are packed 0xRRGGBB integers; for example 0xFF8000 splits into red 255,
-            // green 128 and blue 0. int.TryParse writes 0 when it fails, so a missing or
-            // unparsable colour comes out as black.
+            // green 128 and blue 0. A missing or unparsable colour keeps its default.
             int forecolor = 255 << 16;
             int backcolor = 0;
-            int.TryParse(item["forecolor"], out forecolor);
+            if (!int.TryParse(item["forecolor"], out forecolor)) forecolor = 255 << 16;
             int.TryParse(item["backcolor"], out backcolor);
             model.Background = Color.FromRgb((byte)(backcolor >> 16), (byte)((backcolor & 0xff00) >> 8), (byte)(backcolor & 0xff));
             model.Foreground = Color.FromRgb((byte)(forecolor >> 16), (byte)((forecolor & 0xff00) >> 8), (byte)(forecolor & 0xff));
