@@ -200,7 +200,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             CurrentPlayItem = data["id"];
             int interval = 15;
-            int.TryParse(data["pageInterval"], out interval);
+            if (!int.TryParse(data["pageInterval"], out interval)) interval = 15;
             Size size = new Size(element.width, element.height);
             table = new MeetingTableElement(list, data["content"], (int)interval, size, null);
             Children.Clear();

@@ -103,7 +103,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     system_clear.FlushMemory();
                 }
                 int refreshInter = 900000;
-                int.TryParse(data["refreshInterval"], out refreshInter);
+                if (!int.TryParse(data["refreshInterval"], out refreshInter)) refreshInter = 900000;
                 Thread.Sleep(TimeSpan.FromSeconds(refreshInter));
             }
         }
@@ -165,7 +165,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             CurrentPlayItem = data["id"];
             int pageItemCount = 15;//默认一行15 条数据
-            int.TryParse(data["pageInterval"], out pageItemCount);
+            if (!int.TryParse(data["pageInterval"], out pageItemCount)) pageItemCount = 15;
             Size elementSize = new Size(element.width, element.height);
             table = new MeetingTableElement(list, data["content"], pageItemCount, elementSize, "HH:mm:ss");
             this.Children.Clear();

@@ -100,7 +100,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     system_clear.FlushMemory();
                 }
                 int refreshInter = 900000;
-                int.TryParse(data["refreshInterval"], out refreshInter);
+                if (!int.TryParse(data["refreshInterval"], out refreshInter)) refreshInter = 900000;
                 Thread.Sleep(TimeSpan.FromSeconds(refreshInter));
             }
         }
@@ -170,7 +170,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     }
                 }
                 double fontSize1 = 15.0D;
-                double.TryParse(data["textSize"], out fontSize1);
+                if (!double.TryParse(data["textSize"], out fontSize1)) fontSize1 = 15.0D;
                 string textColor1 = "#000000";
                 if (!string.IsNullOrEmpty(data["textColor"]))
                 {

@@ -97,7 +97,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     system_clear.FlushMemory();
                 }
                 int refreshInter = 900000;
-                int.TryParse(data["refreshInterval"], out refreshInter);
+                if (!int.TryParse(data["refreshInterval"], out refreshInter)) refreshInter = 900000;
                 Thread.Sleep(TimeSpan.FromSeconds(refreshInter));
             }
         }
@@ -158,7 +158,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 return;
             }
             double fontSize = 15.0D;
-            double.TryParse(data["textSize"], out fontSize);
+            if (!double.TryParse(data["textSize"], out fontSize)) fontSize = 15.0D;
             string textColor = "#000000";
             if (!string.IsNullOrEmpty(data["textColor"]))
             {
