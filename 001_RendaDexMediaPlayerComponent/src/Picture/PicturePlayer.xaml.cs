@@ -214,7 +214,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
                     string newFileName = string.Format("{0}{1}{2}", element.DataProvider.DeviceName, element.DataProvider.DeviceID, extention);
                     if (File.Exists(Path.Combine(diretory, newFileName)))
                     {
-                        filePath = filePath.Replace("deviceId", newFileName);
+                        filePath = Path.Combine(diretory, newFileName);
                         srcLists.Add(filePath);
                         break;
                     }
