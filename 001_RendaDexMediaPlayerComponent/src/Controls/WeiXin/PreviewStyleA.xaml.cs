@@ -364,7 +364,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.WeiXin
             imageControl.Width = ImageWidth;
             imageControl.Height = ImageHeight;
             Canvas.SetLeft(imageControl, ImageLeft);
-            Canvas.SetTop(imageControl, ImageLeft);
+            Canvas.SetTop(imageControl, cavasAnimate.To.Value);
             imageControl.SetImageStretch(Stretch.Fill);
             this.Donghua.Children.Add(imageControl);
             imageControl.BeginAnimation(Canvas.TopProperty, cavasAnimate);
