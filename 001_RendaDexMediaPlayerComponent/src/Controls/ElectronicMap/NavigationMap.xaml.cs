@@ -150,7 +150,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
                 string floor = strs[i];
                 string[] inits = strs[i + 1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 int[,] ints = new int[inits.Length / 2, 2];
-                for (int j = 0; j < ints.GetUpperBound(0); j++)
+                for (int j = 0; j < ints.GetLength(0); j++)
                 {
                     int x = int.Parse(inits[j * 2]);
                     int y = int.Parse(inits[j * 2 + 1]);
@@ -228,7 +228,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
                 int[,] path = FloorRoutes[key];
                 // Only every sixth point is drawn, each followed by a 0.2 s pause; 30 points give
                 // dots at indices 0, 6, 12, 18 and 24.
-                for (int i = 0; i < path.GetUpperBound(0); i++)
+                for (int i = 0; i < path.GetLength(0); i++)
                 {
                     //加载具体坐标
                     if (i % 6 == 0)
