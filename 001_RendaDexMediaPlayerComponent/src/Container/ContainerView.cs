@@ -73,10 +73,8 @@ namespace RendaDex.Media.PlayerComponent.Container
 
                 //回到首页时间
                 var time = element.ElementData["returntime"];
-                // TryParse overwrites the 5: a missing or non-numeric returntime gives 0, and then
-                // no idle timeout is set up.
                 int value = 5;
-                int.TryParse(time, out value);
+                if (!int.TryParse(time, out value)) value = 5;
                 if (value > 0)
                 {
                     // Seconds to milliseconds, e.g. returntime 30 gives 30000. The handler is
