@@ -1184,7 +1184,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         private bool InputNumbers(bool isidcard, bool isphone, out string idcard, out string phone)
         {
-            InputWindow win = new InputWindow(isidcard, true, isphone);
+            InputWindow win = new InputWindow(isidcard, isphone, false);
             win.ShowDialog();
             if (win.DialogResult.Value)
             {
