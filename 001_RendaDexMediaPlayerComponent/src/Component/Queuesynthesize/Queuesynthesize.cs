@@ -91,8 +91,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             }
                             else
                             {
-                                str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[next - index * QueueObj.MaxCallShowCount - 1].Name, queueList[next - index * QueueObj.MaxCallShowCount - 1].QueueNumber, queueList[next - index * QueueObj.MaxCallShowCount - 1].WinNumber, queueList[next - index * QueueObj.MaxCallShowCount - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                lsWinNum = queueList[next - index * QueueObj.MaxCallShowCount - 1].WinNumber;
+                                str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].QueueNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
+                                lsWinNum = queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber;
                             }
                         }
                         else

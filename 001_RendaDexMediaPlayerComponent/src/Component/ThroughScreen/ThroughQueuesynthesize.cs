@@ -72,9 +72,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             else
                             {
-                                SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[j - index * QueueObj.MaxCallShowCount - 1].Name, queueList[j - index * QueueObj.MaxCallShowCount - 1].QueueNumber,
-                                queueList[j - index * QueueObj.MaxCallShowCount - 1].WinNumber, queueList[j - index * QueueObj.MaxCallShowCount - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                Num = queueList[j - index * QueueObj.MaxCallShowCount - 1].QueueNumber;
+                                SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber,
+                                queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
+                                Num = queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber;
                             }
                         }
                         else
