@@ -175,7 +175,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     int ss = 2;
                     timer.Interval = new TimeSpan(0, 0, ss);
                     timer.Start();
-                    timer.Interval = new TimeSpan(0, 0, QueueObj.PageInterval / 1000);
+                    timer.Interval = TimeSpan.FromMilliseconds(QueueObj.PageInterval);
                 }
                 spList = new StackPanel();
                 spList.Width = element.width;
@@ -235,7 +235,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     string name = SecurityElement.Escape(zxstr[0]);
                     TextBlock tx = (TextBlock)list[1];
                     List<TextBlock> txList = new List<TextBlock>();
-                    double interval = QueueObj.BlinkInterval / 1000;
+                    double interval = QueueObj.BlinkInterval / 1000.0;
                     for (int i = 0; i < blinkcont * 2; i++)
                     {
 

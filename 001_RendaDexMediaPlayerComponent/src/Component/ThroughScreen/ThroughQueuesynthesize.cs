@@ -163,7 +163,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     int tickInterval = 2;
                     timer.Interval = new TimeSpan(0, 0, tickInterval);
                     timer.Start();
-                    timer.Interval = new TimeSpan(0, 0, QueueObj.PageInterval / 1000);
+                    timer.Interval = TimeSpan.FromMilliseconds(QueueObj.PageInterval);
                 }
                 spList = new StackPanel();
                 spList.Width = element.width;
@@ -224,7 +224,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
                     TextBlock tx = (TextBlock)((List<object>)obj)[1];//原始块
                     List<TextBlock> txList = new List<TextBlock>();
-                    double twinkleTime = QueueObj.BlinkInterval / 1000;//闪烁间隔时间
+                    double twinkleTime = QueueObj.BlinkInterval / 1000.0;//闪烁间隔时间
                     for (int i = 0; i < count * 2; i++)
                     {
                         this.Dispatcher.BeginInvoke(new System.Action(() =>
