@@ -93,7 +93,6 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
         public override void Play()
         {
-            timer.Interval = TimeSpan.FromSeconds(this.RefreshInterval);
             timer.Start();
             base.Play();
             if (storyboard != null) { storyboard.Begin(); }
