@@ -229,8 +229,8 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
 
 
             indexPage = 0;
-            pageCount = model.Rows.Count / (rowNum - 1);
-            if (model.Rows.Count % (rowNum - 1) != 0)
+            pageCount = (model.Rows.Count - 1) / (rowNum - 1);
+            if ((model.Rows.Count - 1) % (rowNum - 1) != 0)
             {
                 pageCount++;
             }
