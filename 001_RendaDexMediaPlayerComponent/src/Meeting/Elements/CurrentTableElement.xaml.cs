@@ -221,6 +221,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                     List<string> rowList = new List<string>();
                     for (int j = 0; j < this.colNum; j++)
                     {
+                        sValue = "";
                         if (j == 0)
                         {
                             string sText = MeetingTableHelper.GetCellAttribute(this.programContent, idx, 0, "text");

@@ -301,6 +301,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                     Booking item = list[i];
                     for (int j = 0; j < this.colNum; j++)
                     {
+                        sValue = "";
                         string sName = MeetingTableHelper.GetCellAttribute(this.programContent, 0, j, "name");
                         if (!string.IsNullOrEmpty(sName))
                         {
