@@ -201,7 +201,7 @@ namespace QueueMode
         /// <returns></returns>
         public static qBlock Create_Wait()
         {
-            qBlock block = new qBlock(Format_Type.Work);
+            qBlock block = new qBlock(Format_Type.Wait);
             qWord word = new qWord();
             word.FontColor = "#00ff00";
             word.FontName = "黑体";
