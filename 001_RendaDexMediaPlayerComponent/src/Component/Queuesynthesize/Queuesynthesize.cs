@@ -91,8 +91,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             }
                             else
                             {
-                                str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[next - index * QueueObj.MaxCallShowCount - 1].Name, queueList[next - index * QueueObj.MaxCallShowCount - 1].QueueNumber, queueList[next - index * QueueObj.MaxCallShowCount - 1].WinNumber, queueList[next - index * QueueObj.MaxCallShowCount - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                lsWinNum = queueList[next - index * QueueObj.MaxCallShowCount - 1].WinNumber;
+                                str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].QueueNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
+                                lsWinNum = queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber;
                             }
                         }
                         else
@@ -175,7 +175,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     int ss = 2;
                     timer.Interval = new TimeSpan(0, 0, ss);
                     timer.Start();
-                    timer.Interval = new TimeSpan(0, 0, QueueObj.PageInterval / 1000);
+                    timer.Interval = TimeSpan.FromMilliseconds(QueueObj.PageInterval);
                 }
                 spList = new StackPanel();
                 spList.Width = element.width;
@@ -235,7 +235,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     string name = SecurityElement.Escape(zxstr[0]);
                     TextBlock tx = (TextBlock)list[1];
                     List<TextBlock> txList = new List<TextBlock>();
-                    double interval = QueueObj.BlinkInterval / 1000;
+                    double interval = QueueObj.BlinkInterval / 1000.0;
                     for (int i = 0; i < blinkcont * 2; i++)
                     {
 
@@ -627,7 +627,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         public override void Stop()
         {
             ResetPlayStatus(ref CurrentStatus);
-            base.Pause();
+            base.Stop();
             if (timer != null)
             {
                 timer.Stop();

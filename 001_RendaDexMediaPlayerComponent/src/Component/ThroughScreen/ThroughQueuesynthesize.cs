@@ -72,9 +72,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             else
                             {
-                                SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[j - index * QueueObj.MaxCallShowCount - 1].Name, queueList[j - index * QueueObj.MaxCallShowCount - 1].QueueNumber,
-                                queueList[j - index * QueueObj.MaxCallShowCount - 1].WinNumber, queueList[j - index * QueueObj.MaxCallShowCount - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                Num = queueList[j - index * QueueObj.MaxCallShowCount - 1].QueueNumber;
+                                SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber,
+                                queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
+                                Num = queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber;
                             }
                         }
                         else
@@ -163,7 +163,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     int tickInterval = 2;
                     timer.Interval = new TimeSpan(0, 0, tickInterval);
                     timer.Start();
-                    timer.Interval = new TimeSpan(0, 0, QueueObj.PageInterval / 1000);
+                    timer.Interval = TimeSpan.FromMilliseconds(QueueObj.PageInterval);
                 }
                 spList = new StackPanel();
                 spList.Width = element.width;
@@ -224,7 +224,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
                     TextBlock tx = (TextBlock)((List<object>)obj)[1];//原始块
                     List<TextBlock> txList = new List<TextBlock>();
-                    double twinkleTime = QueueObj.BlinkInterval / 1000;//闪烁间隔时间
+                    double twinkleTime = QueueObj.BlinkInterval / 1000.0;//闪烁间隔时间
                     for (int i = 0; i < count * 2; i++)
                     {
                         this.Dispatcher.BeginInvoke(new System.Action(() =>
