@@ -10,7 +10,6 @@ using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Meeting;
 using RendaDex.Media.PlayerComponent.Meeting.Elements;
-using RendaDex.Media.Plugins.PropertyEditor.Converter;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
