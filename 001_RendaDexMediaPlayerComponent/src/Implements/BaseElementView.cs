@@ -17,6 +17,15 @@ namespace RendaDex.Media.PlayerComponent.Implements
         protected Element element;
         public PlayerConfig cfg;
 
+        /// <summary>
+        /// The values of ElementItemStatus.Status.
+        /// </summary>
+        public static class StatusValue
+        {
+            public const string WAITING = "WAITING";
+            public const string PLAYING = "PLAYING";
+        }
+
         public BaseElementView()
         {
             LastChildFill = true;
@@ -69,7 +78,7 @@ namespace RendaDex.Media.PlayerComponent.Implements
         /// 初始化播放进度
         /// </summary>
         /// <param name="es"></param>
-        public void ResetPlayStatus(ref ElementStatus es)
+        public static void ResetPlayStatus(ref ElementStatus es)
         {
             if (es == null)
                 return;

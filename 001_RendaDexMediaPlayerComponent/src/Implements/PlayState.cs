@@ -6,6 +6,7 @@ namespace RendaDex.Media.PlayerComponent.Implements
         PREPARED,
         PLAYING,
         PAUSED,
-        STOPED
+        STOPED,
+        ERROR
     }
 }

@@ -10,9 +10,7 @@ using System.Windows.Threading;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.PlayerComponent.Controls;
 using RendaDex.Media.PlayerComponent.Core;
-using RendaDex.Media.PlayerComponent.Game;
 using RendaDex.Media.PlayerComponent.Implements;
-using RendaDex.Media.PlayerComponent.Mngr;
 using System.ComponentModel;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.Other;
@@ -306,7 +304,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             {
                 return;
             }
-            else if (CurrentState == Implements.PlayState.READY)
+            else if (CurrentState == Implements.PlayState.NONE)
             {
                 if (IsGallery)
                 {

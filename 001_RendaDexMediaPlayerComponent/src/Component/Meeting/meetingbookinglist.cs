@@ -59,7 +59,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             {
                 return;
             }
-            if (CurrentState != PlayState.NOTYETSTARTED)
+            if (CurrentState != PlayState.NONE)
             {
                 if (CurrentState == PlayState.PAUSED)
                 {

@@ -57,7 +57,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             {
                 return;
             }
-            if (CurrentState != PlayState.NOTYETSTARTED)
+            if (CurrentState != PlayState.NONE)
             {
                 flag = true;
                 if (thread != null)
