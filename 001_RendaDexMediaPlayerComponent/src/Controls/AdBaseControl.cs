@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using RendaDex.Media.Constant;
-using RendaDex.Media.Constant.Define;
 using RendaDex.Media.PlayerComponent.Controls.Models;
 using RendaDex.Media.Win32.API;
 using Vlc.DotNet.Core;

@@ -1,5 +1,4 @@
 using RendaDex.Media.PlayerComponent.Controls;
-using RendaDex.Media.PlayerComponent.Resources;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,6 @@
 using NLog;
 using NLog.Fluent;
 using RendaDex.Media.Constant;
-using RendaDex.Media.PlayerComponent.Resources;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,4 @@
 using RendaDex.Media.PlayerComponent.Controls;
-using RendaDex.Media.PlayerComponent.Resources;
 using System;
 using System.Threading;
 using System.Windows;

@@ -3,7 +3,6 @@ using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.Model.ProgramData.Element;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
-using RendaDex.Media.PlayerComponent.InteractData;
 using RendaDex.Media.PlayerComponent.Util;
 using System;
 using System.ComponentModel;

@@ -1,16 +1,12 @@
-using RendaDex.Media.Model.Hardwares;
 using RendaDex.Media.Model.Other;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.Model.SecondaryDB;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.NetWork;
-using RendaDex.Media.PlayerComponent.Component.Meeting.Edit;
-using RendaDex.Media.PlayerComponent.Component.Meeting.Elements;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Meeting;
 using RendaDex.Media.PlayerComponent.Meeting.Elements;
-using RendaDex.Media.Plugins.PropertyEditor.Converter;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

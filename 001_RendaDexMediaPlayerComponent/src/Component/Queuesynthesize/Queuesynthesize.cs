@@ -1,4 +1,3 @@
-using RendaDex.Media.PlayerComponent.Component.Queuesynthesize.Edit;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using System;
