@@ -312,7 +312,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         /// 是否是置顶广告
         /// </summary>
         /// <returns></returns>
-        public bool Topmost()
+        public override bool TopMost()
         {
             bool result = false;
             bool.TryParse(element.ElementData["topmost"], out result);

@@ -36,7 +36,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         Action _cancelAction;
         Task<ReadIDCardModel> task;
-        FaceRecognition.FaceRecognition facewin;
+        FaceRecognition facewin;
 
         bool inputidcard, inputphone,isFace;
 
@@ -344,7 +344,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (File.Exists(filename))
                     {
                         bitmap = new System.Drawing.Bitmap(filename);
-                        facewin = new FaceRecognition.FaceRecognition(bitmap);
+                        facewin = new FaceRecognition(bitmap);
                     }
                     else
                     {
@@ -354,7 +354,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 }
                 else
                 {
-                    facewin = new FaceRecognition.FaceRecognition();
+                    facewin = new FaceRecognition();
                 }
             }
             catch (Exception ex)
@@ -495,7 +495,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (File.Exists(filename))
                     {
                         bitmap = new System.Drawing.Bitmap(filename);
-                        facewin = new FaceRecognition.FaceRecognition(bitmap);
+                        facewin = new FaceRecognition(bitmap);
                     }
                     else
                     {
@@ -505,7 +505,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 }
                 else
                 {
-                    facewin = new FaceRecognition.FaceRecognition();
+                    facewin = new FaceRecognition();
                 }
             }
             catch (Exception ex)
@@ -525,8 +525,9 @@ namespace RendaDex.Media.PlayerComponent.Queue
             facewin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             facewin.ShowDialog();
 
-            var name = facewin.FaceResult;
-            if (name != null)
+            // FaceResult holds the matched face entry, or false when the window was closed without one.
+            dynamic name = facewin.FaceResult;
+            if (name != null && !(name is bool))
             {
                 PersonName = name.name;
                 IDCardNumber = name.idNo;

@@ -1012,14 +1012,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 this.ShowPrompt(LocalizationManager.Get("PrinterError"), false, 2.0);
                 return false;
             }
-            if (msg == QueuePrintConfig.EErrorType.NO_PAPER.ToString())
+            if (msg == QueuePrintConfig.EErrorType.STAT_PAPEROUT.ToString())
             {
                 Play_MusicFile(Path.Combine(MusicFolder, "打印机缺纸.wav"));
                 return false;
             }
             else if (msg != "")
             {
-                if (msg != QueuePrintConfig.EErrorType.NORMAL.ToString())
+                if (msg != QueuePrintConfig.EErrorType.STAT_NOERROR.ToString())
                 {
                     this.ShowPrompt(LocalizationManager.Get(msg), false, 2.0);
                     return false;

@@ -508,7 +508,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                         {
                             continue;
                         }
-                        Application.DoEvents();
+                        System.Windows.Forms.Application.DoEvents();
                         TryDeleteCacheFile();
                         PlayContinue_Thread("cbCtimer_Thread");
                         break;
@@ -550,12 +550,12 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 }
                 catch
                 {
-                    Application.DoEvents();
+                    System.Windows.Forms.Application.DoEvents();
                     Thread.Sleep(500);
                     timeout -= 500;
                     continue;
                 }
-                Application.DoEvents();
+                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(50);
                 timeout -= 50;
             }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using RendaDex.Media.Constant;
-using RendaDex.Media.PlayerComponent.Component.QueueMode;
+using QueueMode;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Util;
