@@ -46,7 +46,7 @@ namespace RendaDex.Media.PlayerComponent.StreamVideo
             ItemData item = data.Items[dataIndex];
             CurrentPlayItem = item["id"];
             int len = IntParse(item["len"]);
-            string ItemSrc = item["src"];
+            string ItemSrc = item["url"];
             PlayerLog.Statistic_WriteLog(cfg.LogSize,
                 "streamvideo", element.DataProvider.ProgramID,
                 ItemSrc, len * 1000);

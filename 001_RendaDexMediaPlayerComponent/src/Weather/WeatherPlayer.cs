@@ -92,7 +92,7 @@ namespace RendaDex.Media.PlayerComponent.Weather
                 if (index == 0) this.Dispatcher.Invoke(new Action(() => flag = element.OnComplate()));
                 int Index = index % data.Items.Count;
                 var Current = data.Items[Index];
-                string Url = Current["src"];
+                string Url = Current["displayName"];
 
                 PlayerLog.Statistic_WriteLog(cfg.LogSize, "weather", element.DataProvider.ProgramID, Url, 5000);
             }

@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.Web
             CurrentPlayItem = Current["id"];
 
             int len = IntParse(Current["len"]);
-            string Url = Current["src"];
+            string Url = Current["url"];
 
             PlayerLog.Statistic_WriteLog(cfg.LogSize, "web", element.DataProvider.ProgramID, Url, len * 1000);
             index++;
