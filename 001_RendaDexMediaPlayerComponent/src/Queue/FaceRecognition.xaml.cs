@@ -332,7 +332,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                         }
                         nlog.Info("fdcount {0} , featurecompare {1}, FaceList.Count : {2}", fdcount, sw.ElapsedMilliseconds, FaceList.Count);
                     }
-                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         if(face!=null)
                             nameBlk.Text = face.name;

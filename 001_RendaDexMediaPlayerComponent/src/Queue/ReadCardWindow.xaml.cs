@@ -212,6 +212,23 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
         }
 
+        /// <summary>
+        /// The ID number in ReadCardData, whose type depends on the reader (CardType), read as
+        /// TakeTicketButton reads it.
+        /// </summary>
+        private string ReadIdCard()
+        {
+            if (CardType == "NY")
+            {
+                return ((NYCardReader.SynjonesCardReader.IDCardData)ReadCardData).IDCardNo;
+            }
+            if (CardType == "HS")
+            {
+                return ((HSCardReader.SdtapiCardReader.IDCardData)ReadCardData).IDCardNo;
+            }
+            return ((PERSONINFOW)ReadCardData).cardId;
+        }
+
         class ReadIDCardModel
         {
             public bool IsSuccess;

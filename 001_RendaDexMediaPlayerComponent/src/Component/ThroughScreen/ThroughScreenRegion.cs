@@ -8,7 +8,6 @@ using QueueMode;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Util;
-using RendaDex.Media.Util;
 using System.Windows.Controls;
 
 namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen

@@ -7,7 +7,6 @@ using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Util;
-using RendaDex.Media.Util;
 using System.Windows.Controls;
 
 namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
