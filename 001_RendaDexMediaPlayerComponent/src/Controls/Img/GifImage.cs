@@ -115,11 +115,15 @@ namespace RendaDex.Media.PlayerComponent.Controls.Img
             {
                 return;
             }
-            GifBitmapDecoder decoder;
+            // The frames and their metadata are read while the file is open.
             using (FileStream stream = File.OpenRead(path))
             {
-                decoder = new GifBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                ComposeFrames(new GifBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad));
             }
+        }
+
+        private void ComposeFrames(GifBitmapDecoder decoder)
+        {
             if (decoder.Frames.Count == 0)
             {
                 return;
