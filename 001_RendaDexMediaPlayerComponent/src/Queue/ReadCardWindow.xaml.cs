@@ -36,7 +36,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         Action _cancelAction;
         Task<ReadIDCardModel> task;
-        FaceRecognition.FaceRecognition facewin;
+        FaceRecognition facewin;
 
         bool inputidcard, inputphone,isFace;
 
@@ -212,6 +212,23 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
         }
 
+        /// <summary>
+        /// The ID number in ReadCardData, whose type depends on the reader (CardType), read as
+        /// TakeTicketButton reads it.
+        /// </summary>
+        private string ReadIdCard()
+        {
+            if (CardType == "NY")
+            {
+                return ((NYCardReader.SynjonesCardReader.IDCardData)ReadCardData).IDCardNo;
+            }
+            if (CardType == "HS")
+            {
+                return ((HSCardReader.SdtapiCardReader.IDCardData)ReadCardData).IDCardNo;
+            }
+            return ((PERSONINFOW)ReadCardData).cardId;
+        }
+
         class ReadIDCardModel
         {
             public bool IsSuccess;
@@ -344,7 +361,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (File.Exists(filename))
                     {
                         bitmap = new System.Drawing.Bitmap(filename);
-                        facewin = new FaceRecognition.FaceRecognition(bitmap);
+                        facewin = new FaceRecognition(bitmap);
                     }
                     else
                     {
@@ -354,7 +371,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 }
                 else
                 {
-                    facewin = new FaceRecognition.FaceRecognition();
+                    facewin = new FaceRecognition();
                 }
             }
             catch (Exception ex)
@@ -495,7 +512,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (File.Exists(filename))
                     {
                         bitmap = new System.Drawing.Bitmap(filename);
-                        facewin = new FaceRecognition.FaceRecognition(bitmap);
+                        facewin = new FaceRecognition(bitmap);
                     }
                     else
                     {
@@ -505,7 +522,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 }
                 else
                 {
-                    facewin = new FaceRecognition.FaceRecognition();
+                    facewin = new FaceRecognition();
                 }
             }
             catch (Exception ex)
@@ -525,8 +542,9 @@ namespace RendaDex.Media.PlayerComponent.Queue
             facewin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             facewin.ShowDialog();
 
-            var name = facewin.FaceResult;
-            if (name != null)
+            // FaceResult holds the matched face entry, or false when the window was closed without one.
+            dynamic name = facewin.FaceResult;
+            if (name != null && !(name is bool))
             {
                 PersonName = name.name;
                 IDCardNumber = name.idNo;

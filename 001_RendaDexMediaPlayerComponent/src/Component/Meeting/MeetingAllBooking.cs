@@ -1,11 +1,8 @@
-using RendaDex.Media.Model.Hardwares;
 using RendaDex.Media.Model.Other;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.Model.SecondaryDB;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.NetWork;
-using RendaDex.Media.PlayerComponent.Component.Meeting.Edit;
-using RendaDex.Media.PlayerComponent.Component.Meeting.Elements;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.Meeting;
