@@ -29,9 +29,9 @@ namespace RendaDex.Media.PlayerComponent.Queue
     using System.Runtime.InteropServices;
     using System.Configuration;
     using IxneNor.Printer;
-    using HSCardReader.SdtapiCardReader;
-    using NYCardReader.SynjonesCardReader;
-    using YACardReader.YinanCardReader;
+    using static HSCardReader.SdtapiCardReader;
+    using static NYCardReader.SynjonesCardReader;
+    using static YACardReader.YinanCardReader;
 
     [Description("taketicketbutton")]
     public class TakeTicketButton : BaseInterationElementView, OnActionlistener
