@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RendaDex.Media.Model.Node;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.Model.Other;
 

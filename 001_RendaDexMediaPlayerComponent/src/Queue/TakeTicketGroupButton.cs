@@ -1,6 +1,5 @@
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.ProgramData;
-using RendaDex.Media.Model.ProgramData.Element;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.PlayerComponent.Implements;
 using RendaDex.Media.PlayerComponent.InteractData;

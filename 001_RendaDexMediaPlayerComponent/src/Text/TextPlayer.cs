@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model;
 using System.ComponentModel;
-using RendaDex.Media.Model.RunModel;
 using System.Globalization;
 using RendaDex.Media.PlayerComponent.Core;
 using RendaDex.Media.Model.Other;

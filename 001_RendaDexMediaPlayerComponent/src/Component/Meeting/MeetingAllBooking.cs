@@ -1,4 +1,3 @@
-using RendaDex.Media.Model.Hardwares;
 using RendaDex.Media.Model.Other;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.Model.SecondaryDB;
