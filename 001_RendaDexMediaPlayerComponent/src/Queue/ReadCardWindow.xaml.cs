@@ -226,7 +226,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 return ((HSCardReader.SdtapiCardReader.IDCardData)ReadCardData).IDCardNo;
             }
-            return ((PERSONINFOW)ReadCardData).cardId;
+            return ((YinanCardReader.PERSONINFOW)ReadCardData).cardId;
         }
 
         class ReadIDCardModel
