@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using RendaDex.Media.Model.Other;
 using RendaDex.Media.Model.ProgramData;
 using RendaDex.Media.NetWork;
 using Xunit;
@@ -69,6 +70,23 @@ namespace RendaDex.Media.Tests
             ActionData back = MessageHelper.Unpack<ActionData>(SendAndRead(MessageHelper.Pack(3129, action)).Value);
             Assert.Equal("change", back["action"]);
             Assert.Equal("7", back["contentId"]);
+        }
+
+        [Fact]
+        public void The_player_state_frame_carries_each_elements_item_states_back()
+        {
+            // LocalServer answers GetPlayerState with the players' ElementStatus list.
+            var clock = new ElementStatus { ID = "clock", Typename = "worldclock" };
+            clock.ProgramChildNodeAttrs.Add(new ElementItemStatus { ID = "1", Src = "images/1.jpg", Status = "PLAYING" });
+            clock.ProgramChildNodeAttrs.Add(new ElementItemStatus { ID = "2", Src = "欢迎", Status = "WAITING" });
+            var states = new List<ElementStatus> { clock, new ElementStatus { ID = "ad", Typename = "adarea" } };
+
+            var read = SendAndRead(MessageHelper.Pack((int)SocketMessageTypeEnum.GetPlayerStateSuccess, states));
+            Assert.Equal(3132, read.Key);
+            var back = MessageHelper.Unpack<List<ElementStatus>>(read.Value);
+            Assert.Equal(new[] { "clock:worldclock", "ad:adarea" }, back.Select(s => s.ID + ":" + s.Typename));
+            Assert.Equal(new[] { "1|images/1.jpg|PLAYING", "2|欢迎|WAITING" }, back[0].ProgramChildNodeAttrs.Select(i => i.ID + "|" + i.Src + "|" + i.Status));
+            Assert.Empty(back[1].ProgramChildNodeAttrs);
         }
 
         [Fact]
