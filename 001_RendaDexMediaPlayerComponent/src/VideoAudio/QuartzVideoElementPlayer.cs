@@ -525,12 +525,13 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             VideoClosedMsg.tryClearMSG(AppID);
             CurrentStatus.Typename = data["type"];
             mDataProvider = element.DataProvider;
+            srcFileList.Clear();
             foreach (var item in data.Items)
             {
                 string itemID = item["id"];
                 if (string.IsNullOrEmpty(itemID)) continue;
                 int volume = 100;
-                int.TryParse(item["volume"], out volume);
+                if (!int.TryParse(item["volume"], out volume)) volume = 100;
                 string itemFileSrc = element.DataProvider.FilePrefix + item["src"].Replace("/", "\\");
                 if (!string.IsNullOrEmpty(itemFileSrc))
                 {
@@ -609,6 +610,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             if (CurrentState == PlayState.PAUSED)
             {
                 User32.Send(GetVideoHandle(), QVP_MSG_PLAY, "Play");
+                CurrentState = PlayState.PLAYING;
                 return;
             }
             base.Play();
