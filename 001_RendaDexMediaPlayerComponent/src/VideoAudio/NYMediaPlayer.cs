@@ -107,6 +107,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             try
             {
                 KillExe();
+                errortime_hasRun = false;
                 this.tmpArgs = args;
                 appID = args.Appid;
                 videoProcess = new Process();
