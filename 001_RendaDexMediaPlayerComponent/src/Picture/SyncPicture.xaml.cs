@@ -260,8 +260,8 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 if (len != null && !string.IsNullOrEmpty(len))
                 {
                     imageItem.length = (int)(Double.Parse(len) * 1000);
-                    totalTime += imageItem.length;
                 }
+                totalTime += imageItem.length;
 
             }
             timer.Interval = TimeSpan.FromMilliseconds(totalTime);
