@@ -29,6 +29,8 @@ namespace RendaDex.Media.PlayerComponent.Picture
 
         private void InitSrc()
         {
+            GifPanel.Children.Clear();
+            Images.Clear();
             foreach (var src in srcList)
             {
                 var tmpImage = new GifImage();
@@ -105,6 +107,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];
+            srcList.Clear();
             foreach (ItemData item in data.Items)
             {
                 var filepath = element.DataProvider.FilePrefix + item["src"].Replace("/", "\\");
