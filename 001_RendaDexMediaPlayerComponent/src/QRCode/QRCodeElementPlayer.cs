@@ -16,7 +16,7 @@ namespace RendaDex.Media.PlayerComponent.QRCode
 	/// 二维码播放控件
 	/// </summary>
 	[Description("qrcode")]
-	public class QRCodeElementPlayer : BaseElementView
+	public class QRCodeElementPlayer : BaseElementView, Core.IStatusable
 	{
 		private MediaPlayerControl media;
 
@@ -88,7 +88,7 @@ namespace RendaDex.Media.PlayerComponent.QRCode
             }
             CurrentPlayItem = item["id"];
             double volume = 100.0;
-			double.TryParse(item["volume"], out volume);
+			if (!double.TryParse(item["volume"], out volume)) volume = 100.0;
 			string filePath = item["src"];
 			bool played = false;
 			bool empty = true;
