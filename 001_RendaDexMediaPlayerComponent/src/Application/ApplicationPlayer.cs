@@ -197,7 +197,7 @@ namespace RendaDex.Media.PlayerComponent.Application
             {
                 string appUrl = mFilePrefix + path.Replace('/', '\\');
                 int length = 5;
-                int.TryParse(item["len"], out length);
+                if (!int.TryParse(item["len"], out length)) length = 5;
 
                 CurrentApp.ShowWindows(appUrl);
                 CurrentApp.MoveWindows();

@@ -73,6 +73,8 @@ namespace RendaDex.Media.PlayerComponent.Application
 
                 if (QueueMode.ToLower() == "queue" || QueueMode.ToLower() == "queuewait")//如果是排队模式，则显示排队内容
                 {
+                    ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
+                    ZXThread.PickWaitDataEventHandler -= zx_PickWaitDataEventHandler;
                     ZXThread.PickDataCallEventHandler += new CBPickCallDataEventHandler(zx_PickDataEventHandler);
                     ZXThread.PickWaitDataEventHandler += new CBPickWaitDataEventHandler(zx_PickWaitDataEventHandler);
                     ZXThread.Start(cfg.zxPort);
@@ -390,7 +392,7 @@ namespace RendaDex.Media.PlayerComponent.Application
                     parameter = AppDomain.CurrentDomain.BaseDirectory + "temp\\resource" + parameter.Replace('/', '\\');
                 }
                 int num = 5;
-                int.TryParse(itemData["len"], out num);
+                if (!int.TryParse(itemData["len"], out num)) num = 5;
                 StartProcess(parameter, "",  num); 
                 timer.Start();
                 return;
