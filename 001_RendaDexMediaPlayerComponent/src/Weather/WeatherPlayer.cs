@@ -90,7 +90,7 @@ namespace RendaDex.Media.PlayerComponent.Weather
                 index %= data.Items.Count;
                 //完成本次轮循
                 if (index == 0) this.Dispatcher.Invoke(new Action(() => flag = element.OnComplate()));
-                int Index = index % data.Items.Count;
+                int Index = (index + data.Items.Count - 1) % data.Items.Count;
                 var Current = data.Items[Index];
                 string Url = Current["displayName"];
 
