@@ -298,7 +298,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         {
             try
             {
-                mp.Relase();
+                if (mp != null) mp.Relase();
                 Visibility = System.Windows.Visibility.Hidden;
                 dataProvider.GetData("advertisement", this, idString, "removelistener");
 
