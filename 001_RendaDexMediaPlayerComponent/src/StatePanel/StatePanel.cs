@@ -76,6 +76,7 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 				}
 				else
 				{
+					CurrentIndex = -1;
 					ChangeToIndex(0);
 				}
 
