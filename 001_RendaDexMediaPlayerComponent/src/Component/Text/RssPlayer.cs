@@ -238,11 +238,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
 
             
 
-            File.Copy(filepahnew, createnew, true);
-
             try
             {
                 ReadXml(filepahnew, strRss);
+                File.Copy(filepahnew, createnew, true);
             }
             catch
             {
