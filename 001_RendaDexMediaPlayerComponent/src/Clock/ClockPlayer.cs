@@ -53,8 +53,8 @@ namespace RendaDex.Media.PlayerComponent.Clock
 
         public override void Prepare()
         {
-            // The null check makes the clock be built once; later Prepare calls go straight to
-            // base.Prepare.
+            // The null check makes the clock be built once until Release drops it; later Prepare
+            // calls go straight to base.Prepare.
             if (clockItem == null)
             {
                 data = element.ElementData;
@@ -96,6 +96,7 @@ namespace RendaDex.Media.PlayerComponent.Clock
                 return;
             complateTimer.Start();
             clockItem.IsPause = false;
+            this.Visibility = Visibility.Visible;
             base.Play();
         }
 
@@ -106,7 +107,7 @@ namespace RendaDex.Media.PlayerComponent.Clock
         public override void Stop()
         {
             // The status is reset before base.Stop. Both the clock item and this view are hidden
-            // and stay hidden until shown again elsewhere.
+            // until Play shows the view again and the clock item's next tick shows itself.
             ResetPlayStatus(ref CurrentStatus);
 
             base.Stop();
@@ -134,6 +135,7 @@ namespace RendaDex.Media.PlayerComponent.Clock
             {
                 clockItem.Stop();
                 this.Children.Remove(clockItem);
+                clockItem = null;
                 complateTimer.IsEnabled = false;
                 base.Release();
             }
