@@ -27,7 +27,9 @@ namespace RendaDex.Media.PlayerComponent.WeiXin
 
             dataProvider = element.DataProvider;
             Preview = PreviewFactory.CreatePlayerCode(data["themestyle"]);
+            this.Children.Clear();
             this.Children.Add(Preview);
+            dataProvider.AttachObserver(IDataProvider.PRINT, IDataProvider.REMOVELISTENER, this);
             dataProvider.AttachObserver(IDataProvider.PRINT, IDataProvider.ADDLISTENER, this);
         }
 
