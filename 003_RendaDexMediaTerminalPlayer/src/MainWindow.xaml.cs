@@ -172,6 +172,8 @@ namespace RendaDex.Media.Terminal.Player
                 programPlayer.DataProvider = new PlayerDataProvider(adapter);
                 dockPanel.Children.Add(programPlayer);
                 AdvertisementDateManager.Adapter = adapter;
+                WeiXinPrintManager.Instance.Adapter = adapter;
+                WeiXinPrintManager.Instance.PrintService = this;
 
                 #endregion
                 #region 本地服务器
@@ -557,6 +559,8 @@ namespace RendaDex.Media.Terminal.Player
                 }
                 catch (System.Exception ex)
                 {
+                    // Forgotten, so that the same program pushed again is loaded again.
+                    currentXml = null;
                     NTrace.LogAppError(App.AppName, ex);
                 }
 
@@ -626,6 +630,8 @@ namespace RendaDex.Media.Terminal.Player
                 }
                 catch (System.Exception ex)
                 {
+                    // Forgotten, so that the same program pushed again is loaded again.
+                    currentXml = null;
                     NTrace.LogAppError(App.AppName, ex);
                 }
 
