@@ -356,9 +356,11 @@ namespace RendaDex.Media.Terminal.Player
             }
             catch (SocketException ex)
             {
+                // A client that drops or idles past the timeout ends only its own session: thrown
+                // on from this pool thread it would end the whole process.
                 if (ex.SocketErrorCode != SocketError.Interrupted)
                 {
-                    throw;
+                    NTrace.LogAppError(App.AppName, ex);
                 }
                 return;
             }
