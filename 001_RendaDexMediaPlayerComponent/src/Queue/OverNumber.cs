@@ -382,7 +382,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     to = 0;
                     break;
 
-                case "bt":
+                case "tb":
                     propertyPath = new PropertyPath(VerticalOffsetProperty);
                     frameworkElement.UpdateLayout();
                     from = scrollView.ExtentHeight - frameworkElementHeight;
@@ -390,7 +390,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     Duration = from;
                     break;
 
-                case "tb":
+                case "bt":
                     propertyPath = new PropertyPath(VerticalOffsetProperty);
                     frameworkElement.UpdateLayout();
                     Duration = scrollView.ExtentHeight - scrollView.ViewportHeight;
