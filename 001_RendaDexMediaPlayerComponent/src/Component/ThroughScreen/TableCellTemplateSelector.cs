@@ -92,7 +92,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         break;
 
                     case "name":
-                        s.Append("Text=\"{Binding name,Mode=OneWay}\" ");
+                        s.Append("Text=\"{Binding Name,Mode=OneWay}\" ");
                         xaml = string.Format(baseXaml, string.Format(bdXaml, "BorderBrush=\"{ Binding BorderBrush, RelativeSource = { RelativeSource AncestorType ={ x:Type ListView}, Mode = FindAncestor}}\"", string.Format(blockContentXaml, s.ToString())));
                         break;
 
