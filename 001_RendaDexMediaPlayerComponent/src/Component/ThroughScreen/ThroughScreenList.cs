@@ -541,7 +541,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 nlog.Debug(getWaitByWin);
                 #region  发送请求
                 HttpClient http = new HttpClient();
-                var result = http.Get(getWaitByWin, 10, null);
+                var result = http.Get(getWaitByWin, 10000, null);
                 if (!string.IsNullOrEmpty(result))
                 {
                     var responseObj = JObject.Parse(result);
