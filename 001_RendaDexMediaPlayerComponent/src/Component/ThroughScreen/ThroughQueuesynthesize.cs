@@ -663,8 +663,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 {
                     ImageSource ic = RendaDex.Media.PlayerComponent.Util.BitmapPool.GetBitmap(background);
                     this.Background = new ImageBrush(ic);
-                    this.Visibility = Visibility.Visible;
                 }
+                this.Visibility = Visibility.Visible;
+                if (timer != null)
+                    timer.Start();
             }
             catch (Exception ex)
             { throw ex; }
