@@ -682,7 +682,6 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             base.Pause();
             if (timer != null)
                 timer.Stop();
-            QueueMode.ZXThread.Stop();
         }
 
         #endregion 暂停方法
@@ -696,7 +695,6 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             base.Pause();
             if (timer != null)
                 timer.Stop();
-            QueueMode.ZXThread.Stop();
             this.Visibility = Visibility.Hidden;
             if (currentProcess != null && !currentProcess.HasExited)
             {
