@@ -613,6 +613,17 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
             return addTextBlock;
         }
 
+        public override void Play()
+        {
+            ZXThread.Start(cfg.zxPort);
+            if (timer != null)
+            {
+                timer.Start();
+            }
+            this.Visibility = Visibility.Visible;
+            base.Play();
+        }
+
         public override void Pause()
         {
             base.Pause();
