@@ -64,6 +64,7 @@ namespace RendaDex.Media.PlayerComponent.ElectronicMap
             {
                 return;
             }
+            this.Visibility = Visibility.Visible;
         }
 
         public override void Pause()

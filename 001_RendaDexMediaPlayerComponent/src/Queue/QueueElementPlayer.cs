@@ -133,6 +133,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         public override void Play()
         {
+            Visibility = Visibility.Visible;
             base.Play();
         }
 

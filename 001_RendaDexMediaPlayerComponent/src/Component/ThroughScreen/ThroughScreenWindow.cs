@@ -92,8 +92,8 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             if (!string.IsNullOrEmpty(background))
             {
                 Background = new ImageBrush(BitmapPool.GetBitmap(background));
-                Visibility = Visibility.Visible;
             }
+            Visibility = Visibility.Visible;
         }
 
         public override bool DoAction(ActionData action)
