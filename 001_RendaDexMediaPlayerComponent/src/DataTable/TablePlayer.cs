@@ -171,6 +171,10 @@ namespace RendaDex.Media.PlayerComponent.DataTable
                     errorCount = 0;
                     NextTable();
                 }
+                else
+                {
+                    timer.IsEnabled = true;
+                }
             }
 
         }
