@@ -99,8 +99,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 {
                     system_clear.FlushMemory();
                 }
-                int refreshInter = 900000;
-                if (!int.TryParse(data["refreshInterval"], out refreshInter)) refreshInter = 900000;
+                int refreshInter = 15 * 60;
+                if (!int.TryParse(data["refreshInterval"], out refreshInter)) refreshInter = 15 * 60;
                 Thread.Sleep(TimeSpan.FromSeconds(refreshInter));
             }
         }
