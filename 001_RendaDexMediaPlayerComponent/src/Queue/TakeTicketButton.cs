@@ -314,7 +314,6 @@ namespace RendaDex.Media.PlayerComponent.Queue
         public override void Play()
         {
 
-            complateTimer.Interval = TimeSpan.FromSeconds(refreshInterva);
             if (CurrentState == PlayState.PLAYING)
             {
                 return;
@@ -329,6 +328,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
             this.Visibility = Visibility.Visible;
             InitButton();
+            complateTimer.Interval = TimeSpan.FromSeconds(refreshInterva);
             this.SetBackground(STATE_UP);
             this.SetWaitPersion();
             base.Play();
