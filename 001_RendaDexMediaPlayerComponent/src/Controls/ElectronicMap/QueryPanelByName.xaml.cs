@@ -19,6 +19,11 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
             panels[2] = Panel3;
             panels[3] = Panel4;
             panels[4] = Panel5;
+            // The initial-letter buttons that Button_Click reads the pinyin initial from.
+            for (char c = 'A'; c <= 'Z'; c++)
+            {
+                Buttons.Children.Add(new Button { Content = c.ToString(), Width = 30, Height = 30 });
+            }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
