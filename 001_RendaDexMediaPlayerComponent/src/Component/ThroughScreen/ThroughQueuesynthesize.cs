@@ -663,8 +663,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 {
                     ImageSource ic = RendaDex.Media.PlayerComponent.Util.BitmapPool.GetBitmap(background);
                     this.Background = new ImageBrush(ic);
-                    this.Visibility = Visibility.Visible;
                 }
+                this.Visibility = Visibility.Visible;
+                if (timer != null)
+                    timer.Start();
             }
             catch (Exception ex)
             { throw ex; }
@@ -680,7 +682,6 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             base.Pause();
             if (timer != null)
                 timer.Stop();
-            QueueMode.ZXThread.Stop();
         }
 
         #endregion 暂停方法
@@ -694,7 +695,6 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             base.Pause();
             if (timer != null)
                 timer.Stop();
-            QueueMode.ZXThread.Stop();
             this.Visibility = Visibility.Hidden;
             if (currentProcess != null && !currentProcess.HasExited)
             {
