@@ -32,5 +32,21 @@ namespace RendaDex.Media.Tests
             Assert.Equal("setState", action["action"]);
             Assert.Contains(panel.Elements, e => e["id"] == action["contentId"]);
         }
+
+        [Fact]
+        public void The_xml_and_the_json_form_give_a_meeting_element_the_same_keys()
+        {
+            // The meeting and table players read their template from data["content"]; an XML
+            // program carries it as the element's text, a JSON one as a key.
+            var xml = ElementDataHelper.Parse("<element type=\"meetingcurrent\" refreshInterval=\"60\"><![CDATA[<table border=\"1\"/>]]></element>");
+            var json = ElementDataHelper.Parse("{\"type\":\"meetingcurrent\",\"refreshInterval\":60,\"content\":\"<table border=\\\"1\\\"/>\"}");
+            foreach (var data in new[] { xml, json })
+            {
+                Assert.Equal("<table border=\"1\"/>", data["content"]);
+                Assert.Equal(data["content"], data.Content);
+                Assert.Equal("60", data["refreshInterval"]);
+                Assert.Null(data["pageInterval"]);
+            }
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace RendaDex.Media.Model.ProgramData
     ///   &lt;/element&gt;
     /// &lt;/element&gt;
     /// </code>
-    /// (attributes of a node are its keys; child nodes element, item, event, action; other text is Content),
+    /// (attributes of a node are its keys; child nodes element, item, event, action; the element's own text is its "content" key),
     /// or the same tree as JSON: {"type":"container", ..., "elements":[...], "items":[...],
     /// "events":[{"type":"click","actions":[{...}]}], "content":"..."}.
     /// </summary>
@@ -35,6 +35,7 @@ namespace RendaDex.Media.Model.ProgramData
         {
             var data = new ElementData();
             ReadAttributes(node, data);
+            string content = null;
             foreach (XmlNode child in node.ChildNodes)
             {
                 XmlElement e = child as XmlElement;
@@ -42,7 +43,7 @@ namespace RendaDex.Media.Model.ProgramData
                 {
                     if (child is XmlText || child is XmlCDataSection)
                     {
-                        data.Content += child.Value;
+                        content += child.Value;
                     }
                     continue;
                 }
@@ -63,9 +64,13 @@ namespace RendaDex.Media.Model.ProgramData
                         data.Events.Add(ev);
                         break;
                     case "content":
-                        data.Content += e.InnerText;
+                        content += e.InnerText;
                         break;
                 }
+            }
+            if (content != null && data["content"] == null)
+            {
+                data["content"] = content;
             }
             return data;
         }

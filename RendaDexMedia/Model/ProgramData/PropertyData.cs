@@ -45,8 +45,12 @@ namespace RendaDex.Media.Model.ProgramData
         public List<ElementData> Elements { get; set; } = new List<ElementData>();
         public List<ItemData> Items { get; set; } = new List<ItemData>();
         public List<EventData> Events { get; set; } = new List<EventData>();
-        /// <summary>The element's text content.</summary>
-        public string Content { get; set; }
+        /// <summary>The element's text content: its "content" key (in XML also the element's own text).</summary>
+        [JsonIgnore]
+        public string Content
+        {
+            get { return this["content"]; }
+        }
     }
 
     /// <summary>One content item of an element (a picture, a video, a text ...).</summary>
