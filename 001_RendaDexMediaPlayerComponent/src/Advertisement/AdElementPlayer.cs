@@ -289,6 +289,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                 AdProgramTask_Stop();
                 if (adTaskTimer != null) adTaskTimer.Stop();
                 C_adModels = null;
+                Children.Clear();
                 Visibility = System.Windows.Visibility.Hidden;
                 CurrentState = PlayState.STOPED;
 
