@@ -6,7 +6,6 @@
  * comes while a transition runs drops the old presenter of that transition first.
  */
 using RendaDex.Media.PlayerComponent.Controls.PictureTranition.Elements;
-using RendaDex.Media.PlayerComponent.Controls.PictureTranition.Utils;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,11 +22,6 @@ namespace RendaDex.Media.PlayerComponent.Controls.PictureTranition.Controls
         public static readonly DependencyProperty TransitionProperty =
             DependencyProperty.Register("Transition", typeof(Transition), typeof(TransitionElement),
                 new FrameworkPropertyMetadata(null));
-
-        /// <summary>
-        /// Raised when a transition has finished and the old content is gone.
-        /// </summary>
-        public event TransitionEventHandler TransitionEnded;
 
         private readonly Grid host = new Grid { ClipToBounds = true };
         private ContentPresenter current = new ContentPresenter();
@@ -140,9 +134,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.PictureTranition.Controls
                 return;
             }
             leaving = null;
-            TransitionEventArgs args = new TransitionEventArgs(transition, oldContent.Content, newContent.Content);
             RemovePresenter(oldContent);
-            TransitionEnded?.Invoke(this, args);
         }
     }
 }
