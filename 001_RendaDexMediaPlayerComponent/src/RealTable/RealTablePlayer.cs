@@ -29,8 +29,8 @@ namespace RendaDex.Media.PlayerComponent.RealTable
             CurrentStatus.Typename = data["type"];
             ShowTable(null);
             dataProvider = element.DataProvider;
-            // The provider asks the service for the exchange data (3023) when the listener is added.
             dataProvider.AttachObserver("dataexchange", "addlistener", this);
+            dataProvider.GetData("dataexchange");
             base.Prepare();
         }
         public override void Play()
