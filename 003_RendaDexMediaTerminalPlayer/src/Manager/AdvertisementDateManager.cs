@@ -128,9 +128,15 @@ namespace RendaDex.Media.Terminal.Player.Manager
                 {
                     ids.Clear();
                     lock (lockList)
+                    {
                         foreach (var pair in advertisementlists)
+                        {
                             if (pair.Value.Getlistenersize() > 0)
+                            {
                                 ids.Add(pair.Key);
+                            }
+                        }
+                    }
                     if (Adapter != null)
                         Adapter.RegisterAdIds(ids);
                 }
