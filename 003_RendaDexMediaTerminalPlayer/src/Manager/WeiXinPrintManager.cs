@@ -196,15 +196,6 @@ namespace RendaDex.Media.Terminal.Player.Manager
                         }
                         
                     }
-                    else
-                    {
-                        // A task whose file is missing can never print: dropped and reported failed.
-                        lock (lockTaskList)
-                        {
-                            PrintTaskList.RemoveAt(0);
-                        }
-                        ResponcePrintListener(1);
-                    }
                     #endregion
 
                 }
