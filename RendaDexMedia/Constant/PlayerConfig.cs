@@ -61,6 +61,9 @@ namespace RendaDex.Media.Constant
         /// <summary>Photo printing waits for coins (CoinMachineHelper).</summary>
         internal bool IsUseCoinMachine;
 
+        /// <summary>The serial port of the coin acceptor (CoinMachineManager).</summary>
+        public string CoinMachinePort = "COM1";
+
         public static PlayerConfig Init()
         {
             var cfg = new PlayerConfig();
@@ -87,6 +90,7 @@ namespace RendaDex.Media.Constant
             cfg.IsVideoMenu = Read(root, "IsVideoMenu", cfg.IsVideoMenu);
             cfg.IsClearIECache = Read(root, "IsClearIECache", cfg.IsClearIECache);
             cfg.IsUseCoinMachine = Read(root, "IsUseCoinMachine", cfg.IsUseCoinMachine);
+            cfg.CoinMachinePort = Read(root, "CoinMachinePort", cfg.CoinMachinePort);
             return cfg;
         }
 

@@ -87,7 +87,16 @@ namespace RendaDex.Media.Terminal.Player.Manager
 
         private bool DoWork()
         {
-            return true;
+            try
+            {
+                sPort.PortName = PlayerConfig.Init().CoinMachinePort;
+                sPort.Open();
+            }
+            catch (Exception ex)
+            {
+                NTrace.LogAppError(App.AppName, ex);
+            }
+            return sPort.IsOpen;
         }
         /// <summary>
         /// 转换成16进制
