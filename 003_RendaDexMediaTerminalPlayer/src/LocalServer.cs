@@ -351,6 +351,23 @@ namespace RendaDex.Media.Terminal.Player
                             AdvertisementDateManager.SendLoadError(MessageHelper.Unpack<string>(buf));
                             TCPSafeOperator.Send(conn, MessageHelper.Pack(4014));
                             break;
+                        case (int)SocketMessageTypeEnum.RequestWeiXinTaskLoading:
+                            WeiXinPrintManager.Instance.AddWeixinTaskLoding();
+                            TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
+                            break;
+                        case (int)SocketMessageTypeEnum.RequestAddWeiXinTask:
+                            string printTask = MessageHelper.Unpack<string>(buf);
+                            if (printTask != null)
+                            {
+                                WeiXinPrintManager.Instance.AddWeixinTask(printTask);
+                            }
+                            TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
+                            break;
+                        case (int)SocketMessageTypeEnum.RequestPlayerCodeChanged:
+                            // Answered first, as 4012: the new code is then asked of the terminal service (3011).
+                            TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
+                            WeiXinPrintManager.Instance.ResponceCodeListener();
+                            break;
                     }
                 }
             }

@@ -43,5 +43,8 @@ namespace RendaDex.Media.NetWork
         RequestAddDataSource = 3135,
         SetQueueSource = 3137,
         RequestSyncIoData = 3139,
+        RequestWeiXinTaskLoading = 3141,
+        RequestAddWeiXinTask = 3143,
+        RequestPlayerCodeChanged = 3145,
     }
 }
