@@ -88,7 +88,7 @@ namespace TerminalService
             {
                 SetProgram(programFile, 10);
             }
-            Console.WriteLine("commands: program FILE | text FILE | {0} | quit", string.Join(" | ", commands.Keys));
+            Console.WriteLine("commands: program FILE | text FILE | photo FILE | code CODE | {0} | quit", string.Join(" | ", commands.Keys));
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -109,6 +109,16 @@ namespace TerminalService
                 else if (words[0] == "text" && words.Length > 1)
                 {
                     SendToPlayer((int)SocketMessageTypeEnum.LocalRequestSetProgramText, File.ReadAllText(words[1]));
+                }
+                else if (words[0] == "photo" && words.Length > 1)
+                {
+                    SendToPlayer((int)SocketMessageTypeEnum.RequestWeiXinTaskLoading, null);
+                    SendToPlayer((int)SocketMessageTypeEnum.RequestAddWeiXinTask, Path.GetFullPath(words[1]));
+                }
+                else if (words[0] == "code" && words.Length > 1)
+                {
+                    options["playercode"] = words[1];
+                    SendToPlayer((int)SocketMessageTypeEnum.RequestPlayerCodeChanged, null);
                 }
                 else if (words[0].Length > 0)
                 {
