@@ -7,7 +7,11 @@
  *   every other request gets a plain Ack;
  * - it drives the player's local server on 127.0.0.1:6104: it pushes the program file given on its
  *   command line (LocalRequestSetProgram), sends the commands typed on its console, and sends each
- *   action the player reports (4101) back as RequestPlayProgramAction.
+ *   action the player reports (4101) back as RequestPlayProgramAction;
+ * - it pushes what the service pushes to the player's hubs, on console commands, with data from a
+ *   file: ad sync (4012, after which the player asks 4013), a data source (RequestAddDataSource: the
+ *   source name and the file's text), queue calls (SetQueueSource) and data exchange
+ *   (RequestSyncIoData), the last two the JSON of the model classes.
  * Usage: TerminalService.exe [program.xml] [-data DIR] [-resources DIR] [-serverip IP] [-webport N]
  *        [-deviceid ID] [-devicename NAME] [-playercode CODE] [-player DIR]
  */
@@ -88,7 +92,7 @@ namespace TerminalService
             {
                 SetProgram(programFile, 10);
             }
-            Console.WriteLine("commands: program FILE | text FILE | {0} | quit", string.Join(" | ", commands.Keys));
+            Console.WriteLine("commands: program FILE | text FILE | ads | source NAME FILE | queue FILE | exchange FILE | {0} | quit", string.Join(" | ", commands.Keys));
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -109,6 +113,23 @@ namespace TerminalService
                 else if (words[0] == "text" && words.Length > 1)
                 {
                     SendToPlayer((int)SocketMessageTypeEnum.LocalRequestSetProgramText, File.ReadAllText(words[1]));
+                }
+                else if (words[0] == "ads")
+                {
+                    SendToPlayer(4012, null);
+                }
+                else if (words[0] == "source" && words.Length > 1 && words[1].Contains(" "))
+                {
+                    string[] source = words[1].Split(new[] { ' ' }, 2);
+                    SendToPlayer((int)SocketMessageTypeEnum.RequestAddDataSource, new List<string> { source[0], File.ReadAllText(source[1]) });
+                }
+                else if (words[0] == "queue" && words.Length > 1)
+                {
+                    SendToPlayer((int)SocketMessageTypeEnum.SetQueueSource, JToken.Parse(File.ReadAllText(words[1])));
+                }
+                else if (words[0] == "exchange" && words.Length > 1)
+                {
+                    SendToPlayer((int)SocketMessageTypeEnum.RequestSyncIoData, JToken.Parse(File.ReadAllText(words[1])));
                 }
                 else if (words[0].Length > 0)
                 {
