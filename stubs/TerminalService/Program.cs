@@ -11,7 +11,10 @@
  * - it pushes what the service pushes to the player's hubs, on console commands, with data from a
  *   file: ad sync (4012, after which the player asks 4013), a data source (RequestAddDataSource: the
  *   source name and the file's text), queue calls (SetQueueSource) and data exchange
- *   (RequestSyncIoData), the last two the JSON of the model classes.
+ *   (RequestSyncIoData), the last two the JSON of the model classes;
+ * - with -player it writes the files the player reads from its folder: temp\player\local_name and
+ *   programID, and the -data folder's RSS.xml as temp\list\RSS.xml and its backup
+ *   temp\list\new\RSS.xml (at start and on the console command rss).
  * Usage: TerminalService.exe [program.xml] [-data DIR] [-resources DIR] [-serverip IP] [-webport N]
  *        [-deviceid ID] [-devicename NAME] [-playercode CODE] [-player DIR]
  */
@@ -82,6 +85,7 @@ namespace TerminalService
             string resources = options["resources"] ?? (programFile == null ? Environment.CurrentDirectory : Path.GetDirectoryName(programFile));
             options["resources"] = Path.GetFullPath(resources).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             WritePlayerFile("local_name", options["devicename"]);
+            WriteRss();
 
             var listener = new TcpListener(IPAddress.Loopback, ServicePort);
             listener.Start();
@@ -92,7 +96,7 @@ namespace TerminalService
             {
                 SetProgram(programFile, 10);
             }
-            Console.WriteLine("commands: program FILE | text FILE | ads | source NAME FILE | queue FILE | exchange FILE | {0} | quit", string.Join(" | ", commands.Keys));
+            Console.WriteLine("commands: program FILE | text FILE | ads | source NAME FILE | queue FILE | exchange FILE | rss | {0} | quit", string.Join(" | ", commands.Keys));
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -130,6 +134,10 @@ namespace TerminalService
                 else if (words[0] == "exchange" && words.Length > 1)
                 {
                     SendToPlayer((int)SocketMessageTypeEnum.RequestSyncIoData, JToken.Parse(File.ReadAllText(words[1])));
+                }
+                else if (words[0] == "rss")
+                {
+                    WriteRss();
                 }
                 else if (words[0].Length > 0)
                 {
@@ -283,6 +291,20 @@ namespace TerminalService
                 string folder = Path.Combine(options["player"], "temp", "player");
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(folder, name), text);
+            }
+        }
+
+        /// <summary>DATA\RSS.xml as the feeds the player's rss elements read, and their backup (only with -player).</summary>
+        private static void WriteRss()
+        {
+            string file = Path.Combine(options["data"], "RSS.xml");
+            if (options["player"] != null && File.Exists(file))
+            {
+                foreach (string folder in new[] { Path.Combine(options["player"], "temp", "list"), Path.Combine(options["player"], "temp", "list", "new") })
+                {
+                    Directory.CreateDirectory(folder);
+                    File.Copy(file, Path.Combine(folder, "RSS.xml"), true);
+                }
             }
         }
 
