@@ -10,8 +10,8 @@
  * (User32.Send), whose dwData is the command: 34970 play, 34971 pause, 34972 stop, 34973 close.
  * With -continue 1 the position is kept when the window closes before the end, in pvp_{appid}.vp
  * (the XML that ProgramVideoPosition reads, one entry per file), and taken up at the next start of
- * the same file; a window closed before the end also leaves vcm_{appid}.msg (VideoClosedMsg).
- * Both files are in the program folder. -mode and -menu are accepted and not used.
+ * the same file; that file is in the program folder. -volume, -mute, -mode, -debug and -menu are
+ * accepted and not used.
  */
 using System;
 using System.Collections.Generic;
@@ -34,7 +34,7 @@ namespace VideoPlayerStandIn
                 options[args[i].TrimStart('-')] = args[i + 1];
             }
             Application.EnableVisualStyles();
-            Application.Run(new VideoForm(options, string.Join(" ", args)));
+            Application.Run(new VideoForm(options));
         }
     }
 
@@ -58,23 +58,17 @@ namespace VideoPlayerStandIn
         private readonly string appId;
         private readonly string file;
         private readonly bool keepPosition;
-        private readonly string details;
         private readonly Label label = new Label();
         private readonly Timer clock = new Timer { Interval = 1000 };
         private int position;
         private bool playing = true;
         private bool ended;
 
-        public VideoForm(Dictionary<string, string> options, string commandLine)
+        public VideoForm(Dictionary<string, string> options)
         {
             appId = Get(options, "appid", "");
             file = Get(options, "file", "");
             keepPosition = Get(options, "continue", "0") == "1";
-            details = string.Format("volume {0}{1}", Get(options, "volume", "100"), Get(options, "mute", "0") == "1" ? ", muted" : "");
-            if (Get(options, "debug", "0") == "1")
-            {
-                details += Environment.NewLine + commandLine;
-            }
             int.TryParse(Get(options, "start", "0"), out position);
             if (keepPosition)
             {
@@ -124,8 +118,8 @@ namespace VideoPlayerStandIn
 
         private void ShowState()
         {
-            label.Text = string.Format("{0}{1}{2} {3}:{4:00} / {5}:{6:00}{1}{7}", Path.GetFileName(file), Environment.NewLine,
-                playing ? "playing" : "paused", position / 60, position % 60, PlayLength / 60, PlayLength % 60, details);
+            label.Text = string.Format("{0}{1}{2} {3}:{4:00} / {5}:{6:00}", Path.GetFileName(file), Environment.NewLine,
+                playing ? "playing" : "paused", position / 60, position % 60, PlayLength / 60, PlayLength % 60);
         }
 
         protected override void WndProc(ref Message m)
@@ -164,7 +158,7 @@ namespace VideoPlayerStandIn
             base.OnFormClosing(e);
         }
 
-        /// <summary>A window closed before the end of its video keeps the position and leaves the note.</summary>
+        /// <summary>A window closed before the end of its video keeps the position.</summary>
         private void KeepWhereStopped()
         {
             if (ended)
@@ -176,7 +170,6 @@ namespace VideoPlayerStandIn
             {
                 Save(position);
             }
-            File.WriteAllText(PathOf("vcm_{0}.msg"), file + "\t" + position);
         }
 
         /// <summary>Keeps <paramref name="seconds"/> as this file's position, or forgets it (null).</summary>
