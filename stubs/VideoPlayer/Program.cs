@@ -1,7 +1,8 @@
 /*
  * STAND-IN for VideoPlayer.exe, the external video renderer that the player's video elements start
  * (QuartzVideoElementPlayer, and NYMediaPlayer for the ad areas) with the command line that
- * VideoPlayerArgs builds:
+ * VideoPlayerArgs builds (the same for VideoPlayer2.exe, started instead when PlayerConfig.Is4K is on,
+ * so this stand-in is shipped under that name too):
  *   -appid "id" -file "path" -volume 50 -mute 0 -left 0 -top 0 -width 1920 -height 1080 -mode 0
  *   -debug 0 -menu 0 -start 0 -continue 1
  * It decodes nothing. A borderless window at the given rectangle shows the file name and a clock
