@@ -141,6 +141,7 @@ namespace RendaDex.Media.PlayerComponent.Web
                     //设置是否显示滚动条
                     browser.IsScrollBarEnable = IsShowBar;
                     browser.Go(Src, cfg.IsClearIECache);
+                    CurrentURL = Src;
 
                     //记录日志
                     PlayerLog.Statistic_WriteLog(cfg.LogSize, "web", element.DataProvider.ProgramID, OriginSrc, len * 1000);
