@@ -451,10 +451,17 @@ namespace RendaDex.Media.Terminal.Player
             adapter.RequestUpdateAttribute(new List<PlayerAttributeModel> { cs });
         }
 
+        /// <summary>
+        /// Topmost is set and cleared again, so the window is raised above other windows even when
+        /// Windows refuses to activate it, and stays an ordinary window afterwards.
+        /// </summary>
         public void BringPlayerToFront()
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
+                this.Topmost = true;
+                this.Activate();
+                this.Topmost = false;
             }));
         }
 
