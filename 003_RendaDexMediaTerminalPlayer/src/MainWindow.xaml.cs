@@ -397,7 +397,7 @@ namespace RendaDex.Media.Terminal.Player
         /// <summary>
         /// Reset already runs on the UI thread when it calls Stop. Stop's own Dispatcher.Invoke
         /// therefore runs inline, and the player is stopped and its state reported before it is
-        /// reset.
+        /// reset. The program text is forgotten with it, so the same program pushed again is loaded.
         /// </summary>
         public void Reset()
         {
@@ -405,6 +405,7 @@ namespace RendaDex.Media.Terminal.Player
             {
                 Stop();
                 programPlayer.Reset();
+                currentXml = null;
             }));
         }
 
