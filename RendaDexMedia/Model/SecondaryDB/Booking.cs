@@ -16,8 +16,21 @@ namespace RendaDex.Media.Model.SecondaryDB
 
         public string Booker { get; set; }
 
-        public DateTime StartTime { get; set; }
+        private DateTime startTime;
+        private DateTime endTime;
 
-        public DateTime EndTime { get; set; }
+        // The meeting players parse the reply before they read a Booking, so a "\/Date(ms)\/" time
+        // comes here as UTC; it is kept as the local time it stands for, which the tables show.
+        public DateTime StartTime
+        {
+            get { return startTime; }
+            set { startTime = value.Kind == DateTimeKind.Utc ? value.ToLocalTime() : value; }
+        }
+
+        public DateTime EndTime
+        {
+            get { return endTime; }
+            set { endTime = value.Kind == DateTimeKind.Utc ? value.ToLocalTime() : value; }
+        }
     }
 }
