@@ -256,7 +256,10 @@ namespace ixneNor
             WebClient mywebclient = new WebClient();
             using (var ms = new MemoryStream(mywebclient.DownloadData(url)))
             {
-                return Image.FromStream(ms);
+                using (Image image = Image.FromStream(ms))
+                {
+                    return new Bitmap(image);
+                }
             }
         }
         /// <summary>
@@ -281,14 +284,10 @@ namespace ixneNor
                 foreach (ElementData elemBase in imageElementData)
                 {
                     string src = elemBase["src"];
-                    int x = 0;
-                    int.TryParse(elemBase["left"], out x);
-                    int y = 0;
-                    int.TryParse(elemBase["top"], out y);
-                    int width = 0;
-                    int.TryParse(elemBase["width"], out width);
-                    int height = 0;
-                    int.TryParse(elemBase["height"], out height);
+                    int x = (int)Convert.ToDouble(elemBase["left"]);
+                    int y = (int)Convert.ToDouble(elemBase["top"]);
+                    int width = (int)Convert.ToDouble(elemBase["width"]);
+                    int height = (int)Convert.ToDouble(elemBase["height"]);
                     if (!String.IsNullOrWhiteSpace(src))
                     {
                         using (var ms = new MemoryStream(Convert.FromBase64String(src)))

@@ -60,6 +60,28 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void CreateQueueBitmap_draws_a_picture_of_fractional_size_and_the_qr_code_from_its_address()
+        {
+            string png = Path.GetTempFileName();
+            File.WriteAllBytes(png, Convert.FromBase64String(RedSquareBase64()));
+            try
+            {
+                string template = "{\"width\":400,\"height\":200,\"elements\":[" +
+                    "{\"type\":\"printpicture\",\"src\":\"" + RedSquareBase64() + "\",\"left\":0,\"top\":0,\"width\":40.5,\"height\":40.5}," +
+                    "{\"type\":\"orcode\",\"left\":100,\"top\":100,\"width\":50,\"height\":50}]}";
+                using (Bitmap bmp = new QueuePrintConfig().CreateQueueBitmap("A001", "Tax", 3, "W1", "W1", "", "", template, new Uri(png).AbsoluteUri, ""))
+                {
+                    Assert.True(bmp.GetPixel(20, 20).R > 200 && bmp.GetPixel(20, 20).G < 60, "the picture is drawn at its fractional size");
+                    Assert.True(bmp.GetPixel(125, 125).R > 200 && bmp.GetPixel(125, 125).G < 60, "the QR code image is drawn from its address");
+                }
+            }
+            finally
+            {
+                File.Delete(png);
+            }
+        }
+
+        [Fact]
         public void CreateQueueBitmap_of_an_empty_or_broken_template_gives_null()
         {
             var config = new QueuePrintConfig();
