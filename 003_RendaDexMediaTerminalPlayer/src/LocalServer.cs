@@ -61,6 +61,10 @@ namespace RendaDex.Media.Terminal.Player
                 {
                     socket.Shutdown(SocketShutdown.Both);
                 }
+                catch (SocketException e)
+                {
+                    // A listening socket has no connection to shut down.
+                }
                 finally
                 {
                     socket.Close();
