@@ -155,6 +155,10 @@ namespace RendaDex.Media.Terminal.Player.Manager
                                 ResponcePrintListener(5);
                                 time = OUTTIME;
                                 InputCoinFinished();
+                                if (PrintTaskList.Count > 0)
+                                {
+                                    SetInputCoinTask();
+                                }
                                 break;
                             }
                             Thread.Sleep(500);
@@ -195,6 +199,11 @@ namespace RendaDex.Media.Terminal.Player.Manager
                             }
                         }
                         
+                    }
+                    else
+                    {
+                        // The photo may still be downloading: look for it again shortly.
+                        Thread.Sleep(500);
                     }
                     #endregion
 
