@@ -45,7 +45,7 @@ namespace RendaDex.Media.Localization
             foreach (XmlNode node in doc.SelectNodes("/resources/items/item"))
             {
                 string id = node.Attributes["id"].Value;
-                string content = node.Attributes[currentCulture].Value;
+                string content = node.Attributes[currentCulture]?.Value;
                 texts[id] = content;
             }
 

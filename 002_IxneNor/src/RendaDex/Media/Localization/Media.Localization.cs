@@ -59,7 +59,7 @@ namespace RendaDex.Media.Localization
             foreach (XmlNode node in items)
             {
                 string id = node.Attributes["id"].Value;
-                string text = node.Attributes[defaultLanguage].Value;
+                string text = node.Attributes[defaultLanguage]?.Value;
                 texts[id] = text;//Hashtable线程安全
             }
             languages.Clear();

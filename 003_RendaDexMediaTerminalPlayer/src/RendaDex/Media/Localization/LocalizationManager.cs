@@ -53,7 +53,7 @@ namespace RendaDex.Media.Localization
             foreach (XmlNode itemNode in itemNodes)
             {
                 string key = itemNode.Attributes["id"].Value;
-                string value = itemNode.Attributes[language].Value;
+                string value = itemNode.Attributes[language]?.Value;
                 texts[key] = value;
             }
 
