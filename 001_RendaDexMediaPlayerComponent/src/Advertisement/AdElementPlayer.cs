@@ -216,12 +216,11 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
             if (CurrentState == PlayState.PAUSED)
             {
                 if (adTaskTimer != null) adTaskTimer.IsEnabled = true;
-                if (C_adModels != null)
+                if (C_adModels != null && C_adModels.Length > 0)
                 {
                     switcherTimer.Interval = TimeSpan.FromSeconds(C_adModels.Length);
-
+                    switcherTimer.Start();
                 }
-                switcherTimer.Start();
                 switch (adType)
                 {
                     case "ad_picture":
@@ -532,6 +531,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         }
                                         else
                                         {
+                                            IsMediaLenZero = false;
                                             switcherTimer.Interval = TimeSpan.FromSeconds(adModel.Length);
                                             switcherTimer.Start();
                                         }
@@ -566,7 +566,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         if (adModel.Length == 0)
                                         {
                                             IsMediaLenZero = true;
-
+                                            PlayNext(false);
                                         }
                                         else
                                         {
@@ -603,6 +603,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
 
                 if (File.Exists(mpArgs.VideoFile))
                 {
+                    if (IsMediaLenZero) PlayNext(false);
                     mp.Play(mpArgs);
                 }
                 else
@@ -619,7 +620,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                 PlayerLog.Statistic_WriteLog(cfg.LogSize, "adarea", element.DataProvider.ProgramID, flashControl.Url.Replace(element.DataProvider.FilePrefix, ""));
                 if (!string.IsNullOrEmpty(flashControl.Url))
                 {
-                    if (File.Exists(flashControl.Url))
+                    if (File.Exists(flashControl.Url) && flashControl.Length != 0)
                     {
                             flashControl.Play();
                     }
