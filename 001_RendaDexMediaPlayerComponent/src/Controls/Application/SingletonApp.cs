@@ -1,8 +1,9 @@
 /*
  * Launches an outside program and keeps one process-wide object in charge of its top-level window,
  * so the window can be docked into a host, placed, shown, hidden or closed. ShowWindows(path)
- * starts the program and polls until the program shows a main window. Only then does it replace
- * (and kill) any earlier launched process and store the handle in mainHandle. SetParent,
+ * starts the program and polls until the program shows a main window or about five seconds have
+ * passed. Only then does it replace (and kill) any earlier launched process and store the handle
+ * (zero while the program shows no window) in mainHandle. SetParent,
  * MoveWindows, ShowWindows() and HideWindows all act on that stored handle and do nothing while it
  * is zero, so a program has to be launched before they have any effect. CloseWindows kills the
  * tracked process.
@@ -25,7 +26,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
         private static SingletonApp instance;
         /// <summary>
         /// Process whose window is currently docked; it is replaced only once a newly started
-        /// process has shown a window.
+        /// process has shown a window or has run for about five seconds without one.
         /// </summary>
         private Process currentProcess;
 
@@ -135,22 +136,21 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
             var timeWatcher = new Stopwatch();
             timeWatcher.Start();
 
-            // Checks about once a second and stops once more than 5000 ms have passed, which gives
-            // roughly five checks. If no window appears in that time, currentProcess and
-            // mainHandle keep their old values.
+            // Checks about once a second, roughly five checks. If no window appears once more than
+            // 5000 ms have passed, the program is taken over all the same, so that it stays
+            // tracked and CloseWindows or the next launch can end it.
             while (!pro.HasExited)
             {
                 Thread.Sleep(1000);
-                if (timeWatcher.ElapsedMilliseconds > 5000)
-                    break;
                 // Reading MainWindowHandle can throw while the process is starting; the error is
                 // logged and polling continues.
                 try
                 {
-                    if (pro.MainWindowHandle != IntPtr.Zero)
+                    if (timeWatcher.ElapsedMilliseconds > 5000 || pro.MainWindowHandle != IntPtr.Zero)
                     {
-                        // The earlier program is killed only after the new one has a window, so a
-                        // failed launch never takes down the window already on screen.
+                        // The earlier program is killed only after the new one has a window or is
+                        // still running after 5000 ms, so a launch that exits at once never takes
+                        // down the window already on screen.
                         if ((currentProcess != null) &&(!currentProcess.HasExited))
                         {
                             currentProcess.Kill();
