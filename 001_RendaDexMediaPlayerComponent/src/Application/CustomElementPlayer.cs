@@ -414,8 +414,13 @@ namespace RendaDex.Media.PlayerComponent.Application
                 while (!process.HasExited)
                 {
                     System.Threading.Thread.Sleep(1000);
-                    if (stopwatch.ElapsedMilliseconds > 900000L)
+                    if (stopwatch.ElapsedMilliseconds > 5000L)
                     {
+                        if (currentProcess != null && !currentProcess.HasExited)
+                        {
+                            currentProcess.Kill();
+                        }
+                        currentProcess = process;
                         timer.Start();
                         return ;
                     }
@@ -469,6 +474,8 @@ namespace RendaDex.Media.PlayerComponent.Application
 
         public override void Release()
         {
+            ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
+            ZXThread.PickWaitDataEventHandler -= zx_PickWaitDataEventHandler;
             base.Release();
 
             Stop();
