@@ -94,14 +94,11 @@ namespace RendaDex.Media.PlayerComponent.Clock
             {
                 currMin = now.Minute;
                 currHour = now.Hour;
-                // An offset of 0 keeps the machine's local time. Any other offset converts to UTC
-                // and adds GMT hours; e.g. 02:10 UTC with 5.5 shows 07:40.
-                if (GMT != 0)
-                {
-                    TimeZoneInfo currTimeZone = TimeZoneInfo.FindSystemTimeZoneById("UTC");
-                    now = TimeZoneInfo.ConvertTime(now, currTimeZone);
-                    now = now.AddHours(GMT);             
-                }
+                // Converts to UTC and adds GMT hours; e.g. 02:10 UTC with 5.5 shows 07:40, and an
+                // offset of 0 shows UTC.
+                TimeZoneInfo currTimeZone = TimeZoneInfo.FindSystemTimeZoneById("UTC");
+                now = TimeZoneInfo.ConvertTime(now, currTimeZone);
+                now = now.AddHours(GMT);             
                 txtCHCity.Text = this.CHCity;
                 txtCH.FontStretch = System.Windows.FontStretches.Normal;
                 txtENCity.Text = this.ENCity;
