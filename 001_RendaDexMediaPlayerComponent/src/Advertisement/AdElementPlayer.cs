@@ -615,12 +615,12 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         }
         private void flash_PlayCompletd(bool isError)
         {
-            if (flashControl != null)
+            if (flashControl != null && flashControl.Length != 0)
             {
                 PlayerLog.Statistic_WriteLog(cfg.LogSize, "adarea", element.DataProvider.ProgramID, flashControl.Url.Replace(element.DataProvider.FilePrefix, ""));
                 if (!string.IsNullOrEmpty(flashControl.Url))
                 {
-                    if (File.Exists(flashControl.Url) && flashControl.Length != 0)
+                    if (File.Exists(flashControl.Url))
                     {
                             flashControl.Play();
                     }
