@@ -285,9 +285,9 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             {
                 LogManger.log.Error(ex);
 
-                // Failures are logged and a brush from the transparent background default is
+                // Failures are logged and a brush from the black foreground default is
                 // returned.
-                System.Drawing.Color color = ColorTranslator.FromHtml(_DEFAULT_BACKGROUND_COLOR);
+                System.Drawing.Color color = ColorTranslator.FromHtml(_DEFAULT_FOREGROUND_COLOR);
                 return new SolidColorBrush(System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B));
             }
         }
