@@ -73,7 +73,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             }
             if (CurrentState != PlayState.STOPED)
             {
-                if (CurrentState == PlayState.PAUSED)
+                if (CurrentState == PlayState.PAUSED && table != null)
                 {
                     table.IsPause = false;
                 }

@@ -61,7 +61,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             }
             if (CurrentState != PlayState.NONE)
             {
-                if (CurrentState == PlayState.PAUSED)
+                if (CurrentState == PlayState.PAUSED && table != null)
                 {
                     table.IsPause = false;
                 }
