@@ -244,8 +244,8 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
             {
                 return;
             }
-            txtWidth = MeasureTextWidth(txt.Text, TextFontSize, TextFontName);
-            txtHeight = MeasureTextHeight(txt.Text, TextFontSize, TextFontName);
+            txtWidth = MeasureTextWidth(txt.Text, txt.FontSize, TextFontName);
+            txtHeight = MeasureTextHeight(txt.Text, txt.FontSize, TextFontName);
             if (!double.IsNaN(txtHeight) && txtHeight <= height - 3)
             {
                 fromy = height / 2 - txtHeight / 2;
