@@ -217,6 +217,10 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                 this.tableRows.Add(rowBorderList);
             }
             this.indexPage = 0;
+            if (this.rowNum < 2)
+            {
+                return;
+            }
             this.pageCount = (this.model.Rows.Count - 1) / (this.rowNum - 1);
             if ((this.model.Rows.Count - 1) % (this.rowNum - 1) != 0)
             {
