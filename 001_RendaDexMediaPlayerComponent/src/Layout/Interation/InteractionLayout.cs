@@ -43,6 +43,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.Interation
         public void Prepare()
         {
             activeChild = FindHome();
+            if (activeChild == null)
+            {
+                return;
+            }
             activeChild.Prepare();
         }
 
@@ -55,6 +59,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.Interation
             if (activeChild == null)
             {
                 activeChild = FindHome();
+                if (activeChild == null)
+                {
+                    return;
+                }
                 activeChild.Prepare();
             }
             activeChild.Play();
