@@ -45,6 +45,7 @@ namespace RendaDex.Media.PlayerComponent.Container
         /// nothing has been detected yet.
         /// </summary>
         private static DateTime _lastInductionTime = DateTime.MinValue;
+        private System.Threading.CancellationTokenSource _sensorCts;
 
         public ContainerView()
         {
@@ -78,9 +79,10 @@ namespace RendaDex.Media.PlayerComponent.Container
                 if (value > 0)
                 {
                     // Seconds to milliseconds, e.g. returntime 30 gives 30000. The handler is
-                    // added on every Prepare, and the shared listener is started only if it is not
-                    // already running.
+                    // added once however often Prepare runs and removed in Release, and the shared
+                    // listener is started only if it is not already running.
                     ReturnTimeListener.SetReturnTime(value * 1000);
+                    ReturnTimeListener.ReturnTimeoutEvent -= new ReturnTimeoutEventHandler(Instance_ReturnTimeoutEvent);
                     ReturnTimeListener.ReturnTimeoutEvent += new ReturnTimeoutEventHandler(Instance_ReturnTimeoutEvent);
                     if (!ReturnTimeListener.IsRunning)
                     {
@@ -181,11 +183,18 @@ namespace RendaDex.Media.PlayerComponent.Container
         }
 
         /// <summary>
-        /// Stop runs first so the background brush is dropped before the base release.
+        /// Stop runs first so the background brush is dropped before the base release; the idle
+        /// timeout handler and the sensor tasks are released with the view.
         /// </summary>
         public override void Release()
         {
             Stop();
+            ReturnTimeListener.ReturnTimeoutEvent -= new ReturnTimeoutEventHandler(Instance_ReturnTimeoutEvent);
+            if (_sensorCts != null)
+            {
+                _sensorCts.Cancel();
+                _sensorCts = null;
+            }
             base.Release();
         }
 
@@ -265,15 +274,21 @@ namespace RendaDex.Media.PlayerComponent.Container
         }
 
         /// <summary>
-        /// Starts two endless background tasks on each call. One samples the sensor every 3 s and
-        /// stamps the detection time; the other checks that time every 5 s and queues
-        /// InfraredSensorAction on the dispatcher.
+        /// Starts two background tasks, which run until the next call or Release cancels them. One
+        /// samples the sensor every 3 s and stamps the detection time; the other checks that time
+        /// every 5 s and queues InfraredSensorAction on the dispatcher.
         /// </summary>
         private void StartListeningInfraredSensor()
         {
+            if (_sensorCts != null)
+            {
+                _sensorCts.Cancel();
+            }
+            _sensorCts = new System.Threading.CancellationTokenSource();
+            var token = _sensorCts.Token;
             Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {
@@ -298,7 +313,7 @@ namespace RendaDex.Media.PlayerComponent.Container
             });
             Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {
