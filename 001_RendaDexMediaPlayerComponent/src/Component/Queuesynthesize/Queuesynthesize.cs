@@ -365,12 +365,14 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         /// <summary>
         /// 存入叫过的号码信息
         /// </summary>
+        /// <param name="name">姓名</param>
         /// <param name="tickNum">票号</param>
         /// <param name="winNum">窗口</param>
         /// <param name="winName">窗口名称</param>
-        public void ListAdd(string tickNum, string winNum, string winName)
+        public void ListAdd(string name, string tickNum, string winNum, string winName)
         {
             list = new QueueList();
+            list.Name = name;
             list.WinNumber = winNum;
             list.QueueNumber = tickNum;
             list.WinName = winName;
@@ -431,7 +433,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 addTextBlock.Name = "A" + winNum;
                 spList.RegisterName("A" + winNum, addTextBlock);
                 spList.Children.Add(addTextBlock);
-                ListAdd(tickNum, winNum, winName);
+                ListAdd(name, tickNum, winNum, winName);
             }
             else if (spList.Children.Count >= MaxCallShowCount)
             {
@@ -457,7 +459,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         addTextBlock.Name = "A" + winNum;
                         spList.RegisterName("A" + winNum, addTextBlock);
                         spList.Children.Insert(0, addTextBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                     else
                     {
@@ -479,7 +481,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         addTextBlock.Name = "A" + winNum;
                         spList.RegisterName("A" + winNum, addTextBlock);
                         spList.Children.Add(addTextBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                 }
                 else
@@ -502,7 +504,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -520,7 +522,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                     else
@@ -541,7 +543,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -558,7 +560,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(QueueObj.MaxCallShowCount - 1, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                 }
@@ -583,7 +585,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     addTextBlock.Name = "A" + winNum;
                     spList.RegisterName("A" + winNum, addTextBlock);
                     spList.Children.Insert(0, addTextBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
                 else
                 {
@@ -606,7 +608,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     addTextBlock.Name = "A" + winNum;
                     spList.RegisterName("A" + winNum, addTextBlock);
                     spList.Children.Add(addTextBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
             }
             spList.UpdateLayout();

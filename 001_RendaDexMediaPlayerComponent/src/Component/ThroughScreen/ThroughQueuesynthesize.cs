@@ -357,10 +357,12 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         /// <summary>
         /// 往集合中添加队列编号
         /// </summary>
+        /// <param name="name"></param>
         /// <param name="tickNum"></param>
-        public void ListAdd(string tickNum, string winNum, string winName)
+        public void ListAdd(string name, string tickNum, string winNum, string winName)
         {
             list = new QueueMode.QueueList();
+            list.Name = name;
             list.WinNumber = winNum;
             list.QueueNumber = tickNum;
             list.WinName = winName;
@@ -438,7 +440,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 }
                 spList.RegisterName("A" + tickNum, textBlock);
                 spList.Children.Add(textBlock);
-                ListAdd(tickNum, winNum, winName);
+                ListAdd(name, tickNum, winNum, winName);
             }
             else if (spList.Children.Count >= MaxRow)
             {
@@ -468,7 +470,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
                         spList.Children.Insert(0, textBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                     else
                     {
@@ -494,7 +496,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
                         spList.Children.Add(textBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                 }
                 else
@@ -522,7 +524,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -545,7 +547,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                     else
@@ -571,7 +573,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -594,7 +596,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(QueueObj.MaxCallShowCount - 1, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                 }
@@ -625,7 +627,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     }
                     spList.RegisterName("A" + tickNum, textBlock);
                     spList.Children.Insert(0, textBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
                 else
                 {
@@ -645,7 +647,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     textBlock.Name = "A" + tickNum;
                     spList.RegisterName("A" + tickNum, textBlock);
                     spList.Children.Add(textBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
             }
             spList.UpdateLayout();
