@@ -235,7 +235,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     TextBlock tx = (TextBlock)list[1];
                     List<TextBlock> txList = new List<TextBlock>();
                     double interval = QueueObj.BlinkInterval / 1000.0;
-                    for (int i = 0; i < blinkcont * 2; i++)
+                    foreach (int i in Enumerable.Range(0, blinkcont * 2))
                     {
 
                         this.Dispatcher.BeginInvoke(new Action(() =>

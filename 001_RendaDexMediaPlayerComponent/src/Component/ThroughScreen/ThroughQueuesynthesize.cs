@@ -225,7 +225,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     TextBlock tx = (TextBlock)((List<object>)obj)[1];//原始块
                     List<TextBlock> txList = new List<TextBlock>();
                     double twinkleTime = QueueObj.BlinkInterval / 1000.0;//闪烁间隔时间
-                    for (int i = 0; i < count * 2; i++)
+                    foreach (int i in System.Linq.Enumerable.Range(0, count * 2))
                     {
                         this.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
