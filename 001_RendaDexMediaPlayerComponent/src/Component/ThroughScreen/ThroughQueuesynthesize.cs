@@ -416,6 +416,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 return null;
             }
             int queueListIndex = queueList.FindIndex(x => x.WinNumber == winNum);
+            string oldTickNum = queueListIndex >= 0 ? queueList[queueListIndex].QueueNumber : tickNum;
             if (spList.Children.Count == 0)
             {
                 if (queueListIndex >= 0)
@@ -423,11 +424,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     queueList.RemoveAt(queueListIndex);
                     if (txList.Count > 0)
                     {
-                        TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                        TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                         if (TextBlock != null)
                         {
                             spList.Children.Remove(TextBlock);
-                            spList.UnregisterName("A" + tickNum);
+                            spList.UnregisterName("A" + oldTickNum);
                         }
                     }
                 }
@@ -453,11 +454,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
@@ -479,11 +480,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
@@ -508,11 +509,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
@@ -557,11 +558,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
@@ -610,11 +611,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                             if (TextBlock != null)
                             {
                                 spList.Children.Remove(TextBlock);
-                                spList.UnregisterName("A" + tickNum);
+                                spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
@@ -636,15 +637,21 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                             if (TextBlock != null)
                             {
                                 spList.Children.Remove(TextBlock);
-                                spList.UnregisterName("A" + tickNum);
+                                spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
                     textBlock.Name = "A" + tickNum;
+                    TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
+                    if (textBlock1 != null)
+                    {
+                        spList.Children.Remove(textBlock1);
+                        spList.UnregisterName("A" + tickNum);
+                    }
                     spList.RegisterName("A" + tickNum, textBlock);
                     spList.Children.Add(textBlock);
                     ListAdd(name, tickNum, winNum, winName);
