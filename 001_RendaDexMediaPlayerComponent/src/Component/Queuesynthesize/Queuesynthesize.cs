@@ -163,6 +163,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 CurrentStatus.Typename = data["type"];
 
                 string propertyData = data["propertyData"];
+                ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
                 ZXThread.PickDataCallEventHandler += zx_PickDataEventHandler;
                 ZXThread.Start(cfg.zxPort);
                 QueueObj = new Zonghe_properties();
@@ -660,6 +661,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         {
             base.Release();
             Stop();
+            ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
         }
     }
 }

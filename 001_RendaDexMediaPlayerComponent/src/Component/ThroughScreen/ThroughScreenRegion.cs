@@ -46,6 +46,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
             #endregion
 
+            UDPListen.pickDataEventHandler -= UDPListen_pickDataEventHandler;
             UDPListen.pickDataEventHandler += UDPListen_pickDataEventHandler;
 
             UDPListen.Start(cfg.throughScreenPort);
@@ -85,6 +86,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         public override void Release()
         {
             Stop();
+            UDPListen.pickDataEventHandler -= UDPListen_pickDataEventHandler;
             base.Release();
         }
 
