@@ -95,7 +95,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];
-            foreach (ItemData item in data.Items)
+            foreach (ItemData item in data.Items ?? new List<ItemData>())
             {
                 CurrentStatus.ProgramChildNodeAttrs.Add(new ElementItemStatus
                 {
