@@ -529,7 +529,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             timer.Start();
         }
 
-        private void Timer_Tick(object sender, EventArgs e)
+        private async void Timer_Tick(object sender, EventArgs e)
         {
             try
             {
@@ -541,7 +541,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 nlog.Debug(getWaitByWin);
                 #region  发送请求
                 HttpClient http = new HttpClient();
-                var result = http.Get(getWaitByWin, 10000, null);
+                var result = await System.Threading.Tasks.Task.Run(() => http.Get(getWaitByWin, 10000, null));
                 if (!string.IsNullOrEmpty(result))
                 {
                     var responseObj = JObject.Parse(result);
@@ -611,7 +611,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             }
             finally
             {
-                timer.IsEnabled = true;
+                timer.IsEnabled = CurrentState == Implements.PlayState.PLAYING;
             }
         }
     }
