@@ -108,8 +108,8 @@ namespace RendaDex.Media.Tests
 
                 byte[] echo = SendUntilEchoed(port, "D,张三,03,A012,x,W,综合业务,E");
                 Assert.True(got.Wait(5000));
-                // The region removes the buffer's NUL padding before it splits the fields.
-                Assert.Equal("D,张三,03,A012,x,W,综合业务,E", text.Replace("\0", "").Trim());
+                // Only the bytes received are handed on, not the rest of the buffer.
+                Assert.Equal("D,张三,03,A012,x,W,综合业务,E", text);
                 Assert.Equal(1024, echo.Length);
                 Assert.Equal("D,张三,03,A012,x,W,综合业务,E", Gb2312.GetString(echo).TrimEnd('\0'));
             }

@@ -98,8 +98,8 @@ namespace QueueMode
                             EndPoint remotePoint = new IPEndPoint(0, 0);
 
                             //接受发送空消息端的消息
-                            socketWatch.ReceiveFrom(buffer, ref remotePoint);
-                            data = Encoding.GetEncoding("GB2312").GetString(buffer);
+                            int length = socketWatch.ReceiveFrom(buffer, ref remotePoint);
+                            data = Encoding.GetEncoding("GB2312").GetString(buffer, 0, length);
 
                             socketWatch.SendTo(buffer, remotePoint);
                         }

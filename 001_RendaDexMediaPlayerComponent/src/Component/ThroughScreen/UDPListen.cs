@@ -90,11 +90,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             socket.ReceiveTimeout = 500; //单位毫秒
                             socket.Bind(point);
                             EndPoint remote = new IPEndPoint(0, 0);
-                            socket.ReceiveFrom(data, ref remote);
-                            sData = Encoding.GetEncoding("GB2312").GetString(data);
+                            int length = socket.ReceiveFrom(data, ref remote);
+                            sData = Encoding.GetEncoding("GB2312").GetString(data, 0, length);
                             NTrace.LogMessage(sData);
 
-                            sData = Encoding.GetEncoding("GB2312").GetString(data); //编码格式为GB2312
+                            sData = Encoding.GetEncoding("GB2312").GetString(data, 0, length); //编码格式为GB2312
                             socket.SendTo(data, remote);
                         }
                         if (string.IsNullOrEmpty(sData))
