@@ -120,5 +120,33 @@ namespace RendaDex.Media.Tests
             }
             AssertNoEcho(port);
         }
+
+        [Fact]
+        public void A_listener_whose_port_is_taken_logs_why()
+        {
+            var log = new NLog.Targets.MemoryTarget { Layout = "${exception:format=tostring}" };
+            var rule = new NLog.Config.LoggingRule("Player", NLog.LogLevel.Error, log);
+            NLog.LogManager.Configuration.LoggingRules.Add(rule);
+            NLog.LogManager.ReconfigExistingLoggers();
+            using (var holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                holder.Bind(new IPEndPoint(IPAddress.Any, 0));
+                int port = ((IPEndPoint)holder.LocalEndPoint).Port;
+                try
+                {
+                    UDPListen.Start(port);
+                    ZXThread.Start(port);
+                    // Each listener's failed bind is logged with its stack.
+                    Assert.True(SpinWait.SpinUntil(() => log.Logs.Any(l => l.Contains("UDPListen")) && log.Logs.Any(l => l.Contains("ZXThread")), 5000));
+                }
+                finally
+                {
+                    UDPListen.Stop();
+                    ZXThread.Stop();
+                    NLog.LogManager.Configuration.LoggingRules.Remove(rule);
+                    NLog.LogManager.ReconfigExistingLoggers();
+                }
+            }
+        }
     }
 }

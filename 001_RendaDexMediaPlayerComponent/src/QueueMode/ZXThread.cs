@@ -111,7 +111,12 @@ namespace QueueMode
                         ThreadPool.UnsafeQueueUserWorkItem(PickDataThreadRun, data);
                     }
                     catch (ThreadAbortException) { }
-                    catch (Exception) { }
+                    catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut) { }
+                    catch (Exception ex)
+                    {
+                        NTrace.LogAppError("Player", ex);
+                        Thread.Sleep(500);
+                    }
                 }
             }
             catch (ThreadAbortException) { }

@@ -106,8 +106,14 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     {
                         return;
                     }
-                    catch (System.Exception)
+                    catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
                     {
+                        continue;
+                    }
+                    catch (System.Exception ex)
+                    {
+                        NTrace.LogAppError("Player", ex);
+                        Thread.Sleep(500);
                         continue;
                     }
                 }
