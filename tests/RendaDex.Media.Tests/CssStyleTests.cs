@@ -40,10 +40,12 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
-        public void A_blank_style_or_a_repeated_property_is_refused()
+        public void A_blank_style_is_refused_and_a_repeated_property_takes_its_last_value()
         {
             Assert.Throws<ArgumentNullException>(() => new WpfStylesFromCss().ParseCssStyle(" "));
-            Assert.Throws<ArgumentException>(() => new ControlStyleFromCss().ParseCssStyle("color:red;color:blue"));
+            var css = new ControlStyleFromCss();
+            Assert.True(css.ParseCssStyle("color:red;color:blue"));
+            Assert.Equal("blue", css.WpfStyleValues["Foreground"]);
         }
     }
 }

@@ -29,13 +29,14 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             {
                 for (int i = 0; i < item.Length; i++)
                 {
-                    if (item[i] == ':')//获取到css属性:值只有一个":"
+                    if (item[i] == ':')//第一个":"分隔css属性与值，值中可再有":"
                     {
                         if (i >= 0 && i < item.Length - 1)
                         {
                             //添加css的 属性 及值
-                            css.Add(item.Substring(0, i).Trim(), item.Substring(i + 1, item.Length - i - 1).Trim());
+                            css[item.Substring(0, i).Trim()] = item.Substring(i + 1, item.Length - i - 1).Trim();
                         }
+                        break;
                     }
                 }
             }
