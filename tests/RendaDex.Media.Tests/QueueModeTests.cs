@@ -113,5 +113,14 @@ namespace RendaDex.Media.Tests
             line = props.Synthesize.ToRunForWPF_nowaitZonghe("", "A012", "5", "综合", 0, 0, 0, 0);
             Assert.Equal("[][A012][5][综合]", (string)TextBlock(line).Element("Run").Attribute("Text"));
         }
+
+        [Fact]
+        public void A_call_without_a_window_name_leaves_its_width_blank()
+        {
+            var props = new Zonghe_properties();
+            props.ParseJson("{\"Synthesize\":{\"Lines\":[{\"Text\":\"[{ticket}][{winName}]\"}]}}");
+            string line = props.Synthesize.ToRunForWPF_nowaitZonghe("", "A012", "5", "", 0, 0, 0, 2);
+            Assert.Equal("[A012][    ]", (string)TextBlock(line).Element("Run").Attribute("Text"));
+        }
     }
 }

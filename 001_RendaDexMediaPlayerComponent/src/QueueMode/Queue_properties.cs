@@ -295,7 +295,7 @@ namespace QueueMode
         {
             if (string.IsNullOrEmpty(input))
             {
-                throw new System.ArgumentNullException();
+                return 0;
             }
 
             return System.Text.RegularExpressions.Regex.Replace(input, @"[^\x00-\xff]", "aa").Length;
