@@ -108,8 +108,8 @@ namespace RendaDex.Media.Tests
 
                 byte[] echo = SendUntilEchoed(port, "D,张三,03,A012,x,W,综合业务,E");
                 Assert.True(got.Wait(5000));
-                // The region removes the buffer's NUL padding before it splits the fields.
-                Assert.Equal("D,张三,03,A012,x,W,综合业务,E", text.Replace("\0", "").Trim());
+                // Only the bytes received are handed on, not the rest of the buffer.
+                Assert.Equal("D,张三,03,A012,x,W,综合业务,E", text);
                 Assert.Equal(1024, echo.Length);
                 Assert.Equal("D,张三,03,A012,x,W,综合业务,E", Gb2312.GetString(echo).TrimEnd('\0'));
             }
@@ -119,6 +119,34 @@ namespace RendaDex.Media.Tests
                 UDPListen.Stop();
             }
             AssertNoEcho(port);
+        }
+
+        [Fact]
+        public void A_listener_whose_port_is_taken_logs_why()
+        {
+            var log = new NLog.Targets.MemoryTarget { Layout = "${exception:format=tostring}" };
+            var rule = new NLog.Config.LoggingRule("Player", NLog.LogLevel.Error, log);
+            NLog.LogManager.Configuration.LoggingRules.Add(rule);
+            NLog.LogManager.ReconfigExistingLoggers();
+            using (var holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                holder.Bind(new IPEndPoint(IPAddress.Any, 0));
+                int port = ((IPEndPoint)holder.LocalEndPoint).Port;
+                try
+                {
+                    UDPListen.Start(port);
+                    ZXThread.Start(port);
+                    // Each listener's failed bind is logged with its stack.
+                    Assert.True(SpinWait.SpinUntil(() => log.Logs.Any(l => l.Contains("UDPListen")) && log.Logs.Any(l => l.Contains("ZXThread")), 5000));
+                }
+                finally
+                {
+                    UDPListen.Stop();
+                    ZXThread.Stop();
+                    NLog.LogManager.Configuration.LoggingRules.Remove(rule);
+                    NLog.LogManager.ReconfigExistingLoggers();
+                }
+            }
         }
     }
 }

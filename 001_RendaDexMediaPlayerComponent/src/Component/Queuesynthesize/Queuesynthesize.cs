@@ -163,6 +163,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 CurrentStatus.Typename = data["type"];
 
                 string propertyData = data["propertyData"];
+                ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
                 ZXThread.PickDataCallEventHandler += zx_PickDataEventHandler;
                 ZXThread.Start(cfg.zxPort);
                 QueueObj = new Zonghe_properties();
@@ -235,7 +236,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     TextBlock tx = (TextBlock)list[1];
                     List<TextBlock> txList = new List<TextBlock>();
                     double interval = QueueObj.BlinkInterval / 1000.0;
-                    for (int i = 0; i < blinkcont * 2; i++)
+                    foreach (int i in Enumerable.Range(0, blinkcont * 2))
                     {
 
                         this.Dispatcher.BeginInvoke(new Action(() =>
@@ -365,12 +366,14 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         /// <summary>
         /// 存入叫过的号码信息
         /// </summary>
+        /// <param name="name">姓名</param>
         /// <param name="tickNum">票号</param>
         /// <param name="winNum">窗口</param>
         /// <param name="winName">窗口名称</param>
-        public void ListAdd(string tickNum, string winNum, string winName)
+        public void ListAdd(string name, string tickNum, string winNum, string winName)
         {
             list = new QueueList();
+            list.Name = name;
             list.WinNumber = winNum;
             list.QueueNumber = tickNum;
             list.WinName = winName;
@@ -431,7 +434,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 addTextBlock.Name = "A" + winNum;
                 spList.RegisterName("A" + winNum, addTextBlock);
                 spList.Children.Add(addTextBlock);
-                ListAdd(tickNum, winNum, winName);
+                ListAdd(name, tickNum, winNum, winName);
             }
             else if (spList.Children.Count >= MaxCallShowCount)
             {
@@ -457,7 +460,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         addTextBlock.Name = "A" + winNum;
                         spList.RegisterName("A" + winNum, addTextBlock);
                         spList.Children.Insert(0, addTextBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                     else
                     {
@@ -479,7 +482,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         addTextBlock.Name = "A" + winNum;
                         spList.RegisterName("A" + winNum, addTextBlock);
                         spList.Children.Add(addTextBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                 }
                 else
@@ -502,7 +505,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -520,7 +523,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                     else
@@ -541,7 +544,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(0, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -558,7 +561,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             addTextBlock.Name = "A" + winNum;
                             spList.RegisterName("A" + winNum, addTextBlock);
                             spList.Children.Insert(QueueObj.MaxCallShowCount - 1, addTextBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                 }
@@ -583,7 +586,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     addTextBlock.Name = "A" + winNum;
                     spList.RegisterName("A" + winNum, addTextBlock);
                     spList.Children.Insert(0, addTextBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
                 else
                 {
@@ -606,7 +609,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     addTextBlock.Name = "A" + winNum;
                     spList.RegisterName("A" + winNum, addTextBlock);
                     spList.Children.Add(addTextBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
             }
             spList.UpdateLayout();
@@ -658,6 +661,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         {
             base.Release();
             Stop();
+            ZXThread.PickDataCallEventHandler -= zx_PickDataEventHandler;
         }
     }
 }

@@ -225,7 +225,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     TextBlock tx = (TextBlock)((List<object>)obj)[1];//原始块
                     List<TextBlock> txList = new List<TextBlock>();
                     double twinkleTime = QueueObj.BlinkInterval / 1000.0;//闪烁间隔时间
-                    for (int i = 0; i < count * 2; i++)
+                    foreach (int i in System.Linq.Enumerable.Range(0, count * 2))
                     {
                         this.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
@@ -357,10 +357,12 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         /// <summary>
         /// 往集合中添加队列编号
         /// </summary>
+        /// <param name="name"></param>
         /// <param name="tickNum"></param>
-        public void ListAdd(string tickNum, string winNum, string winName)
+        public void ListAdd(string name, string tickNum, string winNum, string winName)
         {
             list = new QueueMode.QueueList();
+            list.Name = name;
             list.WinNumber = winNum;
             list.QueueNumber = tickNum;
             list.WinName = winName;
@@ -414,6 +416,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 return null;
             }
             int queueListIndex = queueList.FindIndex(x => x.WinNumber == winNum);
+            string oldTickNum = queueListIndex >= 0 ? queueList[queueListIndex].QueueNumber : tickNum;
             if (spList.Children.Count == 0)
             {
                 if (queueListIndex >= 0)
@@ -421,11 +424,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     queueList.RemoveAt(queueListIndex);
                     if (txList.Count > 0)
                     {
-                        TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                        TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                         if (TextBlock != null)
                         {
                             spList.Children.Remove(TextBlock);
-                            spList.UnregisterName("A" + tickNum);
+                            spList.UnregisterName("A" + oldTickNum);
                         }
                     }
                 }
@@ -438,7 +441,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 }
                 spList.RegisterName("A" + tickNum, textBlock);
                 spList.Children.Add(textBlock);
-                ListAdd(tickNum, winNum, winName);
+                ListAdd(name, tickNum, winNum, winName);
             }
             else if (spList.Children.Count >= MaxRow)
             {
@@ -451,11 +454,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
@@ -468,7 +471,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
                         spList.Children.Insert(0, textBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                     else
                     {
@@ -477,11 +480,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
@@ -494,7 +497,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
                         spList.Children.Add(textBlock);
-                        ListAdd(tickNum, winNum, winName);
+                        ListAdd(name, tickNum, winNum, winName);
                     }
                 }
                 else
@@ -506,11 +509,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
@@ -522,7 +525,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -545,7 +548,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                     else
@@ -555,11 +558,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                                 if (TextBlock != null)
                                 {
                                     spList.Children.Remove(TextBlock);
-                                    spList.UnregisterName("A" + tickNum);
+                                    spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
@@ -571,7 +574,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(0, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                         else
                         {
@@ -594,7 +597,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
                             spList.Children.Insert(QueueObj.MaxCallShowCount - 1, textBlock);
-                            ListAdd(tickNum, winNum, winName);
+                            ListAdd(name, tickNum, winNum, winName);
                         }
                     }
                 }
@@ -608,11 +611,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                             if (TextBlock != null)
                             {
                                 spList.Children.Remove(TextBlock);
-                                spList.UnregisterName("A" + tickNum);
+                                spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
@@ -625,7 +628,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     }
                     spList.RegisterName("A" + tickNum, textBlock);
                     spList.Children.Insert(0, textBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
                 else
                 {
@@ -634,18 +637,24 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
                             if (TextBlock != null)
                             {
                                 spList.Children.Remove(TextBlock);
-                                spList.UnregisterName("A" + tickNum);
+                                spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
                     textBlock.Name = "A" + tickNum;
+                    TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
+                    if (textBlock1 != null)
+                    {
+                        spList.Children.Remove(textBlock1);
+                        spList.UnregisterName("A" + tickNum);
+                    }
                     spList.RegisterName("A" + tickNum, textBlock);
                     spList.Children.Add(textBlock);
-                    ListAdd(tickNum, winNum, winName);
+                    ListAdd(name, tickNum, winNum, winName);
                 }
             }
             spList.UpdateLayout();
