@@ -4,6 +4,8 @@ using RendaDex.Media.NetWork;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -138,9 +140,28 @@ namespace RendaDex.Media.PlayerComponent.Queue
             itemsControl.IsHitTestVisible = false;
             this.Children.Add(itemsControl);
 
-            timer.Tick += (s, e) =>
+            timer.Tick += async (s, e) =>
             {
-                textList = GetQueuePass();
+                timer.Stop();
+                List<string> list = null;
+                try
+                {
+                    list = await Task.Run(() => GetQueuePass());
+                }
+                catch (Exception ex)
+                {
+                    LogManger.log.Error(ex);
+                }
+                if (CurrentState != Implements.PlayState.PLAYING)
+                {
+                    return;
+                }
+                timer.Start();
+                if (list == null || (textList != null && list.SequenceEqual(textList)))
+                {
+                    return;
+                }
+                textList = list;
                 PlayText(itemsControl, null);
             };
         }
@@ -285,10 +306,13 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             if (textList == null || textList.Count <= 0)
             {
+                itemsControl.ItemsSource = textList;
                 return;
             }
 
             var frameworkElement = this.itemsControl;
+            frameworkElement.ItemsSource = textList;
+            frameworkElement.UpdateLayout();
             var scrollView = FindVisualChild<ScrollViewer>(frameworkElement);
 
             if (scrollView == null
