@@ -196,7 +196,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             double fontSize = 40;
             if (!string.IsNullOrEmpty(mData["fontSize"]))
             {
-                double.TryParse(mData["fontSize"], out fontSize);
+                if (!double.TryParse(mData["fontSize"], out fontSize)) fontSize = 40;
             }
 
 
