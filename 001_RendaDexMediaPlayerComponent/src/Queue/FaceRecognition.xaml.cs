@@ -164,14 +164,18 @@ namespace RendaDex.Media.PlayerComponent.Queue
         {
             timer.Start();
             lastDetectSuccessTime = DateTime.Now;
-            ThreadPool.QueueUserWorkItem(o => SyncTodayFaces());
+            ThreadPool.QueueUserWorkItem(o =>
+            {
+                try { SyncTodayFaces(); }
+                catch (Exception ex) { nlog.Error(ex); }
+            });
         }
 
         private void Window1_Closed(object sender, EventArgs e)
         {
             timer.Stop();
-            if (FaceList != null) FaceList.Clear();
             if (compareTask != null && !compareTask.IsCompleted) compareTask.Wait();
+            if (FaceList != null) FaceList.Clear();
             if (mainEngine != null)
                 mainEngine.UninitialEngine();
             if (lvEngine != null && lvEngine.IsInitialized)
@@ -280,6 +284,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             finally
             {
                 if (src != null) src.Dispose();
+                if (compareTask != null && compareTask.AsyncState == info) compareTask.ContinueWith(t => src2.Dispose());
+                else
+                {
+                    if (info != null) info.Dispose();
+                    if (src2 != null) src2.Dispose();
+                }
             }
             timer.Start();
         }
