@@ -182,7 +182,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                          int i = 0;
                          foreach (QueueModel item in models)
                          {
-                             if (MainPanel.Children.Count >= ShowCount)
+                             if (MainPanel.Children.Count > 0 && MainPanel.Children.Count >= ShowCount)
                              {
                                  MainPanel.Children.RemoveAt(0);
                              }
