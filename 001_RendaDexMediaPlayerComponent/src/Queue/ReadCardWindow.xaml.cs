@@ -65,7 +65,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
         {
             InitializeComponent();
             ReadCardData = null;
-            CardType = ConfigurationManager.AppSettings["CardType"].ToString();
+            CardType = ConfigurationManager.AppSettings["CardType"];
 
             //timeout timer
 
@@ -115,6 +115,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 if (CardType == "NY")
                 {
                     _cancelAction = () => { reader.IsCancel = true; };
+                    reader.IsCancel = false;
                     action = () =>
                     {
                         var model = new ReadIDCardModel();
@@ -130,6 +131,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (!string.IsNullOrEmpty(port))
                     {
                         _cancelAction = () => { hsreader.IsCancel = true; };
+                        hsreader.IsCancel = false;
                         action = () =>
                         {
                             var model = new ReadIDCardModel();
@@ -154,6 +156,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (!string.IsNullOrEmpty(port))
                     {
                         _cancelAction = () => { yareader.IsCancel = true; };
+                        yareader.IsCancel = false;
                         action = () =>
                         {
                             var model = new ReadIDCardModel();
@@ -190,7 +193,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                                 this.Dispatcher.Invoke(new Action(() => { Authentication(); }));
 
                             }
-                            else
+                            else if (!data.IsCancel)
                             {
                                 if (!string.IsNullOrEmpty(ReadCardMsg))
                                 {
@@ -540,6 +543,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             facewin.Owner = this;
             facewin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            timer.Stop();
             facewin.ShowDialog();
 
             // FaceResult holds the matched face entry, or false when the window was closed without one.
@@ -552,6 +556,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
             else
             {
+                timer.Start();
                 WaitingReadCard();
             }
 
