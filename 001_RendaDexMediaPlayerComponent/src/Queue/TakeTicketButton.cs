@@ -368,12 +368,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             refreshInterva = 15.0;
             if (!string.IsNullOrEmpty(mData["refreshTime"]))
             {
-                double.TryParse(mData["refreshTime"], out refreshInterva);
+                if (!double.TryParse(mData["refreshTime"], out refreshInterva)) refreshInterva = 15.0;
             }
             takeTicketInterval = 300.0;
             if (!string.IsNullOrEmpty(mData["takeTicketInterval"]))
             {
-                double.TryParse(mData["takeTicketInterval"], out takeTicketInterval);
+                if (!double.TryParse(mData["takeTicketInterval"], out takeTicketInterval)) takeTicketInterval = 300.0;
             }
 
             dataUrl = mData["url"];
@@ -392,12 +392,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             double fontSize = 40;
             if (!string.IsNullOrEmpty(this.mData["fontSize"]))
             {
-                double.TryParse(this.mData["fontSize"], out fontSize);
+                if (!double.TryParse(this.mData["fontSize"], out fontSize)) fontSize = 40;
             }
             double wFontSize = 20;
             if (!string.IsNullOrEmpty(this.mData["wFontSize"]))
             {
-                double.TryParse(this.mData["wFontSize"], out wFontSize);
+                if (!double.TryParse(this.mData["wFontSize"], out wFontSize)) wFontSize = 20;
             }
 
             string color = "#000000";
@@ -462,7 +462,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             waitTextBlock.Foreground = new SolidColorBrush(wmColor);
             waitTextBlock.HorizontalAlignment = HorizontalAlignment.Center;
             waitTextBlock.VerticalAlignment = VerticalAlignment.Bottom;
-            waitTextBlock.Margin = new Thickness(0, 0, 0, double.Parse(waitCountPaddingBottom ?? "10"));
+            waitTextBlock.Margin = new Thickness(0, 0, 0, double.Parse(string.IsNullOrEmpty(waitCountPaddingBottom) ? "10" : waitCountPaddingBottom));
             waitTextBlock.FontFamily = new FontFamily(wFont);
             waitTextBlock.Foreground = string.IsNullOrEmpty(w_Color) ? Brushes.White : new SolidColorBrush((Color)ColorConverter.ConvertFromString(w_Color));
             waitTextBlock.Visibility = showWaiting ? Visibility.Visible : Visibility.Hidden;
@@ -1220,7 +1220,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
                 if (win.ReadCardData != null)
                 {
-                    var cardtype = ConfigurationManager.AppSettings["CardType"].ToString();
+                    var cardtype = ConfigurationManager.AppSettings["CardType"];
                     if (cardtype == "NY")
                     {
                         NYCardReader.SynjonesCardReader.IDCardData data = (NYCardReader.SynjonesCardReader.IDCardData)win.ReadCardData;
