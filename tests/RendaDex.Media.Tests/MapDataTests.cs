@@ -44,6 +44,8 @@ namespace RendaDex.Media.Tests
 
                 // QueryPanelByName lists the stores of the pressed initial, whatever its case.
                 Assert.Equal(new[] { "S01", "S03" }, map.StoreInfoWithTop("X").Select(s => s.Code));
+                // A query by type alone lists the stores of that type.
+                Assert.Equal(new[] { "S03" }, map.StoreInfoWithQuery("", "shop").Select(s => s.Code));
 
                 // NavigationMap for the chosen store: its pictures, then its point on the map.
                 var store = map.StoreInfoWithNum("S03");

@@ -217,10 +217,9 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
         /// <returns></returns>
         public List<StoreInfo> StoreInfoWithQuery(string name, string type)
         {
-            // Because && binds tighter than ||, a blank name returns every store whatever its
-            // type. Otherwise Name must contain the text (case-sensitive) and Type must equal type
-            // exactly.
-            return _storeinfos.Where(s => string.IsNullOrWhiteSpace(name) || s.Name.IndexOf(name) >= 0 && s.Type == type).ToList();
+            // A blank name matches every name; otherwise Name must contain the text
+            // (case-sensitive). Type must equal type exactly either way.
+            return _storeinfos.Where(s => (string.IsNullOrWhiteSpace(name) || s.Name.IndexOf(name) >= 0) && s.Type == type).ToList();
         }
 
         /// <summary>
