@@ -424,7 +424,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Web
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!disposedValue)
+            // Only Dispose shuts down: the finalizer thread may not touch Host or its controls.
+            if (!disposedValue && disposing)
             {
                 ShutDownBrowser();
 
