@@ -159,8 +159,8 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 string exeFileName = AppDomain.CurrentDomain.BaseDirectory + @"\FlashPlayer.exe";
                 
                 // Example: Url a.swf, Size 800x600, Location 10,20 and IsTrans true give the
-                // arguments url=a.swf size=800,600 location=10,20 isTran=1.
-                string ags = string.Format("url={0} size={1},{2} location={3},{4} isTran={5}", Url, FlashArgs.Width, FlashArgs.Height, loc.X, loc.Y, isTrans);
+                // arguments url="a.swf" size=800,600 location=10,20 isTran=1.
+                string ags = string.Format("url=\"{0}\" size={1},{2} location={3},{4} isTran={5}", Url, FlashArgs.Width, FlashArgs.Height, loc.X, loc.Y, isTrans);
                 currentProcess = new Process();
                 currentProcess.StartInfo.FileName = exeFileName;
                 currentProcess.StartInfo.Arguments = ags;
