@@ -252,7 +252,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
             else if (manipulatorCount == 1 && IsScale)
             {
                 //平移处理
-                m.Translate(cumulativeManipulation.Translation.X, cumulativeManipulation.Translation.Y);
+                m.Translate(deltaManipulation.Translation.X, deltaManipulation.Translation.Y);
             }
             // If either axis drops below scale 1, both are put back to 1, so the picture cannot
             // shrink below its own size.
