@@ -243,7 +243,10 @@ namespace RendaDex.Media.PlayerComponent.Controls.WeiXin
                     Coin.Visibility = Visibility.Collapsed;
                     this.dTimer.Stop();
                 }
-                DeleteReceivedImages(receivedImagesList[0]);
+                if (receivedImagesList != null && receivedImagesList.Count > 0)
+                {
+                    DeleteReceivedImages(receivedImagesList[0]);
+                }
                 for (int i = 0; i < Donghua.Children.Count; i++)
                 {
                     if (!double.IsNaN(Canvas.GetTop(Donghua.Children[i])))
