@@ -86,7 +86,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
 
         public override void AddTime(float jump)
         {
-            if (WMPlayer.NaturalDuration.TimeSpan > TimeSpan.FromSeconds(Math.Abs(jump)))
+            if (WMPlayer.NaturalDuration.HasTimeSpan && WMPlayer.NaturalDuration.TimeSpan > TimeSpan.FromSeconds(Math.Abs(jump)))
             {
                 WMPlayer.Position += TimeSpan.FromSeconds(jump);
             }
