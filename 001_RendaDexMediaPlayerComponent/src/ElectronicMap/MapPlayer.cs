@@ -88,7 +88,7 @@ namespace RendaDex.Media.PlayerComponent.ElectronicMap
         public override void Stop()
         {
             ResetPlayStatus(ref CurrentStatus);
-            base.Pause();
+            base.Stop();
             this.Visibility = Visibility.Hidden;
 
             try
