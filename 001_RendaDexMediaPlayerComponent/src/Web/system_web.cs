@@ -29,8 +29,8 @@ namespace RendaDex.Media.PlayerComponent.Web
             RegistryKey ekey = Registry.LocalMachine;
             try
             {
-                ekey = ekey.CreateSubKey(@"software\Microsoft\Internet Explorer");
-                var value = ekey.GetValue(version);
+                ekey = ekey.OpenSubKey(@"software\Microsoft\Internet Explorer");
+                var value = ekey.GetValue("svcVersion") ?? ekey.GetValue(version);
                 if (value == null)
                 {
                     return IEVersion.None;
@@ -148,7 +148,7 @@ namespace RendaDex.Media.PlayerComponent.Web
                     return;
                 }
                 var protocol = items[0].Substring(0, items[0].Length - 1);
-                var server = items[2];
+                var server = items[2].Split(':')[0];
                 if (string.IsNullOrEmpty(server))
                 {
                     return;
@@ -172,7 +172,7 @@ namespace RendaDex.Media.PlayerComponent.Web
                         }
                         rangeIds.Add(rangeId.Substring("Range".Length));
                         var range = ranges.OpenSubKey(rangeId, true);
-                        if (range != null && range.GetValue(":Range").Equals(items[2]))
+                        if (range != null && range.GetValue(":Range").Equals(server))
                         {
                             hasRange = true;
                             if (range.GetValue(protocol) == null)
@@ -235,7 +235,7 @@ namespace RendaDex.Media.PlayerComponent.Web
                     return;
                 }
                 var protocol = items[0].Substring(0, items[0].Length - 1);
-                var server = items[2];
+                var server = items[2].Split(':')[0];
 
                 var mainkey = Registry.CurrentUser;
                 if (isIP(server))
