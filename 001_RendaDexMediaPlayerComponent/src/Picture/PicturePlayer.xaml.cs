@@ -95,12 +95,14 @@ namespace RendaDex.Media.PlayerComponent.Picture
             if (picturePopup != null)
             {
                 picturePopup.IsOpen = false;
+                picturePopup.Child = null;
                 picturePopup = null;
             }
 
             if (galleryPopup != null)
             {
                 galleryPopup.IsOpen = false;
+                galleryPopup.Child = null;
                 galleryPopup = null;
             }
         }
