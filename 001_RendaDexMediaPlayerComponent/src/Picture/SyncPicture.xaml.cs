@@ -147,9 +147,9 @@ namespace RendaDex.Media.PlayerComponent.Picture
             ElementData data = element.ElementData;
 
             this.CurrentStatus = new ElementStatus();
-            this.CurrentStatus.ID = data["id"];
-            this.CurrentStatus.Typename = data["type"];
-            foreach (var item in data.Items)
+            this.CurrentStatus.ID = data?["id"];
+            this.CurrentStatus.Typename = data?["type"];
+            foreach (var item in data?.Items ?? new List<ItemData>())
             {
                 this.CurrentStatus.ProgramChildNodeAttrs.Add(
                     new ElementItemStatus { ID = item["id"], Src = item["src"], Status = "WAITING" });
@@ -175,6 +175,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
                     thr.Resume();
                     stopRequested = false;
                 }
+                timer.Start();
             }
             else
             {
@@ -195,6 +196,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 {
                     thr.Suspend();
                 }
+                timer.Stop();
                 base.Pause();
             }
 
@@ -209,6 +211,10 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 stopRequested = true;
                 if (thr != null)
                 {
+                    if (CurrentState == Implements.PlayState.PAUSED)
+                    {
+                        thr.Resume();
+                    }
                     thr.Abort();
                     thr = null;
                     stopRequested = false;
