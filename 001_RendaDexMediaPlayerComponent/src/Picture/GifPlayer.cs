@@ -282,6 +282,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 Thread.Sleep(1000);
                 RendaDex.Media.Constant.NTrace.LogAppMessage("Player", "Restart");
                 index = 0;
+                CurrentState = PlayState.STOPED;
                 Play();
             }
         }
