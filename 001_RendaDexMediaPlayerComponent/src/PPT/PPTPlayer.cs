@@ -78,9 +78,14 @@ namespace RendaDex.Media.PlayerComponent.PPT
 				var fileName = this.GetDocumnetFiles(fileSrc + ".convert");
 				if (fileName.Length > 0)
 				{
-					if (picindex > fileName.Length - 1 || !BeginTransition(fileName[picindex], tranType))
+					if (picindex > fileName.Length - 1)
 					{
 						NextPage();
+					}
+					else
+					{
+						//显示失败的页面由定时器切到下一页
+						BeginTransition(fileName[picindex], tranType);
 					}
 				}
 			}
@@ -213,6 +218,9 @@ namespace RendaDex.Media.PlayerComponent.PPT
 			string src = item["src"];
 
 			tranType = item["animation"];
+			//文档不存在或未转换时,5秒后切到下一个文档
+			fileLength = 0;
+			SwitchTimer.Interval = TimeSpan.FromSeconds(5);
 			//必须存在文档内容 并且确保文档已经转换成功.
 			if (!string.IsNullOrEmpty(src))
 			{
@@ -251,6 +259,7 @@ namespace RendaDex.Media.PlayerComponent.PPT
 					}
 				}
 			}
+			SwitchTimer.Start();
 		}
 
 		public override void Prepare()
