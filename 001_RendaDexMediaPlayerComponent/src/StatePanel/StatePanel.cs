@@ -258,6 +258,7 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 			Bitmap bitmap2 = CutImage(bitmap, new Rectangle((int)Canvas.GetLeft(this), (int)Canvas.GetTop(this), (int)ActualWidth, (int)ActualHeight));
 			MemoryStream ms = new MemoryStream();
 			bitmap2.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+			ms.Position = 0;
 			ImageSourceConverter Converter = new ImageSourceConverter();
 			ImageSource image = (ImageSource)Converter.ConvertFrom(ms);
 			g.Dispose();
