@@ -71,7 +71,7 @@ namespace RendaDex.Media.PlayerComponent.Text
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];
-            foreach (var item in data.Items)
+            foreach (var item in data.Items ?? new List<ItemData>())
             {
                 CurrentStatus.ProgramChildNodeAttrs.Add(new ElementItemStatus
                 {
@@ -488,8 +488,8 @@ namespace RendaDex.Media.PlayerComponent.Text
                     PathFigure pathFigure = new PathFigure();
                     pathFigure.IsClosed = false;
                     //激活
-                    var isitalic = Convert.ToBoolean(item["italic"]);
-                    var isbold =  Convert.ToBoolean(item["bold"]);
+                    bool.TryParse(item["italic"], out bool isitalic);
+                    bool.TryParse(item["bold"], out bool isbold);
                     //判断计算文本长度
                     string fontStyle = isitalic ? FontStyles.Italic.ToString() : FontStyles.Normal.ToString();
                     string fontWeight = isbold? FontWeights.UltraBlack.ToString(): FontWeights.Normal.ToString();
@@ -577,6 +577,7 @@ namespace RendaDex.Media.PlayerComponent.Text
                             scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
 
                             Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(1)", pro));
+                            if (!double.TryParse(item["len"], out t) || t <= 0) t = 1;
                             break;
                         default:
                             break;
