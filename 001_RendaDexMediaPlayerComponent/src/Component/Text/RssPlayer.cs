@@ -241,6 +241,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
             try
             {
                 ReadXml(filepahnew, strRss);
+                Directory.CreateDirectory(Path.GetDirectoryName(createnew));
                 File.Copy(filepahnew, createnew, true);
             }
             catch
@@ -337,7 +338,6 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                     //水平方向的滚动
                     DoubleAnimationUsingPath horizontalAnimation = new DoubleAnimationUsingPath()
                     {
-                        RepeatBehavior = RepeatBehavior.Forever,
                         Source = PathAnimationSource.X
                     };
                     PathGeometry source = new PathGeometry();
@@ -377,6 +377,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                     Storyboard.SetTarget(horizontalAnimation, txtBlock);
                     Storyboard.SetTargetProperty(horizontalAnimation, new PropertyPath(Canvas.LeftProperty));
                     storyboard.Children.Add(horizontalAnimation);
+                    storyboard.Completed += storyboard_Completed;
                     break;
 
                 case "bt":
@@ -419,6 +420,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                             this.scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             this.scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             Storyboard.SetTargetProperty(upanddown, new PropertyPath("(0).(1)", propertyChain));
+                            if (!double.TryParse(item["len"], out dur) || dur <= 0) dur = 1;
                             break;
 
                     }
