@@ -199,6 +199,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable
                 {
                     this.table.finish();
                 }
+                timer.Stop();
                 CurrentState = PlayState.STOPED;
                 this.Visibility = Visibility.Hidden;
                 table = null;
