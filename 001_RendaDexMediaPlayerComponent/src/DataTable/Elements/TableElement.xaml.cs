@@ -1,6 +1,6 @@
 /*
  * Shows a data table as a title block, a grid of cells and a note line, and pages through the rows
- * on a timer. On Loaded, InitPanel works out the sizes, InitTable builds the cell grid and counts
+ * on a timer. On the first Loaded, InitPanel works out the sizes, InitTable builds the cell grid and counts
  * the pages, and InitData fills in the text and starts a DispatcherTimer. Each tick shows the next
  * page. After the last page the timer is dropped and TableOverEvent fires. Grid row 0 holds the
  * column headers, so each page shows rowNum - 1 data rows, and IsPause switches that same timer
@@ -22,8 +22,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
     public partial class TableElement : UserControl
     {
         /// <summary>
-        /// Raised once the last page has been on screen for a full interval. It is also raised when
-        /// IsPause is cleared after the timer has already been dropped.
+        /// Raised once the last page has been on screen for a full interval.
         /// </summary>
         public delegate void TableOverDelegate();
         public event TableOverDelegate TableOverEvent;
@@ -43,12 +42,6 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
                 if (timer != null)
                 {
                     timer.IsEnabled = !value;
-                }
-                else if (!value)
-                {
-                    // A null timer means finish has already run, or Loaded has not run yet.
-                    // Unpausing in that state reports the table as over at once.
-                    TableOverEvent();
                 }
                 isPause = value;
             }
@@ -266,7 +259,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
             // timerSpan is in whole seconds and sets how long each page stays on screen.
             timer.Interval = new TimeSpan(0, 0, timerSpan);
             timer.Tick += Timer_Tick;
-            timer.Start();
+            timer.IsEnabled = !isPause;
         }
 
         void Timer_Tick(object sender, EventArgs e)
@@ -292,12 +285,13 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
             {
                 timer.Stop();
             }
-            // IsPause checks this null reference to tell that the table has finished.
             timer = null;
         }
 
         private void Control_Loaded(object sender, RoutedEventArgs e)
         {
+            if (tableRows != null)
+                return;
             // Order matters. InitPanel sets colNum and the cell sizes that InitTable uses, and
             // InitTable builds the cells and pageCount that InitData fills and pages through.
             InitPanel();
