@@ -413,9 +413,10 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
                     foreach (string property in propertyList)
                     {
                         string[] nodeName = property.Split(':').ToArray();
-                        if (nodeName.Length > 1 && nodeName[0].ToLower() == styleName)
+                        if (nodeName.Length > 1 && nodeName[0].Trim().ToLower() == styleName)
                         {
-                            style = nodeName[1];
+                            style = nodeName[1].Trim();
+                            if (style.StartsWith("rgb(")) style = "#" + string.Concat(style.Substring(4).TrimEnd(')').Split(',').Select(v => int.Parse(v).ToString("x2")));
                         }
                     }
 
