@@ -22,7 +22,8 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
     public partial class TableElement : UserControl
     {
         /// <summary>
-        /// Raised once the last page has been on screen for a full interval.
+        /// Raised once the last page has been on screen for a full interval. It is also raised when
+        /// IsPause is cleared after the timer has already been dropped.
         /// </summary>
         public delegate void TableOverDelegate();
         public event TableOverDelegate TableOverEvent;
@@ -42,6 +43,12 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
                 if (timer != null)
                 {
                     timer.IsEnabled = !value;
+                }
+                else if (!value && tableRows != null)
+                {
+                    // A null timer after Loaded means finish has already run.
+                    // Unpausing in that state reports the table as over at once.
+                    TableOverEvent?.Invoke();
                 }
                 isPause = value;
             }
@@ -285,6 +292,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
             {
                 timer.Stop();
             }
+            // IsPause checks this null reference to tell that the table has finished.
             timer = null;
         }
 
