@@ -174,14 +174,16 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
         {
             int _tmpSize = trySize;
 
-            Graphics g = Graphics.FromImage(new Bitmap(width, height));
+            Bitmap bmp = new Bitmap(width, height);
+            Graphics g = Graphics.FromImage(bmp);
             SizeF size = new SizeF();
             Font font = new Font(SystemFonts.DefaultFont.Name, trySize);
             size = g.MeasureString(content, font);
 
-            while (size.Height + 2 > height)
+            while (size.Height + 2 > height && _tmpSize > 1)
             {
                 _tmpSize--;
+                font.Dispose();
                 font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
                 size = g.MeasureString(content, font);
                 if (_tmpSize <= 0)
@@ -190,9 +192,10 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                 }
             }
 
-            while (size.Width > width)
+            while (size.Width > width && _tmpSize > 1)
             {
                 _tmpSize--;
+                font.Dispose();
                 font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
                 size = g.MeasureString(content, font);
                 if (_tmpSize <= 0)
@@ -200,6 +203,9 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                     break;
                 }
             }
+            font.Dispose();
+            g.Dispose();
+            bmp.Dispose();
 
             return _tmpSize;
         }
