@@ -239,16 +239,19 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                             g.DrawString(item.text, font, bush, x + 1, y);
                             g.DrawString(item.text, font, bush, x, y - 1);
                             g.DrawString(item.text, font, bush, x, y + 1);
-                            g.DrawString(item.text, font, new SolidBrush(item.color), x, y);
+                            using (Brush brush = new SolidBrush(item.color))
+                                g.DrawString(item.text, font, brush, x, y);
+                            bush.Dispose();
+                            font.Dispose();
                         }
                         break;
                     case DRAWTYPE_LINE:
-                        Pen pen = new Pen(new SolidBrush(item.color), item.size);
-                        g.DrawLine(pen, item.rect.Left, item.rect.Top, item.rect.Left + item.rect.X, item.rect.Bottom + item.rect.Y);
+                        using (Pen pen = new Pen(item.color, item.size))
+                            g.DrawLine(pen, item.rect.X, item.rect.Y, item.rect.Width, item.rect.Height);
                         break;
                     case DRAWTYPE_POINT:
-                        Pen pen2 = new Pen(new SolidBrush(item.color));
-                        g.DrawEllipse(pen2, ChangeRe(item.rect));
+                        using (Pen pen2 = new Pen(item.color))
+                            g.DrawEllipse(pen2, ChangeRe(item.rect));
                         break;
                 }
             }
