@@ -221,6 +221,7 @@ namespace RendaDex.Media.PlayerComponent.Weather
                 {
                     try
                     {
+                        if ((DecodeThread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0) DecodeThread.Resume();
                         DecodeThread.Abort();
                     }
                     catch (ThreadAbortException) { }
