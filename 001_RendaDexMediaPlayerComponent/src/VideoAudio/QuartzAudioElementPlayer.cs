@@ -20,6 +20,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         private ElementStatus CurrentStatus;
         private ElementData data;
         private string CurrentPlayItem;
+        private int missingCount;
 
         public QuartzAudioElementPlayer()
         {
@@ -108,11 +109,21 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 src = element.DataProvider.FilePrefix + src;
                 if (File.Exists(src))
                 {
+                    missingCount = 0;
                     Uri uri = new Uri(src);
                     media.Source = uri;
                     media.Volume = volume / 100d;
                     media.Play();
+                    return;
                 }
+            }
+            //素材为空或文件不存在时跳到下一个，整轮都没有文件时停下
+            if (++missingCount <= data.Items.Count)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (CurrentState == PlayState.PLAYING) NextVudio();
+                }));
             }
         }
 
@@ -167,6 +178,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             if (CurrentState == PlayState.PLAYING || CurrentState == PlayState.PAUSED)
             {
                 index = 0;
+                missingCount = 0;
                 media.Stop();
                 CurrentState = PlayState.STOPED;
             }
