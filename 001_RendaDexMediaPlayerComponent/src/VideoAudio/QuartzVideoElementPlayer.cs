@@ -146,6 +146,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             }
             if (errorTimer.Enabled) return;
             errorTimer.Interval = 2000;
+            errorTimer.Elapsed -= new ElapsedEventHandler(errorTimer_Elapsed);
             errorTimer.Elapsed += new ElapsedEventHandler(errorTimer_Elapsed);
             errorTimer.AutoReset = true;
             errorTimer.Start();
@@ -174,7 +175,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                         errorTimerStop();
                         if (srcFileList.Count == 1)
                         {
-                            ShowtcText();
+                            Dispatcher.BeginInvoke(new Action(ShowtcText));
                             return;
                         }
                         TryDeleteCacheFile();
@@ -615,6 +616,8 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             }
             base.Play();
             CurrentState = PlayState.PLAYING;
+            errortime_hasRun = false;
+            errorTimerStart();
             if (CacheIndex != -1)
             {
                 if (srcFileList.Count > 0)
