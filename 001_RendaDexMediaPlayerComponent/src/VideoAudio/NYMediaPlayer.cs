@@ -106,8 +106,10 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         {
             try
             {
+                if (Ctimer != null && Ctimer != Thread.CurrentThread) CtimerStop();
                 KillExe();
                 errortime_hasRun = false;
+                errorTimerStart();
                 this.tmpArgs = args;
                 appID = args.Appid;
                 videoProcess = new Process();
@@ -202,6 +204,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 //将计时器的间隔设置为两秒
                 errorTimer.Interval = 2000;
                 //计时器过了时间间隔后触发函数
+                errorTimer.Elapsed -= cbErrorTimer;
                 errorTimer.Elapsed += cbErrorTimer;
                 // 始终重复执行计时器操作。
                 errorTimer.AutoReset = true;
@@ -529,7 +532,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             {
                 lock (Ctimer_lckThreadRunning)
                 {
-                    Ctimer_ThreadRunning = false;
+                    if (Ctimer == Thread.CurrentThread) Ctimer_ThreadRunning = false;
                 }
             }
         }
