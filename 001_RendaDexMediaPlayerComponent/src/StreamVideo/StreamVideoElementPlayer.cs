@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.StreamVideo
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];
-            foreach (var item in data.Items)
+            foreach (var item in data.Items ?? new System.Collections.Generic.List<ItemData>())
             {
                 CurrentStatus.ProgramChildNodeAttrs.Add(new ElementItemStatus
                 {
