@@ -186,10 +186,6 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                 font.Dispose();
                 font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
                 size = g.MeasureString(content, font);
-                if (_tmpSize <= 0)
-                {
-                    break;
-                }
             }
 
             while (size.Width > width && _tmpSize > 1)
@@ -198,10 +194,6 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                 font.Dispose();
                 font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
                 size = g.MeasureString(content, font);
-                if (_tmpSize <= 0)
-                {
-                    break;
-                }
             }
             font.Dispose();
             g.Dispose();
