@@ -303,15 +303,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
         void PlayText(object sender, RoutedEventArgs e)
         {
             ((FrameworkElement)sender).Loaded -= PlayText;
+            itemsControl.ItemsSource = textList;
 
             if (textList == null || textList.Count <= 0)
             {
-                itemsControl.ItemsSource = textList;
                 return;
             }
 
             var frameworkElement = this.itemsControl;
-            frameworkElement.ItemsSource = textList;
             frameworkElement.UpdateLayout();
             var scrollView = FindVisualChild<ScrollViewer>(frameworkElement);
 
