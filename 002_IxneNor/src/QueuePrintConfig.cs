@@ -179,15 +179,15 @@ namespace ixneNor
             }
             else if (typeof(T) == typeof(TxPrinter))
             {
-                if (24 == status)
+                if ((int)TxPrinter.EErrorType.STAT_NOERROR == status)
                 {
                     errorMsg = EErrorType.STAT_NOERROR.ToString();
                 }
-                else if (48 == status)
+                else if ((int)TxPrinter.EErrorType.STAT_PAPEROUT == status)
                 {
                     errorMsg = EErrorType.STAT_PAPEROUT.ToString();
                 }
-                else if (144 == status)
+                else if ((int)TxPrinter.EErrorType.STAT_CONNECTIONERROR == status)
                 {
                     errorMsg = EErrorType.STAT_CONNECTIONERROR.ToString();
                 }

@@ -121,7 +121,7 @@ namespace ixneNor
         /// <returns></returns>
         public bool CanBeUsed()
         {
-            return api.nyTxGetStatus() == 0x18;
+            return api.nyTxGetStatus() == (int)EErrorType.STAT_NOERROR;
         }
 
         public int GetPrinterStatus()
