@@ -218,11 +218,6 @@ namespace IxneNor
             }
 
             string tmpFile = FileHelper.GetTempFile() + ".png";
-            string fPath = FileHelper.AssemblyFolder;
-            if (!fPath.EndsWith("\\"))
-            {
-                fPath = fPath + "\\";
-            }
             PreFeed = 0;
             Feed = 160;
             try
@@ -288,12 +283,11 @@ namespace IxneNor
         {
             try
             {
-                string json = config;
-                if (string.IsNullOrWhiteSpace(json))
+                if (string.IsNullOrWhiteSpace(config))
                 {
                     return null;
                 }
-                _elementData = ElementDataHelper.Parse(json);
+                _elementData = ElementDataHelper.Parse(config);
                 return _elementData;
             }
             catch (Exception ex)

@@ -16,7 +16,6 @@ namespace ixneNor
         public int ResetWH(int X, int guidHeight)
         {
 
-            bool isNullOrEmpty = string.IsNullOrEmpty(Watermark);
             guidHeight = 0;
             Bitmap bmp = null;
             using (var brush = this.FontBrush)
@@ -83,7 +82,6 @@ namespace ixneNor
 
         public Bitmap GetPixelImage(int X, int y, out int sumheight)
         {
-            bool isNullOrEmpty = string.IsNullOrEmpty(Watermark);
             Bitmap bmp = null;
             using (var brush = this.FontBrush)
             {
@@ -153,20 +151,18 @@ namespace ixneNor
         private List<string> GetStringRows(Graphics graphic, Font font, string text, int width)
         {
             int init = 0;
-            int v = 0;
             int textLength = text.Length;
             List<string> result = new List<string>();
             for (int i = 0; i < textLength; i++)
             {
-                v = i;
                 if (i == textLength - 1)    //最后一行      
                 {
                     result.Add(text.Substring(init));
                 }
-                else if (graphic.MeasureString(text.Substring(init, v - init + 1), font).Width > width)
+                else if (graphic.MeasureString(text.Substring(init, i - init + 1), font).Width > width)
                 {
-                    result.Add(text.Substring(init, v - init));
-                    init = v;
+                    result.Add(text.Substring(init, i - init));
+                    init = i;
                 }
             }
             return result;
@@ -276,7 +272,7 @@ namespace ixneNor
         }
         public static float ToPt(float px, float dpi)
         {
-            return (float)(px * 72.0f / dpi);
+            return px * 72.0f / dpi;
         }
         public static SizeF ToPtSize(Size pxSize, int xDpi, int yDpi)
         {

@@ -246,11 +246,6 @@ namespace ixneNor
 
             string tempFil1 = FileHelper.GetTempFile() + ".png";
 
-            string path = FileHelper.AssemblyFolder;
-            if (!path.EndsWith(@"\"))
-            {
-                path += @"\";
-            }
             this.PreFeed = 0;
             this.Feed = 160;
             try

@@ -282,8 +282,6 @@ namespace IxneNor.Printer
             } 
             
             string tmpFile = FileHelper.GetTempFile() + ".png";
-            string fPath = FileHelper.AssemblyFolder;
-            if (!fPath.EndsWith("\\")) fPath = fPath + "\\";
             PreFeed = 0;
             Feed = 160;
             try
