@@ -21,7 +21,7 @@ namespace ixneNor
             using (var brush = this.FontBrush)
             {
                 int fontsize = ToPtFontSize(FontSize);
-                if (fontsize <= vwMIN_FONT_SIZE) fontsize = vwMIN_FONT_SIZE;  //本来不应该超出图片。
+                if (fontsize <= MIN_FONT_SIZE) fontsize = MIN_FONT_SIZE;  //本来不应该超出图片。
                 using (var font = new Font(FontName, fontsize, this.FontStyle))
                 {
                     using (var stringFormat = new StringFormat(StringFormatFlags.LineLimit))
@@ -36,21 +36,21 @@ namespace ixneNor
                                 bmp = new Bitmap(rect.Width, rect.Height);
 
                                 // 如果超出纸张范围则分行打印。
-                                List<String> str = GetStringRows(tmpsrc, font, Watermark, 590 - X);
-                                if (str.Count > 1)
+                                List<String> rows = GetStringRows(tmpsrc, font, Watermark, 590 - X);
+                                if (rows.Count > 1)
                                 {
-                                    rect = new Rectangle(0, 0, ((int)size.Width + 2) / str.Count, ((int)size.Height + 2) * str.Count);
+                                    rect = new Rectangle(0, 0, ((int)size.Width + 2) / rows.Count, ((int)size.Height + 2) * rows.Count);
                                     bmp = new Bitmap(rect.Width, rect.Height);
-                                    guidHeight = ((int)size.Height + 2) * (str.Count - 1);   //当多行时要减去多加的高度差值。
+                                    guidHeight = ((int)size.Height + 2) * (rows.Count - 1);   //当多行时要减去多加的高度差值。
                                     using (var src = Graphics.FromImage(bmp))
                                     {
                                         stringFormat.Alignment = StringAlignment.Near;
                                         stringFormat.LineAlignment = StringAlignment.Near;
-                                        for (int i = 0; i < str.Count; i++)  //分行打印字符。
+                                        for (int i = 0; i < rows.Count; i++)  //分行打印字符。
                                         {
                                             src.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                                             src.FillRectangle(Brushes.Transparent, rect);
-                                            src.DrawString(str[i], font, this.FontBrush, 0, (int)size.Height * i, stringFormat);
+                                            src.DrawString(rows[i], font, this.FontBrush, 0, (int)size.Height * i, stringFormat);
                                         }
                                     }
                                 }
@@ -86,7 +86,7 @@ namespace ixneNor
             using (var brush = this.FontBrush)
             {
                 int fontsize = ToPtFontSize(FontSize);
-                if (fontsize <= vwMIN_FONT_SIZE) fontsize = vwMIN_FONT_SIZE;  //本来不应该超出图片。
+                if (fontsize <= MIN_FONT_SIZE) fontsize = MIN_FONT_SIZE;  //本来不应该超出图片。
                 using (var font = new Font(FontName, fontsize, this.FontStyle))
                 {
                     using (var stringFormat = new StringFormat(StringFormatFlags.LineLimit))
@@ -101,22 +101,22 @@ namespace ixneNor
                                 bmp = new Bitmap(rect.Width, rect.Height);
 
                                 // 如果超出纸张范围则分行打印。
-                                List<String> str = GetStringRows(tmpsrc, font, Watermark, 590 - X);
-                                if (str.Count > 1)
+                                List<String> rows = GetStringRows(tmpsrc, font, Watermark, 590 - X);
+                                if (rows.Count > 1)
                                 {
-                                    rect = new Rectangle(0, 0, ((int)size.Width + 2) / str.Count + 100, ((int)size.Height + 2) * str.Count + y + 100);
+                                    rect = new Rectangle(0, 0, ((int)size.Width + 2) / rows.Count + 100, ((int)size.Height + 2) * rows.Count + y + 100);
                                     bmp = new Bitmap(rect.Width, rect.Height);
                                     using (var src = Graphics.FromImage(bmp))
                                     {
                                         stringFormat.Alignment = StringAlignment.Near;
                                         stringFormat.LineAlignment = StringAlignment.Near;
-                                        for (int i = 0; i < str.Count; i++)  //分行打印字符。
+                                        for (int i = 0; i < rows.Count; i++)  //分行打印字符。
                                         {
                                             src.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                                             src.FillRectangle(Brushes.Transparent, rect);
-                                            src.DrawString(str[i], font, this.FontBrush, 0, y + (int)size.Height * i, stringFormat);
+                                            src.DrawString(rows[i], font, this.FontBrush, 0, y + (int)size.Height * i, stringFormat);
                                         }
-                                        y = y + (int)size.Height * str.Count - 1;
+                                        y = y + (int)size.Height * rows.Count - 1;
                                     }
                                 }
                                 else
@@ -264,7 +264,7 @@ namespace ixneNor
             }
         }
 
-        public static int vwMIN_FONT_SIZE = 6;
+        public static int MIN_FONT_SIZE = 6;
 
         public static int ToPt(int px, int dpi)
         {

@@ -317,7 +317,7 @@ namespace ixneNor
                     
                 }
 
-                foreach (ElementData elemBasetwo in ewmElementData)
+                foreach (ElementData ewmElement in ewmElementData)
                 {
 
                     Bitmap bitmap = new Bitmap(UrlToImage(ewmaddress));
@@ -334,26 +334,26 @@ namespace ixneNor
                     //关闭流
                     ms.Close();
                     string ewmimgsrc = Convert.ToBase64String(barray);
-                    int x = (int)Convert.ToDouble(elemBasetwo["left"]);
-                    int y = (int)Convert.ToDouble(elemBasetwo["top"]);
-                    int width = (int)Convert.ToDouble(elemBasetwo["width"]);
-                    int height = (int)Convert.ToDouble(elemBasetwo["height"]);
+                    int x = (int)Convert.ToDouble(ewmElement["left"]);
+                    int y = (int)Convert.ToDouble(ewmElement["top"]);
+                    int width = (int)Convert.ToDouble(ewmElement["width"]);
+                    int height = (int)Convert.ToDouble(ewmElement["height"]);
 
                     if (!String.IsNullOrWhiteSpace(ewmimgsrc))
                     {
-                        using (var ms1 = new MemoryStream(Convert.FromBase64String(ewmimgsrc)))
+                        using (var ewmStream = new MemoryStream(Convert.FromBase64String(ewmimgsrc)))
                         {
-                            using (Bitmap newbmp1 = new Bitmap(width, height))
+                            using (Bitmap newbmp = new Bitmap(width, height))
                             {
-                                using (Bitmap temp1 = new Bitmap(ms1))
+                                using (Bitmap temp = new Bitmap(ewmStream))
                                 {
 
-                                    Graphics graphics1 = Graphics.FromImage(newbmp1);
-                                    graphics1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                                    graphics1.DrawImage(temp1, 0, 0, width, height);
-                                    graphics1.Dispose();
+                                    Graphics graphics = Graphics.FromImage(newbmp);
+                                    graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                                    graphics.DrawImage(temp, 0, 0, width, height);
+                                    graphics.Dispose();
 
-                                    g.DrawImage(newbmp1, x, y, width, height);
+                                    g.DrawImage(newbmp, x, y, width, height);
                                 }
                             }
                         }

@@ -147,7 +147,7 @@ namespace ixneNor
             {
                 path += @"\";
             }
-            nyTXPrint.txAPI api2 = new txAPI(path);
+            nyTXPrint.txAPI separatePrinter = new txAPI(path);
             try
             {
                 // 必须生成 png,因为打印机能打印的格式只有3种：bmp/png/gif . 
@@ -156,24 +156,24 @@ namespace ixneNor
                     img.Save(tempFile, System.Drawing.Imaging.ImageFormat.Png);
                 }
                 
-                api2.nyTxOpenPrinter(this.ConnectMode);
+                separatePrinter.nyTxOpenPrinter(this.ConnectMode);
                 if (this.ConnectMode == TxTypeMode.TXM_USB)
                 {
-                    api2.nyTxSetupSerial();
+                    separatePrinter.nyTxSetupSerial();
                 }
-                int error = api2.nyTxGetStatus();
+                int error = separatePrinter.nyTxGetStatus();
                 ParsePrintError(error);
 
-                api2.nyTxInit();
-                api2.nyTxResetFont();
+                separatePrinter.nyTxInit();
+                separatePrinter.nyTxResetFont();
 
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_UNIT, this.UnitType, 0);
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.PreFeed, 0);
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_ALIGN, 1, 0);  //0 = left, 1 = center, 2 = right.
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_HORPOS, 30, 0);
-                api2.nyTxPrintImage(tempFile);
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.Feed, 0);   // 修正裁剪 9-15 英寸
-                api2.nyTxDoFunction(nyTXPrint.TxFunType.TXF_CUT, this.CutType, 0); //0 = Full Cut, 1 = Half Cut (1/3 from Ribbon)
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_UNIT, this.UnitType, 0);
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.PreFeed, 0);
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_ALIGN, 1, 0);  //0 = left, 1 = center, 2 = right.
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_HORPOS, 30, 0);
+                separatePrinter.nyTxPrintImage(tempFile);
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.Feed, 0);   // 修正裁剪 9-15 英寸
+                separatePrinter.nyTxDoFunction(nyTXPrint.TxFunType.TXF_CUT, this.CutType, 0); //0 = Full Cut, 1 = Half Cut (1/3 from Ribbon)
             }
             finally
             {
@@ -181,8 +181,8 @@ namespace ixneNor
                 {
                     FileHelper.DeleteFile(tempFile);
                 }
-                api2.nyTxClosePrinter();
-                api2.Dispose();
+                separatePrinter.nyTxClosePrinter();
+                separatePrinter.Dispose();
             }
         }
 
@@ -244,7 +244,7 @@ namespace ixneNor
                 return;
             }
 
-            string tempFil1 = FileHelper.GetTempFile() + ".png";
+            string tempFile = FileHelper.GetTempFile() + ".png";
 
             this.PreFeed = 0;
             this.Feed = 160;
@@ -255,21 +255,21 @@ namespace ixneNor
                 {
                     // 必须翻转，否则打印出来的图片相反。  
                     img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                    img.Save(tempFil1, System.Drawing.Imaging.ImageFormat.Png);
+                    img.Save(tempFile, System.Drawing.Imaging.ImageFormat.Png);
                 }
                 api.nyTxInit();
                 api.nyTxResetFont();
                 api.nyTxDoFunction(nyTXPrint.TxFunType.TXF_UNIT, this.UnitType, 0);
                 api.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.PreFeed, 0);
-                api.nyTxPrintImage(tempFil1);
+                api.nyTxPrintImage(tempFile);
                 api.nyTxDoFunction(nyTXPrint.TxFunType.TXF_FEED, this.Feed, 0);   // 修正裁剪 9-15 英寸
                 api.nyTxDoFunction(nyTXPrint.TxFunType.TXF_CUT, this.CutType, 0); //0 = Full Cut, 1 = Half Cut (1/3 from Ribbon)
             }
             finally
             {
-                if (System.IO.File.Exists(tempFil1))
+                if (System.IO.File.Exists(tempFile))
                 {
-                    FileHelper.DeleteFile(tempFil1);
+                    FileHelper.DeleteFile(tempFile);
                 }
             }
 		}
