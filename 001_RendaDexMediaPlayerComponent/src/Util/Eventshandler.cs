@@ -6,21 +6,21 @@ namespace RendaDex.Media.PlayerComponent.Util
 {
     class Eventshandler
     {
-        public static bool Handle(Element ele, string eventString)
+        public static bool Handle(Element element, string eventString)
         {
             //find items actions
-            var aInts = ele.FindActionByEvent(eventString);
-            if (aInts.Count > 0)
+            var actions = element.FindActionByEvent(eventString);
+            if (actions.Count > 0)
             {
-                foreach (ActionData a in aInts)
+                foreach (ActionData action in actions)
                 {
-                    ele.DataProvider.OnAction(a);
+                    element.DataProvider.OnAction(action);
                 }
                 return true;
             }
             return false;
         }
-        private static List<ActionData> FindActionByEvent(Element ele, string eventString)
+        private static List<ActionData> FindActionByEvent(Element element, string eventString)
         {
             return new List<ActionData>();
         }
