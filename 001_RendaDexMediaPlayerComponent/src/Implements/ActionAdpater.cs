@@ -9,13 +9,11 @@ namespace RendaDex.Media.PlayerComponent.Implements
 
         public bool OnAction(object obj)
         {
-            bool b = false;
             if (obj is string)
             {
-                string s = obj as string;
-                onAction.OnAction(s);
+                onAction.OnAction(obj as string);
             }
-            return b;
+            return false;
         }
 
     }
