@@ -141,8 +141,8 @@ namespace RendaDex.Media.PlayerComponent.Core
         {
             if (ComplateListener != null)
             {
-                var ID = this.elementData["id"];
-                ComplateListener.OnComplate(ID, true);
+                var id = this.elementData["id"];
+                ComplateListener.OnComplate(id, true);
             }
         }
 
@@ -153,12 +153,12 @@ namespace RendaDex.Media.PlayerComponent.Core
         /// </summary>
         public bool OnComplate()
         {
-            bool re = false;
+            bool switched = false;
             if (ComplateListener != null)
             {
-                re = ComplateListener.OnComplate(this.elementData["id"], false);
+                switched = ComplateListener.OnComplate(this.elementData["id"], false);
             }
-            return re;
+            return switched;
         }
 
         /// <summary>
@@ -181,9 +181,9 @@ namespace RendaDex.Media.PlayerComponent.Core
             View = Factory.CreateView(type, ID.ToString());
             if (View is IElementView)
             {
-                var element = (IElementView)View;
-                element.SetElement(this);
-                element.Prepare();
+                var view = (IElementView)View;
+                view.SetElement(this);
+                view.Prepare();
             }
 
             if (View != null)
@@ -251,10 +251,10 @@ namespace RendaDex.Media.PlayerComponent.Core
                     }
                     if (View is QuartzVideoElementPlayer)
                     {
-                        var qv = View as IElementView;
-                        if (players.IndexOf(qv) == -1)
+                        var videoPlayer = View as IElementView;
+                        if (players.IndexOf(videoPlayer) == -1)
                         {
-                            players.Add(qv);
+                            players.Add(videoPlayer);
                         }
                     }
                     else
@@ -356,9 +356,9 @@ namespace RendaDex.Media.PlayerComponent.Core
             {
                 if (View is IElementView)
                 {
-                    var a = View as BaseElementView;
-                    a.Release();
-                    this.Container.Children.Remove(a);
+                    var view = View as BaseElementView;
+                    view.Release();
+                    this.Container.Children.Remove(view);
                 }
             }
             catch
