@@ -84,9 +84,9 @@ namespace RendaDex.Media.PlayerComponent.Implements
                 return;
             if (es.ProgramChildNodeAttrs == null)
                 return;
-            foreach (var t in es.ProgramChildNodeAttrs)
+            foreach (var item in es.ProgramChildNodeAttrs)
             {
-                t.Status = "WAITING";
+                item.Status = StatusValue.WAITING;
             }
         }
 
