@@ -96,9 +96,9 @@ namespace RendaDex.Media.PlayerComponent.Container
                 // container exists somewhere in the child tree.
                 if (!string.IsNullOrWhiteSpace(layout) && layout.ToLower() == "interaction")
                 {
-                    Element te;
-                    GetTicketElement(element.Children, out te);
-                    if (te != null)
+                    Element ticketElement;
+                    GetTicketElement(element.Children, out ticketElement);
+                    if (ticketElement != null)
                     {
                         StartListeningInfraredSensor();
                     }
@@ -217,15 +217,15 @@ namespace RendaDex.Media.PlayerComponent.Container
         {
             try
             {
-                foreach (Element ee in e.Children)
+                foreach (Element child in e.Children)
                 {
-                    if (ee.View is StatePanel.StatePanel)//状态面板
+                    if (child.View is StatePanel.StatePanel)//状态面板
                     {
-                        (ee.View as StatePanel.StatePanel).ReturnHome();
+                        (child.View as StatePanel.StatePanel).ReturnHome();
                     }
-                    if (ee.Children.Count > 0)
+                    if (child.Children.Count > 0)
                     {
-                        allState_ChangedToIndexZero(ee);
+                        allState_ChangedToIndexZero(child);
                     }
                 }
                 foreach (var item in e.Container.Children)
@@ -249,15 +249,15 @@ namespace RendaDex.Media.PlayerComponent.Container
         {
             try
             {
-                foreach (Element ee in e.Children)
+                foreach (Element child in e.Children)
                 {
-                    if (ee.View is WebPlayer)//ie
+                    if (child.View is WebPlayer)//ie
                     {
-                        (ee.View as WebPlayer).ReturnHomeURL();
+                        (child.View as WebPlayer).ReturnHomeURL();
                     }
-                    if (ee.Children.Count > 0)
+                    if (child.Children.Count > 0)
                     {
-                        allIE_ChangedToHomeUrl(ee);
+                        allIE_ChangedToHomeUrl(child);
                     }
                 }
                 foreach (var item in e.Container.Children)
@@ -295,9 +295,9 @@ namespace RendaDex.Media.PlayerComponent.Container
                         // The GPIO address comes from the "Address" app setting. If the setting is
                         // missing or is not a valid UInt16, this throws; the error is swallowed
                         // and no detection is ever recorded.
-                        var add = Convert.ToUInt16(ConfigurationManager.AppSettings["Address"].ToString());
+                        var address = Convert.ToUInt16(ConfigurationManager.AppSettings["Address"].ToString());
                         ushort pin = 1;
-                        if (GPIOHelper.GPIO.GetValue(add, pin) == 1)
+                        if (GPIOHelper.GPIO.GetValue(address, pin) == 1)
                         {
                             lock (_lockObj)
                             {
@@ -351,17 +351,17 @@ namespace RendaDex.Media.PlayerComponent.Container
             var layout = this.element.Layout;
             if (layout != null && layout is InteractionLayout)
             {
-                Element te;
-                GetTicketElement(element.Children, out te);
-                if (te != null)
+                Element ticketElement;
+                GetTicketElement(element.Children, out ticketElement);
+                if (ticketElement != null)
                 {
                     ReturnTimeListener.ResetReturnTime();
-                    var tempId = te.ElementData["id"];
+                    var ticketId = ticketElement.ElementData["id"];
                     var interationlayout = (InteractionLayout)layout;
                     var currentelement = interationlayout.GetActiveChild();
-                    if (currentelement != null && currentelement.ElementData["id"] != tempId)
+                    if (currentelement != null && currentelement.ElementData["id"] != ticketId)
                     {
-                        interationlayout.ChangeById(tempId);
+                        interationlayout.ChangeById(ticketId);
                     }
                 }
             }
