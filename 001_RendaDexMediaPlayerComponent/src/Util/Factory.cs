@@ -64,13 +64,13 @@ namespace RendaDex.Media.PlayerComponent.Util
         }
         public static ILayout CreateLayout(string layoutType)
         {
-            ILayout la = null;
+            ILayout layout = null;
             if (!string.IsNullOrEmpty(layoutType))
             {
                 layoutType = layoutType.ToLower();
-                la = (ILayout)Activator.CreateInstance(layoutTypes[layoutType] as Type);
+                layout = (ILayout)Activator.CreateInstance(layoutTypes[layoutType] as Type);
             }
-            return la;
+            return layout;
         }
       /// <summary>
         /// 排出元素播放类
@@ -107,7 +107,7 @@ namespace RendaDex.Media.PlayerComponent.Util
         /// <returns></returns>
         public static FrameworkElement CreateView(string elementType, string eleID)
         {
-            FrameworkElement view = null; ;
+            FrameworkElement view = null;
             Type type = GetPlayerType(elementType);
             if (null == views[eleID])
             {
