@@ -31,8 +31,8 @@ namespace RendaDex.Media.PlayerComponent.Util
                     MemoryStream stream = null;
                     if (bmp.Size.Width * bmp.Size.Height > 25000000)
                     {
-                        double w = (5000d / bmp.Size.Width + 5000d / bmp.Size.Height) / 2d;
-                        stream = PictureZoom(bmp, w);
+                        double zoom = (5000d / bmp.Size.Width + 5000d / bmp.Size.Height) / 2d;
+                        stream = PictureZoom(bmp, zoom);
                     }
                     else
                     {
@@ -73,8 +73,8 @@ namespace RendaDex.Media.PlayerComponent.Util
                             MemoryStream stream = null;
                             if (bmp.Size.Width * bmp.Size.Height > 25000000)
                             {
-                                double w = (5000d / bmp.Size.Width + 5000d / bmp.Size.Height) / 2d;
-                                stream = PictureZoom(bmp, w);
+                                double zoom = (5000d / bmp.Size.Width + 5000d / bmp.Size.Height) / 2d;
+                                stream = PictureZoom(bmp, zoom);
                             }
                             else
                             {
@@ -147,9 +147,9 @@ namespace RendaDex.Media.PlayerComponent.Util
 
                         if (image.Size.Width * image.Size.Height > 25000000)
                         {
-                            var w = (5000d / image.Size.Width + 5000d / image.Size.Height) / 2d;
-                            int width = (int)(image.Width * w);
-                            int height = (int)(image.Height * w);
+                            var zoom = (5000d / image.Size.Width + 5000d / image.Size.Height) / 2d;
+                            int width = (int)(image.Width * zoom);
+                            int height = (int)(image.Height * zoom);
                             bImage.DecodePixelWidth = width;
                             bImage.DecodePixelHeight = height;
                         }
