@@ -47,10 +47,10 @@ namespace RendaDex.Media.PlayerComponent.Util
         {
             lock (lockListeners)
             {
-                foreach (var m in listeners)
+                foreach (var listener in listeners)
                 {
-                    if (m != null)
-                        m.OnFinished(data);
+                    if (listener != null)
+                        listener.OnFinished(data);
                 }
             }
         }
@@ -58,10 +58,10 @@ namespace RendaDex.Media.PlayerComponent.Util
         {
             lock (lockListeners)
             {
-                foreach (var m in listeners)
+                foreach (var listener in listeners)
                 {
-                    if(m != null)
-                        m.OnError();
+                    if(listener != null)
+                        listener.OnError();
                 }
             }
 

@@ -45,8 +45,8 @@ namespace RendaDex.Media.PlayerComponent.Util
         {
             if (d != null)
             {
-                var num = VisualTreeHelper.GetChildrenCount(d);
-                for (int i = 0; i < num; i++)
+                var count = VisualTreeHelper.GetChildrenCount(d);
+                for (int i = 0; i < count; i++)
                 {
                     DependencyObject child = VisualTreeHelper.GetChild(d, i);
                     if (child != null)
