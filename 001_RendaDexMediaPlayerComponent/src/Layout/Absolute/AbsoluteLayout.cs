@@ -20,8 +20,8 @@ namespace RendaDex.Media.PlayerComponent.Layout.Absolute
             {
                 return;
             }
-            double w = this.element.width / Convert.ToDouble(this.element.ElementData["width"]);
-            double h = this.element.height / Convert.ToDouble(this.element.ElementData["height"]);
+            double scaleX = this.element.width / Convert.ToDouble(this.element.ElementData["width"]);
+            double scaleY = this.element.height / Convert.ToDouble(this.element.ElementData["height"]);
             foreach (Element child in this.element.Children)
             {
                 int top = 0;
@@ -29,10 +29,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.Absolute
                 int width = 0;
                 int height = 0;
 
-                top = (int)Math.Round((h * Convert.ToDouble(child.ElementData["top"])));
-                left = (int)Math.Round((w * Convert.ToDouble(child.ElementData["left"])));
-                width = (int)Math.Round((w * Convert.ToDouble(child.ElementData["width"])));
-                height = (int)Math.Round((h * Convert.ToDouble(child.ElementData["height"])));
+                top = (int)Math.Round((scaleY * Convert.ToDouble(child.ElementData["top"])));
+                left = (int)Math.Round((scaleX * Convert.ToDouble(child.ElementData["left"])));
+                width = (int)Math.Round((scaleX * Convert.ToDouble(child.ElementData["width"])));
+                height = (int)Math.Round((scaleY * Convert.ToDouble(child.ElementData["height"])));
                 child.x = left + this.element.x;
                 child.y = top + this.element.y;
                 child.width = width;

@@ -32,10 +32,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.Interation
 
             if (activeChild != null)
             {
-                var c = activeChild.View;
-                if (c != null)
+                var view = activeChild.View;
+                if (view != null)
                 {
-                    c.Visibility = Visibility.Visible;
+                    view.Visibility = Visibility.Visible;
                 }
             }
         }

@@ -87,10 +87,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.Time
 
             if (activeChild != null)
             {
-                var c = activeChild.View;
-                if (c != null)
+                var view = activeChild.View;
+                if (view != null)
                 {
-                    c.Visibility = Visibility.Visible;
+                    view.Visibility = Visibility.Visible;
                 }
             }
         }

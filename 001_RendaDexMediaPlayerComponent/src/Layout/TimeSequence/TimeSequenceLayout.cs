@@ -36,10 +36,10 @@ namespace RendaDex.Media.PlayerComponent.Layout.TimeSequence
             }
             if (activeChild != null)
             {
-                var c = activeChild.View;
-                if (c != null)
+                var view = activeChild.View;
+                if (view != null)
                 {
-                    c.Visibility = Visibility.Visible;
+                    view.Visibility = Visibility.Visible;
                 }
             }
         }
@@ -129,15 +129,15 @@ namespace RendaDex.Media.PlayerComponent.Layout.TimeSequence
 
         public bool OnComplate(string id, bool isEmpty = false)
         {
-            var b = false;
+            var switched = false;
             ComplateTimes++;
             if (ComplateTimes >= ComplateCount || isEmpty)
             {
                 ComplateTimes = 0;
                 Next();
-                b = true;
+                switched = true;
             }
-            return b;
+            return switched;
         }
     }
 }
