@@ -16,14 +16,14 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             try
             {
-                string xpath = @"Software\Microsoft\MediaPlayer\Player\Extensions";
-                using (var soft = Registry.CurrentUser.CreateSubKey(xpath))
+                string keyPath = @"Software\Microsoft\MediaPlayer\Player\Extensions";
+                using (var extensionsKey = Registry.CurrentUser.CreateSubKey(keyPath))
                 {
-                    foreach (var x in WMPSupported)
+                    foreach (var extension in WMPSupported)
                     {
                         try
                         {
-                            using (var key = soft.CreateSubKey(x))
+                            using (var key = extensionsKey.CreateSubKey(extension))
                             {
                                 if (key.GetValue("Permissions") == null)
                                 {
