@@ -115,23 +115,23 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
 
             currentPath = path;
 
-            var pro = new Process();
+            var process = new Process();
             // Only an exactly empty parameter takes the no-arguments branch; both branches set the
             // working directory to the executable's folder.
             if (parameter == "")
             {
-                pro.StartInfo.FileName = path;
+                process.StartInfo.FileName = path;
                 //获取启动程序所在文件夹
-                pro.StartInfo.WorkingDirectory = new FileInfo(path).DirectoryName;
+                process.StartInfo.WorkingDirectory = new FileInfo(path).DirectoryName;
             }
             else
             {
-                pro.StartInfo = new ProcessStartInfo(path, parameter);
+                process.StartInfo = new ProcessStartInfo(path, parameter);
                 //获取启动程序所在文件夹
-                pro.StartInfo.WorkingDirectory = new FileInfo(path).DirectoryName;
+                process.StartInfo.WorkingDirectory = new FileInfo(path).DirectoryName;
             }
 
-            pro.Start();
+            process.Start();
 
             var timeWatcher = new Stopwatch();
             timeWatcher.Start();
@@ -139,14 +139,14 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
             // Checks about once a second, roughly five checks. If no window appears once more than
             // 5000 ms have passed, the program is taken over all the same, so that it stays
             // tracked and CloseWindows or the next launch can end it.
-            while (!pro.HasExited)
+            while (!process.HasExited)
             {
                 Thread.Sleep(1000);
                 // Reading MainWindowHandle can throw while the process is starting; the error is
                 // logged and polling continues.
                 try
                 {
-                    if (timeWatcher.ElapsedMilliseconds > 5000 || pro.MainWindowHandle != IntPtr.Zero)
+                    if (timeWatcher.ElapsedMilliseconds > 5000 || process.MainWindowHandle != IntPtr.Zero)
                     {
                         // The earlier program is killed only after the new one has a window or is
                         // still running after 5000 ms, so a launch that exits at once never takes
@@ -155,7 +155,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
                         {
                             currentProcess.Kill();
                         }
-                        this.currentProcess = pro;
+                        this.currentProcess = process;
                         // Must come after currentProcess is assigned, because GetMainHandle reads
                         // the handle from currentProcess.
                         mainHandle = GetMainHandle();
@@ -211,10 +211,10 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
             }
 
             IntPtr result = System.IntPtr.Zero;
-            int errortry = 0;
-            while (result == System.IntPtr.Zero && errortry < HANDLE_ERROR_COUNT)
+            int attempts = 0;
+            while (result == System.IntPtr.Zero && attempts < HANDLE_ERROR_COUNT)
             {
-                errortry++;
+                attempts++;
                 result = User32.SetParent(mainHandle, fatherHandle);
                 System.Threading.Thread.Sleep(200);
             }
@@ -237,10 +237,10 @@ namespace RendaDex.Media.PlayerComponent.Controls.Application
             IntPtr result = IntPtr.Zero;
             if ((currentProcess != null) && (!currentProcess.HasExited))
             {
-                int errorgettry = 0;
-                while (result == System.IntPtr.Zero && errorgettry < HANDLE_ERROR_COUNT)
+                int attempts = 0;
+                while (result == System.IntPtr.Zero && attempts < HANDLE_ERROR_COUNT)
                 {
-                    errorgettry++;
+                    attempts++;
 #pragma warning disable CS0219 // Variable is assigned but its value is never used
                     int h = currentProcess.HandleCount;
 #pragma warning restore CS0219 // Variable is assigned but its value is never used
