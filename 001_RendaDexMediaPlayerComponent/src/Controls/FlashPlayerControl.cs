@@ -97,10 +97,10 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             if (currentProcess != null && !currentProcess.HasExited)
             {
-                int number = 0;
-                while (flashHandle == IntPtr.Zero && number < HANDLE_ERROR_COUNT)
+                int attempts = 0;
+                while (flashHandle == IntPtr.Zero && attempts < HANDLE_ERROR_COUNT)
                 {
-                    number++;
+                    attempts++;
                     flashHandle = currentProcess.MainWindowHandle;
                     Thread.Sleep(20);
                 }
@@ -120,13 +120,13 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             // Embeds the player window in mainHandle, repeating User32.SetParent up to five times
             // 200 ms apart while it returns zero, then gives up without reporting anything.
-            IntPtr h = GetFlashHandle();
+            IntPtr flashWindow = GetFlashHandle();
             IntPtr result = IntPtr.Zero;
-            int number = 0;
-            while (result == IntPtr.Zero && number < HANDLE_ERROR_COUNT)
+            int attempts = 0;
+            while (result == IntPtr.Zero && attempts < HANDLE_ERROR_COUNT)
             {
-                number++;
-                result = User32.SetParent(h, mainHandle);
+                attempts++;
+                result = User32.SetParent(flashWindow, mainHandle);
                 Thread.Sleep(200);
             }
         }
@@ -139,12 +139,12 @@ namespace RendaDex.Media.PlayerComponent.Controls
             // Nothing is started unless Size has a positive width and height and Url is not blank,
             // and in that case any running process is left untouched.
             bool isCreate = true;
-            Size FlashArgs = Size;
-            if (FlashArgs.Width <= 0 || FlashArgs.Height <= 0)
+            Size size = Size;
+            if (size.Width <= 0 || size.Height <= 0)
             {
                 isCreate = false;
             }
-            Point loc = Location;
+            Point location = Location;
             if (string.IsNullOrWhiteSpace(Url))
             {
                 isCreate = false;
@@ -160,11 +160,11 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 
                 // Example: Url a.swf, Size 800x600, Location 10,20 and IsTrans true give the
                 // arguments url="a.swf" size=800,600 location=10,20 isTran=1.
-                string ags = string.Format("url=\"{0}\" size={1},{2} location={3},{4} isTran={5}", Url, FlashArgs.Width, FlashArgs.Height, loc.X, loc.Y, isTrans);
+                string arguments = string.Format("url=\"{0}\" size={1},{2} location={3},{4} isTran={5}", Url, size.Width, size.Height, location.X, location.Y, isTrans);
                 currentProcess = new Process();
                 currentProcess.StartInfo.FileName = exeFileName;
-                currentProcess.StartInfo.Arguments = ags;
-                NTrace.LogAppMessage("Player", "arguments=>{0}", ags);
+                currentProcess.StartInfo.Arguments = arguments;
+                NTrace.LogAppMessage("Player", "arguments=>{0}", arguments);
                 if (File.Exists(exeFileName))
                 {
                     currentProcess.StartInfo.WorkingDirectory = new FileInfo(exeFileName).DirectoryName;
@@ -173,11 +173,11 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 // The handle is reset so that lookups cannot return the old process window, then
                 // read up to five times 200 ms apart while the new window appears.
                 flashHandle = IntPtr.Zero;
-                int number = 0;
+                int attempts = 0;
                 flashHandle = IntPtr.Zero;
-                while (flashHandle == IntPtr.Zero && number < HANDLE_ERROR_COUNT)
+                while (flashHandle == IntPtr.Zero && attempts < HANDLE_ERROR_COUNT)
                 {
-                    number++;
+                    attempts++;
                     flashHandle = currentProcess.MainWindowHandle;
                     Thread.Sleep(200);
                 }
@@ -260,12 +260,12 @@ namespace RendaDex.Media.PlayerComponent.Controls
         public bool IsPlaying()
         {
             // True whenever a process exists and has not exited, which includes the paused state.
-            bool res = true;
+            bool playing = true;
             if (currentProcess == null || currentProcess.HasExited)
             {
-                res = false;
+                playing = false;
             }
-            return res;
+            return playing;
         }
     }
 }
