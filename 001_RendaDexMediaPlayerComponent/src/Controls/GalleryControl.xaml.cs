@@ -62,8 +62,8 @@ namespace RendaDex.Media.PlayerComponent.Controls
         /// </summary>
         public void LoadImage()
         {
-            int cp = (int)Math.Floor(PanelWidth / ImageSize.Width)*2;
-            for (int i = 0; i < cp; i++)
+            int copies = (int)Math.Floor(PanelWidth / ImageSize.Width)*2;
+            for (int i = 0; i < copies; i++)
             {
                 for (int j = 0; j < ImageSrcs.Count; j++)
                 {
@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
                     Grid.SetColumn(img, i * ImageSrcs.Count + j);
                 }
             }
-            ImageCount = cp * ImageSrcs.Count;
+            ImageCount = copies * ImageSrcs.Count;
             ScrollWidth = ImageSize.Width * ImageCount;
             RectMask = new Rectangle();
             RectMask.Width = ImageSize.Width;
@@ -103,8 +103,6 @@ namespace RendaDex.Media.PlayerComponent.Controls
         private static void OnScrollOffsetChanged(DependencyObject obj,
             DependencyPropertyChangedEventArgs args)
         {
-            double v = (double)args.NewValue;
-
         }
 
         Storyboard sb;
@@ -142,7 +140,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
             // width 300 and index 2 give 3600 - 500 + 600 - 150 = 3550. The second call then
             // scrolls to 3850 and marks column floor(4350 / 300) = 14, which is 14 % 4 = 2 of a
             // 4-image list.
-            double offset = (double)ScrollWidth / 2 - PanelWidth / 2 + index*ImageSize.Width - (ImageSize.Width/2);
+            double offset = ScrollWidth / 2 - PanelWidth / 2 + index*ImageSize.Width - (ImageSize.Width/2);
             ChangeScrollOffset(offset, false);
             ChangeScrollOffset(offset+ImageSize.Width, true);
         }
@@ -151,7 +149,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             // Uses the same centring for the first image: 3600 - 500 + 150 = 3250, which marks
             // column 12, the start of a copy.
-            double offset = (double)ScrollWidth / 2 - PanelWidth / 2 + (ImageSize.Width / 2);
+            double offset = ScrollWidth / 2 - PanelWidth / 2 + (ImageSize.Width / 2);
             ChangeScrollOffset(offset, false);
         }
 
@@ -206,9 +204,9 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 {
                     // Scrolls opposite to the finger: moving 10 pixels right lowers the offset by
                     // 10 and reveals images to the left, and oldX then becomes the new base.
-                    double movex = GalleryScroll.HorizontalOffset - p.X + oldX;
+                    double newOffset = GalleryScroll.HorizontalOffset - p.X + oldX;
                     oldX = p.X;
-                    GalleryScroll.ScrollToHorizontalOffset(movex);
+                    GalleryScroll.ScrollToHorizontalOffset(newOffset);
                 }
             }
         }
@@ -220,18 +218,18 @@ namespace RendaDex.Media.PlayerComponent.Controls
 
         private void scroll_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            double Offset = e.HorizontalOffset;
+            double offset = e.HorizontalOffset;
             // Near the right end, once the offset is past half and within one panel width of the
             // end, it moves back by half; at zero it moves forward by half. With ScrollWidth 7200
             // and PanelWidth 1000, offset 6300 becomes 2700. The shift is a whole number of
             // copies, so the visible images stay the same.
-            if (Offset > ScrollWidth / 2 && Offset >= ScrollWidth - this.PanelWidth)
+            if (offset > ScrollWidth / 2 && offset >= ScrollWidth - this.PanelWidth)
             {
-                this.GalleryScroll.ScrollToHorizontalOffset(Offset - ScrollWidth / 2);
+                this.GalleryScroll.ScrollToHorizontalOffset(offset - ScrollWidth / 2);
             }
-            if (Offset <= 0)
+            if (offset <= 0)
             {
-                this.GalleryScroll.ScrollToHorizontalOffset(Offset + ScrollWidth / 2);
+                this.GalleryScroll.ScrollToHorizontalOffset(offset + ScrollWidth / 2);
             }
         }
 
@@ -276,9 +274,9 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 Point p = e.GetPosition(MainPanel);
                 if (isTouch && !IsPause)
                 {
-                    double movex = GalleryScroll.HorizontalOffset - p.X + oldX;
+                    double newOffset = GalleryScroll.HorizontalOffset - p.X + oldX;
                     oldX = p.X;
-                    GalleryScroll.ScrollToHorizontalOffset(movex);
+                    GalleryScroll.ScrollToHorizontalOffset(newOffset);
                 }
             }
         }
