@@ -44,21 +44,21 @@ namespace RendaDex.Media.PlayerComponent.Controls
                 }
                 if (this.mMediaPlayer == null)
                 {
-                    BaseMediaPlayer neWmp = null;
+                    BaseMediaPlayer newPlayer = null;
                     if (BaseMediaPlayer.IsVLCPlay(base.Source))
                     {
-                        neWmp = new VlcMediaPlayer();
+                        newPlayer = new VlcMediaPlayer();
                     }
                     else
                     {
-                        neWmp = new WindowsMediaPlayer();
+                        newPlayer = new WindowsMediaPlayer();
                     }
-                    neWmp.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
-                    neWmp.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
-                    this.MainPanel.Children.Add(neWmp);
-                    neWmp.Volume = this.volume;
-                    neWmp.PlayMedia(base.Source);
-                    neWmp.Play();
+                    newPlayer.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
+                    newPlayer.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
+                    this.MainPanel.Children.Add(newPlayer);
+                    newPlayer.Volume = this.volume;
+                    newPlayer.PlayMedia(base.Source);
+                    newPlayer.Play();
                 }
                 else
                 {
@@ -82,26 +82,26 @@ namespace RendaDex.Media.PlayerComponent.Controls
                         //格式不一样，要重新加载控件
                         clearCurrentMedia();
 
-                        var neWmp = new WindowsMediaPlayer();
-                        neWmp.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
-                        neWmp.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
-                        this.MainPanel.Children.Add(neWmp);
-                        neWmp.Volume = this.volume;
-                        neWmp.PlayMedia(base.Source);
-                        neWmp.Play();
+                        var newPlayer = new WindowsMediaPlayer();
+                        newPlayer.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
+                        newPlayer.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
+                        this.MainPanel.Children.Add(newPlayer);
+                        newPlayer.Volume = this.volume;
+                        newPlayer.PlayMedia(base.Source);
+                        newPlayer.Play();
                         return;
                     }
                     else if (BaseMediaPlayer.IsVLCPlay(base.Source))
                     {
                         clearCurrentMedia();
 
-                        var neWmp = new VlcMediaPlayer();
-                        neWmp.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
-                        neWmp.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
-                        this.MainPanel.Children.Add(neWmp);
-                        neWmp.Volume = this.volume;
-                        neWmp.PlayMedia(base.Source);
-                        neWmp.Play();
+                        var newPlayer = new VlcMediaPlayer();
+                        newPlayer.MediaEndEvent += new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
+                        newPlayer.MediaFailedEvent += new MediaFailedEventHandle(this.MediaPlayer_MediaFailedEvent);
+                        this.MainPanel.Children.Add(newPlayer);
+                        newPlayer.Volume = this.volume;
+                        newPlayer.PlayMedia(base.Source);
+                        newPlayer.Play();
                         return;
                     }
                     this.mMediaPlayer.MediaEndEvent -= new MediaEndEventHandle(this.MediaPlayer_MediaEndEvent);
