@@ -42,11 +42,11 @@ namespace RendaDex.Media.PlayerComponent.Controls
             }
             using (var file = new StreamReader(ini, Encoding.Default))
             {
-                string s;
-                while ((s = file.ReadLine()) != null)
+                string option;
+                while ((option = file.ReadLine()) != null)
                 {
-                    if (!string.IsNullOrWhiteSpace(s))
-                        VlcContext.StartupOptions.AddOption(s);
+                    if (!string.IsNullOrWhiteSpace(option))
+                        VlcContext.StartupOptions.AddOption(option);
                 }
             }
             VlcContext.Initialize();
@@ -92,10 +92,10 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             InitializeComponent();
             mVlcControl = new VlcControl();
-            Binding newBind = new Binding();
-            newBind.Source = mVlcControl;
-            newBind.Path = new PropertyPath("VideoSource", new object[] { });
-            ScreenImg.SetBinding(Image.SourceProperty, newBind);
+            Binding binding = new Binding();
+            binding.Source = mVlcControl;
+            binding.Path = new PropertyPath("VideoSource", new object[] { });
+            ScreenImg.SetBinding(Image.SourceProperty, binding);
 
             this.mVlcControl.EndReached += new VlcEventHandler<VlcControl, EventArgs>(VlcControl_EndReached);
         }
