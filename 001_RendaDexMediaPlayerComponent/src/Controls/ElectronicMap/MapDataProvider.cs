@@ -145,13 +145,13 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
                 // gives a point at (320,180) whose route is the 64 characters at offset 0 of
                 // route.i. A blank line, fewer than six fields or a non-integer in the last four
                 // throws.
-                string[] lineArr = line.Split('|');
-                mapUnit.Mark = lineArr[0];
-                mapUnit.Floor = lineArr[1];
-                mapUnit.LocationX = int.Parse(lineArr[2]);
-                mapUnit.LocationY = int.Parse(lineArr[3]);
-                mapUnit.PathIndex = int.Parse(lineArr[4]);
-                mapUnit.PathLength = int.Parse(lineArr[5]);
+                string[] fields = line.Split('|');
+                mapUnit.Mark = fields[0];
+                mapUnit.Floor = fields[1];
+                mapUnit.LocationX = int.Parse(fields[2]);
+                mapUnit.LocationY = int.Parse(fields[3]);
+                mapUnit.PathIndex = int.Parse(fields[4]);
+                mapUnit.PathLength = int.Parse(fields[5]);
                 _mapInfos.Add(mapUnit);
             }
         }
@@ -376,10 +376,10 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
             // 1.2, so the scale is 0.8, dxX is (800-800)/2 = 0 and dxY is (600-400)/2 = 100. The
             // division is floating point, so a zero bitmap size yields Infinity or NaN rather than
             // an exception.
-            var width1 = ActualWidth / bmpWidth;
-            var height1 = ActualHeight / bmpHeight;
+            var widthRatio = ActualWidth / bmpWidth;
+            var heightRatio = ActualHeight / bmpHeight;
             //地图缩放距离
-            _scle = width1 > height1 ? height1 : width1;
+            _scle = widthRatio > heightRatio ? heightRatio : widthRatio;
             //地图偏移距离
             _dxX = (ActualWidth - bmpWidth * Scle) / 2;
             _dxY = (ActualHeight - bmpHeight * Scle) / 2;
