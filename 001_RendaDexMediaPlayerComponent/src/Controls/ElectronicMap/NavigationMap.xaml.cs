@@ -48,14 +48,14 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Only shops show store details. MarkCode must name an existing store, because s is
-            // used without a check.
+            // Only shops show store details. MarkCode must name an existing store, because store
+            // is used without a check.
             if (mMapPoint.Unit == MapUnit.Shop)
             {
-                var s = mDataProvider.StoreInfoWithNum(mMapPoint.MarkCode);
-                ImgLogo.Source = new BitmapImage(new Uri(mDataProvider.MapPath(s.Logo)));
-                ImgRoom.Source = new BitmapImage(new Uri(mDataProvider.MapPath(s.Room)));
-                TxtDescribe.Text = s.Describe;
+                var store = mDataProvider.StoreInfoWithNum(mMapPoint.MarkCode);
+                ImgLogo.Source = new BitmapImage(new Uri(mDataProvider.MapPath(store.Logo)));
+                ImgRoom.Source = new BitmapImage(new Uri(mDataProvider.MapPath(store.Room)));
+                TxtDescribe.Text = store.Describe;
             }
             LoadRoute(mMapPoint.Floor, mMapPoint.Area, mMapPoint.Unit);
         }
@@ -137,27 +137,27 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
             reader.BaseStream.Seek(unit.PathIndex, SeekOrigin.Begin);
             reader.Read(chars, 0, unit.PathLength);
             reader.Close();
-            string str = new string(chars);
+            string route = new string(chars);
             // The slice alternates a floor key with a comma-separated x,y list, so
             // "1F|10,20,30,40|2F|5,6" gives a 2x2 array for 1F and a 1x2 array for 2F. An odd
             // count of numbers loses the last one to integer division, and a repeated floor key
             // makes Dictionary.Add throw.
-            string[] strs = str.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = route.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             // Replaced on every call, so only the latest target's route is kept.
             FloorRoutes = new Dictionary<string, int[,]>();
-            for (int i = 0; i < strs.Length; i += 2)
+            for (int i = 0; i < parts.Length; i += 2)
             {
-                string floor = strs[i];
-                string[] inits = strs[i + 1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                int[,] ints = new int[inits.Length / 2, 2];
-                for (int j = 0; j < ints.GetLength(0); j++)
+                string floor = parts[i];
+                string[] coordinates = parts[i + 1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                int[,] points = new int[coordinates.Length / 2, 2];
+                for (int j = 0; j < points.GetLength(0); j++)
                 {
-                    int x = int.Parse(inits[j * 2]);
-                    int y = int.Parse(inits[j * 2 + 1]);
-                    ints[j, 0] = x;
-                    ints[j, 1] = y;
+                    int x = int.Parse(coordinates[j * 2]);
+                    int y = int.Parse(coordinates[j * 2 + 1]);
+                    points[j, 0] = x;
+                    points[j, 1] = y;
                 }
-                FloorRoutes.Add(floor, ints);
+                FloorRoutes.Add(floor, points);
             }
         }
 
