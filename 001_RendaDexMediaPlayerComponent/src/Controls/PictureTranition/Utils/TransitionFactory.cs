@@ -267,73 +267,73 @@ namespace RendaDex.Media.PlayerComponent.Controls.PictureTranition.Utils
         public Transition CreateTransition(EmTransition em)
         {
             // Stays null for blank and for any creator that returns null.
-            Transition t = null;
+            Transition transition = null;
             switch (em)
             {
                 case EmTransition.b2t:
-                    t = CreateBottomWipeTransition();
+                    transition = CreateBottomWipeTransition();
                     break;
 
                 case EmTransition.fade:
-                    t = CreateFadeTransition();
+                    transition = CreateFadeTransition();
                     break;
 
                 case EmTransition.l2r:
-                    t = CreateLeftWipeTransition();
+                    transition = CreateLeftWipeTransition();
                     break;
 
                 case EmTransition.lb2rt:
-                    t = CreateLB2RTWipeTransition();
+                    transition = CreateLB2RTWipeTransition();
                     break;
 
                 case EmTransition.lt2rb:
-                    t = CreateLT2RBWipeTransition();
+                    transition = CreateLT2RBWipeTransition();
                     break;
 
                 case EmTransition.r2l:
-                    t = CreateRightWipeTransition();
+                    transition = CreateRightWipeTransition();
                     break;
 
                 case EmTransition.rb2lt:
-                    t = CreateRB2LTWipeTransition();
+                    transition = CreateRB2LTWipeTransition();
                     break;
 
                 case EmTransition.rt2lb:
-                    t = CreateRT2LBWipeTransition();
+                    transition = CreateRT2LBWipeTransition();
                     break;
 
                 case EmTransition.shutterh:
-                    t = CreateShutterHWipeTransition();
+                    transition = CreateShutterHWipeTransition();
                     break;
 
                 case EmTransition.shutterv:
-                    t = CreateShutterVWipeTransition();
+                    transition = CreateShutterVWipeTransition();
                     break;
 
                 case EmTransition.t2b:
-                    t = CreateTopWipeTransition();
+                    transition = CreateTopWipeTransition();
                     break;
 
                 case EmTransition.spread:
-                    t = CreateSpreadWipeTransition();
+                    transition = CreateSpreadWipeTransition();
                     break;
 
                 case EmTransition.random:
-                    t = CreateRandomTransition();
+                    transition = CreateRandomTransition();
                     break;
 
-                // Blank deliberately leaves t null, meaning no transition.
+                // Blank deliberately leaves transition null, meaning no transition.
                 case EmTransition.blank:
                     break;
 
                 // Values with no case, such as an undefined number cast to EmTransition, fall back
                 // to a random effect instead of failing.
                 default:
-                    t = CreateRandomTransition();
+                    transition = CreateRandomTransition();
                     break;
             }
 
-            return t;
+            return transition;
         }
 
         /// <summary>
