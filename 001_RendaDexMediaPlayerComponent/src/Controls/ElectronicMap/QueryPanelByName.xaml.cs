@@ -58,15 +58,15 @@ namespace RendaDex.Media.PlayerComponent.Controls.ElectronicMap
             for (int i = 0; i < count; i++)
             {
                 int index = i % 5;
-                StoreElement ele = new StoreElement(infos[i]);
-                ele.FontSize = 16;
-                ele.Height = 40;
-                ele.MouseLeftButtonUp += ele_MouseLeftButtonUp;
-                panels[index].Children.Add(ele);
+                StoreElement storeElement = new StoreElement(infos[i]);
+                storeElement.FontSize = 16;
+                storeElement.Height = 40;
+                storeElement.MouseLeftButtonUp += StoreElement_MouseLeftButtonUp;
+                panels[index].Children.Add(storeElement);
             }
         }
 
-        void ele_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        void StoreElement_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (sender is StoreElement)
             {
