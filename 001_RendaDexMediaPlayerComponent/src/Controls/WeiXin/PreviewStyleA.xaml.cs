@@ -318,16 +318,16 @@ namespace RendaDex.Media.PlayerComponent.Controls.WeiXin
                 }
                 for (int i = current; i < images.Count; i++)
                 {
-                    EventHandler evt = null;
+                    EventHandler completed = null;
 
                     // When the stack was empty, the first new image shows the printing overlay
                     // once its drop finishes.
                     if (current == 0 && i == 0)
                     {
-                        evt = new EventHandler(Animation_Completed);
+                        completed = new EventHandler(Animation_Completed);
                     }
 
-                    AddImageDonghua(images[i], evt);
+                    AddImageDonghua(images[i], completed);
                 }
             }));
         }
