@@ -143,24 +143,24 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             DateTime downTime = DateTime.Now;
 
-            bool result = false;
+            bool recorded = false;
             if (IsScale)
             {
                 //双击
                 if (TouchDownTime == DateTime.MinValue && TouchUpTime == DateTime.MinValue)
                 {
                     TouchDownTime = downTime;
-                    result = true;
+                    recorded = true;
                 }
                 else if (TouchDownTime != DateTime.MinValue && TouchUpTime != DateTime.MinValue && TouchUpTime > TouchDownTime)
                 {
                     // TouchUpTime is kept from the first tap, so the next TouchUp measures the gap
                     // from the first release to the second.
                     TouchDownTime = downTime;
-                    result = true;
+                    recorded = true;
                 }
             }
-            if (result == false)
+            if (recorded == false)
             {
                 TouchDownTime = DateTime.MinValue;
                 TouchUpTime = DateTime.MinValue;
@@ -291,10 +291,10 @@ namespace RendaDex.Media.PlayerComponent.Controls
             {
                 //缩放处理
                 FrameworkElement element = (FrameworkElement)e.Source;
-                Matrix m1 = ((MatrixTransform)element.RenderTransform).Matrix;
+                Matrix matrix = ((MatrixTransform)element.RenderTransform).Matrix;
                 // IsScale is cleared only when the gesture ends at exactly scale 1, which
                 // re-enables touch swipes.
-                if (m1.M11 == 1 && m1.M22 == 1)
+                if (matrix.M11 == 1 && matrix.M22 == 1)
                 {
                     IsScale = false;
                 }
@@ -310,13 +310,13 @@ namespace RendaDex.Media.PlayerComponent.Controls
             // Both points are mapped into mTransition's space. The press must start inside its
             // width, the release must end inside its height, and the horizontal travel must exceed
             // 5 px.
-            Point downPoint1 = MainPanel.TranslatePoint(downPoint, mTransition);
-            Point upPoint1 = MainPanel.TranslatePoint(upPoint, mTransition);
-            if (PictureIndexChanged != null && downPoint1.X >= 0 && downPoint1.X <= mTransition.ActualWidth && upPoint1.Y >= 0 && upPoint1.Y <= mTransition.ActualHeight && Math.Abs(downPoint1.X - upPoint1.X) > 5)
+            Point downInTransition = MainPanel.TranslatePoint(downPoint, mTransition);
+            Point upInTransition = MainPanel.TranslatePoint(upPoint, mTransition);
+            if (PictureIndexChanged != null && downInTransition.X >= 0 && downInTransition.X <= mTransition.ActualWidth && upInTransition.Y >= 0 && upInTransition.Y <= mTransition.ActualHeight && Math.Abs(downInTransition.X - upInTransition.X) > 5)
             {
                 // Example: down at X 300 and up at X 100 is a leftward swipe and raises +1; the
                 // reverse raises -1.
-                if (downPoint1.X > upPoint1.X)
+                if (downInTransition.X > upInTransition.X)
                 {
                     PictureIndexChanged(1);
                 }
