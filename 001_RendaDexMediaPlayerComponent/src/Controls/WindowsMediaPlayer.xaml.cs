@@ -14,7 +14,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
         private MediaElement WMPlayer;
         private string _sourcePath = null;
         private TimeSpan _naturalDuration;
-        private MediaStatus _mMediaStatus;
+        private MediaStatus _mediaStatus;
 
         /// <summary>
         /// 对象的声音。值的范围为0到100，默认值为50。
@@ -51,7 +51,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
             grid.Children.Add(this.WMPlayer);
             EndInit();
 
-            _mMediaStatus = MediaStatus.None;
+            _mediaStatus = MediaStatus.None;
             WMPlayer.LoadedBehavior = MediaState.Manual;
             WMPlayer.MediaEnded += WMPlayer_MediaEnded;
             WMPlayer.MediaFailed += WMPlayer_MediaFailed;
@@ -73,13 +73,13 @@ namespace RendaDex.Media.PlayerComponent.Controls
 
         private void WMPlayer_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
-            _mMediaStatus = MediaStatus.None;
+            _mediaStatus = MediaStatus.None;
             OnMediaFailedEvent(this);
         }
 
         private void WMPlayer_MediaEnded(object sender, RoutedEventArgs e)
         {
-            _mMediaStatus = MediaStatus.None;
+            _mediaStatus = MediaStatus.None;
             OnMediaEndEvent(this);
             
         }
@@ -109,7 +109,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
 
                 if (Uri.TryCreate(path, UriKind.Absolute, out src))
                 {
-                    _mMediaStatus = MediaStatus.Running;
+                    _mediaStatus = MediaStatus.Running;
                     WMPlayer.Source = src;
                     WMPlayer.Play();
                 }
@@ -124,13 +124,13 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             if (string.IsNullOrEmpty(_sourcePath))
                 return;
-            _mMediaStatus = MediaStatus.Running;
+            _mediaStatus = MediaStatus.Running;
             WMPlayer.Play();
         }
 
         public override void Pause()
         {
-            _mMediaStatus = MediaStatus.Paused;
+            _mediaStatus = MediaStatus.Paused;
             WMPlayer.Pause();
         }
 
@@ -138,7 +138,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             try
             {
-                _mMediaStatus = MediaStatus.Stopped;
+                _mediaStatus = MediaStatus.Stopped;
                 WMPlayer.Stop();
                 WMPlayer.Close();
             }
@@ -171,7 +171,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
         {
             get
             {
-                return _mMediaStatus;
+                return _mediaStatus;
             }
         }
 
@@ -180,7 +180,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
 
         private void SetWMPosition(TimeSpan pos)
         {
-            if (WMPlayer == null || _mMediaStatus !=MediaStatus.Running )
+            if (WMPlayer == null || _mediaStatus !=MediaStatus.Running )
                 return;
             if (Thread.CurrentThread == this.Dispatcher.Thread)
             {
@@ -195,7 +195,7 @@ namespace RendaDex.Media.PlayerComponent.Controls
         }
         private void GetWMPosition()
         {
-            if (WMPlayer == null || _mMediaStatus != MediaStatus.Running)
+            if (WMPlayer == null || _mediaStatus != MediaStatus.Running)
                 return;
             try
             {
