@@ -55,15 +55,15 @@ namespace RendaDex.Media.Localization
             for (int i = 0; i < languagelist.Count; i++)
             {
                 XmlNode node = languagelist[i];
-                string lan = node.Attributes["id"].Value;
-                lan += "|";
-                lan += node.Attributes["name"].Value;
+                string language = node.Attributes["id"].Value;
+                language += "|";
+                language += node.Attributes["name"].Value;
                 if (node.Attributes["default"] != null && Convert.ToBoolean(node.Attributes["default"].Value))
                 {
                     defaultIndex = i;
                 }
 
-                languages.Add(lan);
+                languages.Add(language);
             }
             if (languages.Count > 0)
             {
