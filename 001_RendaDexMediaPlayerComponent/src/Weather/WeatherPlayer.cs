@@ -67,8 +67,8 @@ namespace RendaDex.Media.PlayerComponent.Weather
 
         private void DecodeThreadRun()
         {
-            bool flag = false;
-            while (!flag)
+            bool completed = false;
+            while (!completed)
             {
                 try
                 {
@@ -89,9 +89,9 @@ namespace RendaDex.Media.PlayerComponent.Weather
                 index++;
                 index %= data.Items.Count;
                 //完成本次轮循
-                if (index == 0) this.Dispatcher.Invoke(new Action(() => flag = element.OnComplate()));
-                int Index = (index + data.Items.Count - 1) % data.Items.Count;
-                var Current = data.Items[Index];
+                if (index == 0) this.Dispatcher.Invoke(new Action(() => completed = element.OnComplate()));
+                int shownIndex = (index + data.Items.Count - 1) % data.Items.Count;
+                var Current = data.Items[shownIndex];
                 string Url = Current["displayName"];
 
                 PlayerLog.Statistic_WriteLog(cfg.LogSize, "weather", element.DataProvider.ProgramID, Url, 5000);
