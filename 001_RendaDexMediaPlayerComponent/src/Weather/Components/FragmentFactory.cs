@@ -26,7 +26,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
 
         public interface IFragemntlayout<E>
         {
-            List<DrawItem> dolayout(E obj, int width, int height);
+            List<DrawItem> dolayout(E model, int width, int height);
         }
 
         public static List<WeatherIcon> weatherdefultIcons = new List<WeatherIcon>();
@@ -92,10 +92,10 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
         /// <summary>
         /// 通过天气信息获取对应的天气图片
         /// </summary>
-        /// <param name="str"></param>
+        /// <param name="weatherName"></param>
         /// <param name="type"></param>
         /// <returns></returns>
-        public static Bitmap getWeatherBitmapByName(string str, string type,string style)
+        public static Bitmap getWeatherBitmapByName(string weatherName, string type,string style)
         {
             Bitmap bitmap = null;
             try
@@ -110,10 +110,10 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                 {
                     foreach (WeatherIcon weatherIcon in weatherIcons)
                     {
-                        if (weatherIcon.IsContains(str))
+                        if (weatherIcon.IsContains(weatherName))
                         {
-                            int currentSecond = Convert.ToInt32(System.DateTime.Now.ToString("HH"));
-                            if (currentSecond >= 6 && currentSecond <= 18)
+                            int currentHour = Convert.ToInt32(System.DateTime.Now.ToString("HH"));
+                            if (currentHour >= 6 && currentHour <= 18)
                             {
                                 if (type.ToLower() == WeatherIcon.TYPE_ICON)
                                     bitmap = GetBitmapByStyleAndName(style, weatherIcon.Icon_day);
@@ -146,16 +146,16 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
 
         private static Bitmap GetBitmapByStyleAndName(string style,string name)
         {
-            Bitmap _tmpimg = null;
+            Bitmap bitmap = null;
             if (style == DEFAULT)
             {
-                defultBitmapMap.TryGetValue(name, out _tmpimg);
+                defultBitmapMap.TryGetValue(name, out bitmap);
             }
             else if(style == FLAT)
             {
-                flatBitmapMap.TryGetValue(name, out _tmpimg);
+                flatBitmapMap.TryGetValue(name, out bitmap);
             }
-            return _tmpimg;
+            return bitmap;
         }
 
         public static Bitmap getRoadinfoBGBitmap()
@@ -172,7 +172,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
 
         public static int fixTextSize(int trySize, string content, int height, int width)
         {
-            int _tmpSize = trySize;
+            int fontSize = trySize;
 
             Bitmap bmp = new Bitmap(width, height);
             Graphics g = Graphics.FromImage(bmp);
@@ -180,31 +180,31 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
             Font font = new Font(SystemFonts.DefaultFont.Name, trySize);
             size = g.MeasureString(content, font);
 
-            while (size.Height + 2 > height && _tmpSize > 1)
+            while (size.Height + 2 > height && fontSize > 1)
             {
-                _tmpSize--;
+                fontSize--;
                 font.Dispose();
-                font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
+                font = new Font(SystemFonts.DefaultFont.Name, fontSize);
                 size = g.MeasureString(content, font);
             }
 
-            while (size.Width > width && _tmpSize > 1)
+            while (size.Width > width && fontSize > 1)
             {
-                _tmpSize--;
+                fontSize--;
                 font.Dispose();
-                font = new Font(SystemFonts.DefaultFont.Name, _tmpSize);
+                font = new Font(SystemFonts.DefaultFont.Name, fontSize);
                 size = g.MeasureString(content, font);
             }
             font.Dispose();
             g.Dispose();
             bmp.Dispose();
 
-            return _tmpSize;
+            return fontSize;
         }
 
-        public static Bitmap createFragment<E>(int width, int height, E obj, IFragemntlayout<E> layout)
+        public static Bitmap createFragment<E>(int width, int height, E model, IFragemntlayout<E> layout)
         {
-            List<DrawItem> items = layout.dolayout(obj, width, height);
+            List<DrawItem> items = layout.dolayout(model, width, height);
             Bitmap bitmap = new Bitmap(width, height);
             Graphics g = Graphics.FromImage(bitmap);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -226,14 +226,14 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                             Font font = new Font("黑体", item.size, System.Drawing.FontStyle.Bold);
                             float x = item.rect.X;
                             float y = item.rect.Y < 0 ? 0 : item.rect.Y;
-                            Brush bush = new SolidBrush(Color.Black);
-                            g.DrawString(item.text, font, bush, x - 1, y);
-                            g.DrawString(item.text, font, bush, x + 1, y);
-                            g.DrawString(item.text, font, bush, x, y - 1);
-                            g.DrawString(item.text, font, bush, x, y + 1);
+                            Brush outlineBrush = new SolidBrush(Color.Black);
+                            g.DrawString(item.text, font, outlineBrush, x - 1, y);
+                            g.DrawString(item.text, font, outlineBrush, x + 1, y);
+                            g.DrawString(item.text, font, outlineBrush, x, y - 1);
+                            g.DrawString(item.text, font, outlineBrush, x, y + 1);
                             using (Brush brush = new SolidBrush(item.color))
                                 g.DrawString(item.text, font, brush, x, y);
-                            bush.Dispose();
+                            outlineBrush.Dispose();
                             font.Dispose();
                         }
                         break;
