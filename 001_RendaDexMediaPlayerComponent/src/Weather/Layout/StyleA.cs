@@ -81,7 +81,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             String temperature = weatherComObeject.GetCurrentWeatherModel().Temperature + "℃";
 
             DrawItem itemTemperature = new DrawItem();
-            itemTemperature.type = 2;
+            itemTemperature.type = FragmentFactory.DRAWTYPE_TEXT;
             itemTemperature.text = temperature;
             itemTemperature.size = (int)(height * 0.7);
             itemTemperature.rect = new System.Drawing.Rectangle(width / 8, height / 7, width / 2, height / 4 * 3);
@@ -116,7 +116,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
 
             //****绘制气象状态图标***//
             DrawItem itempicweather = new DrawItem();
-            itempicweather.type = 1;
+            itempicweather.type = FragmentFactory.DRAWTYPE_BITMAP;
             itempicweather.bitmap = iconbitmap; //图片
             itempicweather.rect = new System.Drawing.Rectangle(gap + width / 2, 0, 2 * gap + width / 2 + height / 3 * 2, height / 3 * 2);
             //画气象状态图片
@@ -125,7 +125,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
 
             //****绘制气象状态文字***//
             DrawItem itempicweatherdesc = new DrawItem();
-            itempicweatherdesc.type = 2;
+            itempicweatherdesc.type = FragmentFactory.DRAWTYPE_TEXT;
             itempicweatherdesc.text = displayName;
             itempicweatherdesc.size = (int)(height * 0.1);
             itempicweatherdesc.rect = new System.Drawing.Rectangle(width / 3 * 2, gap + height / 3 * 2, width, height);
@@ -139,7 +139,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             string temDesc = weatherModel.MinTemperature + "℃~" + weatherModel.MaxTemperature + "℃";
             //****当天温度描述***//
             DrawItem itemtemeprature = new DrawItem();
-            itemtemeprature.type = 2;
+            itemtemeprature.type = FragmentFactory.DRAWTYPE_TEXT;
             itemtemeprature.text = temDesc;
             itemtemeprature.size = (int)(height * 0.1);
             itemtemeprature.rect = new System.Drawing.Rectangle(width / 8, gap + height / 3 * 2, width / 3, height);
@@ -150,7 +150,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             string cityName = weatherComObeject.GetCurrentWeatherModel().DisplayName;
             //****城市描述***//
             DrawItem itemCtiy= new DrawItem();
-            itemCtiy.type = 2;
+            itemCtiy.type = FragmentFactory.DRAWTYPE_TEXT;
             itemCtiy.text = cityName;
             itemCtiy.size = (int)(height * 0.1);
             itemCtiy.rect = new System.Drawing.Rectangle( width / 16 * 7, gap + height / 3 * 2, width, height);

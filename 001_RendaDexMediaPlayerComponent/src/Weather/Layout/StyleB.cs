@@ -91,7 +91,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             }
 
             DrawItem itempicweather = new DrawItem();
-            itempicweather.type = 1;
+            itempicweather.type = FragmentFactory.DRAWTYPE_BITMAP;
             itempicweather.bitmap = iconbitmap;
             itempicweather.rect = new System.Drawing.Rectangle(0, 0, height, height);
             items.Add(itempicweather);
@@ -99,7 +99,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             String temperature = weatherComObeject.GetCurrentWeatherModel().Temperature + "℃";
 
             DrawItem itemtemeprature = new DrawItem();
-            itemtemeprature.type = 2;
+            itemtemeprature.type = FragmentFactory.DRAWTYPE_TEXT;
             itemtemeprature.text = temperature;
             itemtemeprature.size = (int)(height * 0.2);
             itemtemeprature.rect = new System.Drawing.Rectangle(width/9*5, height / 5, width, height / 2);
@@ -107,7 +107,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
 
             string dayweather = weatherComObeject.GetCurrentWeatherModel().DisplayName;
             DrawItem itempicweatherdesc = new DrawItem();
-            itempicweatherdesc.type = 2;
+            itempicweatherdesc.type = FragmentFactory.DRAWTYPE_TEXT;
             itempicweatherdesc.text = dayweather;
             itempicweatherdesc.size = (int)(height * 0.2);
             itempicweatherdesc.rect = new System.Drawing.Rectangle(width / 9 * 5, height / 5*3, width, height);
