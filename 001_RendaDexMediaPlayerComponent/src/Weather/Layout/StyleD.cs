@@ -33,7 +33,7 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
         public List<DrawItem> dolayout(WeatherComponentsModel weatherComObeject, int width, int height)
         {
             List<DrawItem> list = new List<DrawItem>();
-            if (((float)width) / ((float)height) > (5.0f / 3.0f))
+            if (((float)width) / height > (5.0f / 3.0f))
             {
                 boxwidth = (height * 5) / 3;
                 boxheight = height;
@@ -114,9 +114,9 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
 
 
             //*************** content **********************
-            int currentSecond = Convert.ToInt32(System.DateTime.Now.ToString("HH"));
+            int currentHour = Convert.ToInt32(System.DateTime.Now.ToString("HH"));
             Bitmap contentImgb;
-            if (currentSecond >= dayBeginHour && currentSecond <= dayEndHour)
+            if (currentHour >= dayBeginHour && currentHour <= dayEndHour)
             {
                 contentImgb = FragmentFactory.getWeatherBitmapByName(weatherComObeject.GetWeatherList()[0].DayWeather, WeatherIcon.TYPE_ICON, style);
             }
@@ -139,12 +139,12 @@ namespace RendaDex.Media.PlayerComponent.Weather.Layout
             //*************** foot *********************
             //当前的位置
             string city = weatherComObeject.GetCurrentWeatherModel().DisplayName;
-            DrawItem cIny = new DrawItem();
-            cIny.type = FragmentFactory.DRAWTYPE_TEXT;
-            cIny.text = city;
-            cIny.size = (int)(height * 0.3);
-            cIny.rect = new Rectangle(width / 5 * 4, barheight, width, height / 5);
-            items.Add(cIny);
+            DrawItem cityObject = new DrawItem();
+            cityObject.type = FragmentFactory.DRAWTYPE_TEXT;
+            cityObject.text = city;
+            cityObject.size = (int)(height * 0.3);
+            cityObject.rect = new Rectangle(width / 5 * 4, barheight, width, height / 5);
+            items.Add(cityObject);
 
 
 
