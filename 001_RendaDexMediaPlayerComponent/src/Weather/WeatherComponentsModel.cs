@@ -102,13 +102,12 @@ namespace RendaDex.Media.PlayerComponent.Weather
             }
 
             WeatherComponentsModel w = (WeatherComponentsModel)o;
-            var equalstime = 0==(string.Compare(
+            bool weatherTimeIsEqula = 0==(string.Compare(
                                           this.GetCurrentWeatherModel().IssueTime.ToString(),
                                           w.GetCurrentWeatherModel().IssueTime.ToString(),
                                           true));
 
 
-            bool weatherTimeIsEqula = equalstime;
             for (int i = 0; i < 6; i++)
             {
                 weatherTimeIsEqula = weatherTimeIsEqula && 0==(string.Compare(
