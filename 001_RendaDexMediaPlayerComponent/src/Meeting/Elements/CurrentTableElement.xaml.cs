@@ -89,7 +89,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
         {
             for (int i = 0; i < this.rowNum; i++)
             {
-                RowDefinition rawDefinition = new RowDefinition();
+                RowDefinition rowDefinition = new RowDefinition();
                 string sHeight = MeetingTableHelper.GetCellStyle(this.programContent, i, 0, "height");
                 if (sHeight.Contains("%"))
                 {
@@ -97,15 +97,15 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                     double.TryParse(sHeight.Replace("%", ""), out ph);
                     if (!double.IsNaN(ph) && ph > 0)
                     {
-                        rawDefinition.Height = new GridLength(ph / 100, GridUnitType.Star);
+                        rowDefinition.Height = new GridLength(ph / 100, GridUnitType.Star);
                     }
 
                 }
                 else
                 {
-                    rawDefinition.Height = new GridLength(0.1, GridUnitType.Star);
+                    rowDefinition.Height = new GridLength(0.1, GridUnitType.Star);
                 }
-                this.context.RowDefinitions.Add(rawDefinition);
+                this.context.RowDefinitions.Add(rowDefinition);
             }
             for (int i = 0; i < this.colNum; i++)
             {
@@ -209,7 +209,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
         }
         private bool TryConvertToSWData(Booking booking, out SWDataTableModel swData)
         {
-            bool flag = false;
+            bool converted = false;
             swData = new SWDataTableModel { };
             try
             {
@@ -266,12 +266,12 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                 }
                 swData.Columns = mainTitle;
                 swData.Rows = rows;
-                flag = true;
+                converted = true;
             }
             catch
             {
             }
-            return flag;
+            return converted;
         }
         /// <summary>
         /// 控件加载完成事件

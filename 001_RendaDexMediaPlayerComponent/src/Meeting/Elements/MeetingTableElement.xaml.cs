@@ -122,7 +122,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
         {
             for (int i = 0; i < this.rowNum; i++)
             {
-                RowDefinition rawDefinition = new RowDefinition();
+                RowDefinition rowDefinition = new RowDefinition();
                 string sHeight = MeetingTableHelper.GetCellStyle(this.programContent, i, 0, "height");
                 if (sHeight.Contains("%"))
                 {
@@ -130,15 +130,15 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                     double.TryParse(sHeight.Replace("%", ""), out ph);
                     if (!double.IsNaN(ph) && ph > 0)
                     {
-                        rawDefinition.Height = new GridLength(ph / 100, GridUnitType.Star);
+                        rowDefinition.Height = new GridLength(ph / 100, GridUnitType.Star);
                     }
 
                 }
                 else
                 {
-                    rawDefinition.Height = new GridLength(0.1, GridUnitType.Star);
+                    rowDefinition.Height = new GridLength(0.1, GridUnitType.Star);
                 }
-                this.context.RowDefinitions.Add(rawDefinition);
+                this.context.RowDefinitions.Add(rowDefinition);
             }
             for (int i = 0; i < this.colNum; i++)
             {
@@ -231,17 +231,17 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
         {
             for (int i = 0; i < this.colNum; i++)
             {
-                bool flag = false;
+                bool hasTitle = false;
                 if ((i + 1) < this.model.Columns.Count)
                 {
                     string title = this.model.Columns[i];
                     if (!string.IsNullOrEmpty(title))
                     {
-                        flag = true;
+                        hasTitle = true;
                         this.tableCols[i].Text = title;
                     }
                 }
-                if (!flag)
+                if (!hasTitle)
                 {
                     this.tableCols[i].Text = MeetingTableHelper.GetCellAttribute(this.programContent, 0, i, "text");
                 }
@@ -284,7 +284,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
         }
         private bool TryConvertToSWData(List<Booking> list,out SWDataTableModel swData)
         {
-            bool flag = false;
+            bool converted = false;
             swData = new SWDataTableModel { };
             try
             {
@@ -339,12 +339,12 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                 }
                 swData.Columns = mainTitle;
                 swData.Rows = rows;
-                flag = true;
+                converted = true;
             }
             catch
             {
             }
-            return flag;
+            return converted;
         }
         private void Timer_Tick(object sender, EventArgs e)
         {
