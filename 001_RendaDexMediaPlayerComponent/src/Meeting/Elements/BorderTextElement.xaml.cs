@@ -272,7 +272,7 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
             }
             #region 滚动字体
             int speed = 30;
-            double time = (width + txtWidth) / ((double)speed + 10);
+            double time = (width + txtWidth) / (speed + 10);
             storyboard = new Storyboard();
             DoubleAnimationUsingPath pathAnimation = new DoubleAnimationUsingPath();
             pathAnimation.Source = PathAnimationSource.X;
@@ -375,8 +375,8 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
                 }
                 if (IsWrapping && fontSize <= height / 1.5)
                 {
-                    int num = GetLineNum(radio, textLen);
-                    fontSize = fontSize * num;
+                    int lineNum = GetLineNum(radio, textLen);
+                    fontSize = fontSize * lineNum;
                 }
 
                 if (fontSize > maxHeight)
@@ -402,12 +402,12 @@ namespace RendaDex.Media.PlayerComponent.Meeting.Elements
             {
                 radio = 1 / radio;
             }
-            int num = 1;
+            int lineNum = 1;
             for (double i = txtLen; i > radio; i = i / 4)
             {
-                num++;
+                lineNum++;
             }
-            return num;
+            return lineNum;
         }
         #endregion
     }

@@ -198,8 +198,8 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
 
                 if (IsWrapping && fontSize <= borderHeight / 1.5)
                 {
-                    int num = GetLineNum(radio, textLen);
-                    fontSize = fontSize * num;
+                    int lineNum = GetLineNum(radio, textLen);
+                    fontSize = fontSize * lineNum;
                 }
 
                 if (fontSize > maxFontSize)
