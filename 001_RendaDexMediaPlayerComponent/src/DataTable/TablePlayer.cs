@@ -34,13 +34,13 @@ namespace RendaDex.Media.PlayerComponent.DataTable
             timer = new DispatcherTimer();
             timer.Tick += new EventHandler(timer_Tick);
             timer.Interval = System.TimeSpan.FromSeconds(5);
-            foreach (ItemData d in data.Items)
+            foreach (ItemData item in data.Items)
             {
-                dataProvider.GetData("table", d["dataSource"]);
+                dataProvider.GetData("table", item["dataSource"]);
                 CurrentStatus.ProgramChildNodeAttrs.Add(new ElementItemStatus()
                 {
-                    ID = d["id"],
-                    Src = d["name"],
+                    ID = item["id"],
+                    Src = item["name"],
                     Status = "WAITING"
                 });
             }
@@ -94,12 +94,12 @@ namespace RendaDex.Media.PlayerComponent.DataTable
             {
                 tableIndex = 0;
             }
-            bool b = false;
+            bool completed = false;
             if (tableIndex == 0)
             {
-                b = element.OnComplate();
+                completed = element.OnComplate();
             }
-            if (!b)
+            if (!completed)
             {
                 timer.IsEnabled = true;
             }
@@ -121,10 +121,10 @@ namespace RendaDex.Media.PlayerComponent.DataTable
         /// <summary>
         /// 加载数据
         /// </summary>
-        /// <param name="obj"></param>
-        private void ShowTable(object obj)
+        /// <param name="tableData"></param>
+        private void ShowTable(object tableData)
         {
-            bool flag = false;
+            bool failed = false;
             try
             {
                 ItemData item = data.Items[tableIndex];
@@ -142,10 +142,10 @@ namespace RendaDex.Media.PlayerComponent.DataTable
                 CurrentPlayItem = item["id"];
                 int rows = int.Parse(data["rows"]);
                 string dataSource = item["dataSource"];
-                if (obj != null)
+                if (tableData != null)
                 {
 
-                    SWDataTableModel model = (SWDataTableModel)obj;
+                    SWDataTableModel model = (SWDataTableModel)tableData;
                     int time = int.Parse(item["len"]);
                     table = new TableElement(model, rows, time, new Size(this.Width, this.Height));
                     table.TableOverEvent += NextTable;
@@ -154,15 +154,15 @@ namespace RendaDex.Media.PlayerComponent.DataTable
                 }
                 else
                 {
-                    flag = true;
+                    failed = true;
                 }
 
             }
             catch
             {
-                flag = true;
+                failed = true;
             }
-            if (flag)
+            if (failed)
             {
                 errorCount++;
                 //连续5次无数据，播放下一个
