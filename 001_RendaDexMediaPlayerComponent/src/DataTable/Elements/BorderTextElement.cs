@@ -90,8 +90,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
             }
             if (fontSize <= 0)
             {
-                double txtLen = computeFontSize(text);
-                txt.FontSize = txtLen;
+                txt.FontSize = computeFontSize(text);
             }
         }
 

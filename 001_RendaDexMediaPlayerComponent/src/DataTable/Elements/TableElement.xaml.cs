@@ -184,7 +184,7 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
             // Starts at 1 because grid row 0 holds the headers.
             for (int j = 1; j < rowNum; j++)
             {
-                List<BorderTextElement> temp = new List<BorderTextElement>();
+                List<BorderTextElement> rowCells = new List<BorderTextElement>();
                 
                 for (int i = 0; i < colNum; i++)
                 {
@@ -196,12 +196,12 @@ namespace RendaDex.Media.PlayerComponent.DataTable.Elements
 
                     cell.BorderSize = new Size(cellWidth, cellHeight);
 
-                    temp.Add(cell);
+                    rowCells.Add(cell);
                     context.Children.Add(cell);
                     Grid.SetRow(cell, j);
                     Grid.SetColumn(cell, i);
                 }
-                tableRows.Add(temp);
+                tableRows.Add(rowCells);
             }
 
             indexPage = 0;
