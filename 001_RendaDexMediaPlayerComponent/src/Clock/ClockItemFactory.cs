@@ -12,13 +12,13 @@ namespace RendaDex.Media.PlayerComponent.Clock
 {
     class ClockItemFactory
     {
-        public static ClockItem CreateClockItem(string tyle, string gmt,int w,int h)
+        public static ClockItem CreateClockItem(string style, string gmt,int w,int h)
         {
             ClockItem item = null;
             string ch = ZoneTimeUtil.getAreabyGMTCH(gmt);
             string en = ZoneTimeUtil.getAreabyGMTEN(gmt);
             float fltGMT = ParseGMT(gmt);
-            if (tyle.ToLower() == "styleb")
+            if (style.ToLower() == "styleb")
             {
                 item = new ClockStyleB(w,h)
                 {
@@ -54,10 +54,10 @@ namespace RendaDex.Media.PlayerComponent.Clock
 
             int index = gmt.ToLower().IndexOf("gmt");
 
-            int Hguiyin = gmt.IndexOf(":");
+            int colonIndex = gmt.IndexOf(":");
 
-            int h = int.Parse(gmt.Substring(index + 3, Hguiyin - (index + 3)));
-            float m = int.Parse(gmt.Substring(Hguiyin + 1)) / 60f;
+            int h = int.Parse(gmt.Substring(index + 3, colonIndex - (index + 3)));
+            float m = int.Parse(gmt.Substring(colonIndex + 1)) / 60f;
 
             if (gmt.IndexOf("+") > 0)
             {

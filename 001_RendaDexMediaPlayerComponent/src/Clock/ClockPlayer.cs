@@ -76,12 +76,12 @@ namespace RendaDex.Media.PlayerComponent.Clock
                 CurrentStatus.ID = data["id"];
                 CurrentStatus.Typename = data["type"];
                 // One child status is added per data item, each marked PLAYING.
-                foreach (var d in data.Items)
+                foreach (var item in data.Items)
                 {
                     CurrentStatus.ProgramChildNodeAttrs.Add(new ElementItemStatus()
                     {
-                        ID = d["id"],
-                        Src = d["src"],
+                        ID = item["id"],
+                        Src = item["src"],
                         Status = "PLAYING"
                     });
                 }
