@@ -147,22 +147,22 @@ namespace RendaDex.Media.PlayerComponent.Date
             }
             txtDate.HorizontalAlignment = hor;
             txtDate.VerticalAlignment = ver;
-            List<TextDecoration> li = new List<TextDecoration>();
+            List<TextDecoration> decorations = new List<TextDecoration>();
             if (strikeout)
             {
                 foreach (var item in System.Windows.TextDecorations.Strikethrough)
                 {
-                    li.Add(item);
+                    decorations.Add(item);
                 }
             }
             if (underline)
             {
                 foreach (var item in System.Windows.TextDecorations.Underline)
                 {
-                    li.Add(item);
+                    decorations.Add(item);
                 }
             }
-            txtDate.TextDecorations = new TextDecorationCollection(li);
+            txtDate.TextDecorations = new TextDecorationCollection(decorations);
         }
 
         private void LoadColor()

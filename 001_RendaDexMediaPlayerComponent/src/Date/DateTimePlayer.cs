@@ -148,22 +148,22 @@ namespace RendaDex.Media.PlayerComponent.Date
             }
             txtTime.HorizontalAlignment = hor;
             txtTime.VerticalAlignment = ver;
-            List<TextDecoration> li = new List<TextDecoration>();
+            List<TextDecoration> decorations = new List<TextDecoration>();
             if (strikeout)
             {
                 foreach (var item in System.Windows.TextDecorations.Strikethrough)
                 {
-                    li.Add(item);
+                    decorations.Add(item);
                 }
             }
             if (underline)
             {
                 foreach (var item in System.Windows.TextDecorations.Underline)
                 {
-                    li.Add(item);
+                    decorations.Add(item);
                 }
             }
-            txtTime.TextDecorations = new TextDecorationCollection(li);
+            txtTime.TextDecorations = new TextDecorationCollection(decorations);
         }
 
         private void LoadColor()
