@@ -127,11 +127,11 @@ namespace RendaDex.Media.PlayerComponent.ElectronicMap
             }
         }
 
-        public void MapDataFinish(string e)
+        public void MapDataFinish(string mapDirectory)
         {
-            if (!string.IsNullOrWhiteSpace(e))
+            if (!string.IsNullOrWhiteSpace(mapDirectory))
             {
-                MapDataProvider.Instance.InitializeMapData(e);
+                MapDataProvider.Instance.InitializeMapData(mapDirectory);
             }
             Finished();
         }
@@ -140,12 +140,12 @@ namespace RendaDex.Media.PlayerComponent.ElectronicMap
         /// <summary>
         /// 获取可用的门店数据
         /// </summary>
-        /// <param name="e"></param>
-        public void StoreDataFinish(string e)
+        /// <param name="storeFile"></param>
+        public void StoreDataFinish(string storeFile)
         {
-            if (!string.IsNullOrWhiteSpace(e))
+            if (!string.IsNullOrWhiteSpace(storeFile))
             {
-                MapDataProvider.Instance.InitializeStoreData(e);
+                MapDataProvider.Instance.InitializeStoreData(storeFile);
             }
             Finished();
         }
