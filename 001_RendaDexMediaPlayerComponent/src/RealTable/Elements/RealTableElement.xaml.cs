@@ -145,7 +145,7 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
 
             for (int c = 0; c < colNum; c++)
             {
-                ColumnDefinition define = new ColumnDefinition();
+                ColumnDefinition columnDefinition = new ColumnDefinition();
                 string widthStyle = GetCellStyle(0, c, "width");
                 if (widthStyle.Contains("%"))
                 {
@@ -154,7 +154,7 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
                     if (!double.IsNaN(widthD) && widthD > 0)
                     {
                         double colWidth = widthD / 100 * tableSize.Width;
-                        define.Width = new GridLength(colWidth, GridUnitType.Pixel);
+                        columnDefinition.Width = new GridLength(colWidth, GridUnitType.Pixel);
                     }
                 }
                 else if (widthStyle.Contains("px"))
@@ -163,10 +163,10 @@ namespace RendaDex.Media.PlayerComponent.RealTable.Elements
                     double.TryParse(widthStyle.Replace("px", ""), out widthD);
                     if (!double.IsNaN(widthD) && widthD > 0)
                     {
-                        define.Width = new GridLength(widthD, GridUnitType.Pixel);
+                        columnDefinition.Width = new GridLength(widthD, GridUnitType.Pixel);
                     }
                 }
-                context.ColumnDefinitions.Add(define);
+                context.ColumnDefinitions.Add(columnDefinition);
             }
 
             tableCols = new List<BorderTextElement>();
