@@ -51,8 +51,8 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
                     if (fileInfo.Extension.ToLower().Equals(".jpg") ||
                         fileInfo.Extension.ToLower().Equals(".png"))
                     {
-                        Bitmap defultbmp = new Bitmap(fileInfo.FullName);
-                        dict.Add(fileInfo.Name, defultbmp);                       
+                        Bitmap bitmap = new Bitmap(fileInfo.FullName);
+                        dict.Add(fileInfo.Name, bitmap);                       
                     }
                 }
             }
@@ -64,10 +64,10 @@ namespace RendaDex.Media.PlayerComponent.Weather.Components
             if (!File.Exists(filepath))
                 return;
 
-            using (FileStream defaultfs = File.Open(filepath, FileMode.Open))
+            using (FileStream fileStream = File.Open(filepath, FileMode.Open))
             {
                 StringBuilder readjson = new StringBuilder();
-                using (StreamReader reader = new StreamReader(defaultfs))
+                using (StreamReader reader = new StreamReader(fileStream))
                 {
                     Char[] buffer = new Char[20];
                     int count = reader.Read(buffer, 0, buffer.Length);
