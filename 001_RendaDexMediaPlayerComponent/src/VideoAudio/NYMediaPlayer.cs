@@ -47,7 +47,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         private IntPtr currentHandler = IntPtr.Zero;
 
 
-        private VideoPlayerArgs tmpArgs;
+        private VideoPlayerArgs currentArgs;
         public NYMediaPlayer(IntPtr mainHandler, ref PlayerConfig _cfg)
         {
             currentHandler = mainHandler;
@@ -110,7 +110,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 KillExe();
                 errortime_hasRun = false;
                 errorTimerStart();
-                this.tmpArgs = args;
+                this.currentArgs = args;
                 appID = args.Appid;
                 videoProcess = new Process();
                 videoProcess.StartInfo.FileName = VideoPlayerPath;
@@ -313,7 +313,6 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     NTrace.LogAppError("Player", "process2=>{0}", title);
                     if (title.ToLower().Contains(key.ToLower()))
                     {
-                        IntPtr windowHandle = p.MainWindowHandle;
                         SendMessage(p.MainWindowHandle, WM_CLOSE, 0, 0);
                         return true;
                     }
@@ -467,7 +466,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     {
                         continue;
                     }
-                    if (commandLine.ToLower().Contains(tmpArgs.toBuildCmdArgsWithoutSave().ToLower()))
+                    if (commandLine.ToLower().Contains(currentArgs.toBuildCmdArgsWithoutSave().ToLower()))
                     {
                         return true;
                     }
@@ -488,7 +487,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     {
                         continue;
                     }
-                    if (commandLine.ToLower().Contains(tmpArgs.toBuildCmdArgsWithoutSave().ToLower()))
+                    if (commandLine.ToLower().Contains(currentArgs.toBuildCmdArgsWithoutSave().ToLower()))
                     {
                         return true;
                     }
