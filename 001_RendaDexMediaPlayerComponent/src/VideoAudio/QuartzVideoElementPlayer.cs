@@ -55,12 +55,12 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         object errortime_lckObj = new object();
         bool errortime_hasRun = false;
         int WM_CLOSE = 0x0010;
-        System.Drawing.PointF tmpPoint = System.Drawing.PointF.Empty;
+        System.Drawing.PointF cachedPosition = System.Drawing.PointF.Empty;
         private Thread Ctimer = null;
         private bool Ctimer_ThreadRunning = false;
         object Ctimer_lckThreadRunning = new object();
         bool player_continue_hasrun = false;
-        Window tmpWindow = null;
+        Window hostWindow = null;
         IntPtr currentHandler = IntPtr.Zero;
         #endregion ;
         /// <summary>
@@ -114,21 +114,21 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         }
         private string tryGetFile_FromsrcFileList(int index)
         {
-            PlayFileListItem tmpItem = tryGetItem_FromsrcFileList(index);
-            if (tmpItem == null) return string.Empty;
-            return tmpItem.ItemFile;
+            PlayFileListItem playItem = tryGetItem_FromsrcFileList(index);
+            if (playItem == null) return string.Empty;
+            return playItem.ItemFile;
         }
         private string tryGetFileID_FromsrcFileList(int index)
         {
-            PlayFileListItem tmpItem = tryGetItem_FromsrcFileList(index);
-            if (tmpItem == null) return string.Empty;
-            return tmpItem.ItemID;
+            PlayFileListItem playItem = tryGetItem_FromsrcFileList(index);
+            if (playItem == null) return string.Empty;
+            return playItem.ItemID;
         }
         private int tryGetVolume_FromsrcFileList(int index)
         {
-            PlayFileListItem tmpItem = tryGetItem_FromsrcFileList(index);
-            if (tmpItem == null) return 100;
-            return tmpItem.Volume;
+            PlayFileListItem playItem = tryGetItem_FromsrcFileList(index);
+            if (playItem == null) return 100;
+            return playItem.Volume;
         }
         private string tryGetItemFileSrc(int index)
         {
@@ -192,8 +192,8 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         {
             string playerName = Path.GetFileNameWithoutExtension(VideoPlayerPath).ToLower();
 
-            Process[] tmpProcesses = Process.GetProcessesByName("csrss.exe");
-            foreach (var p in tmpProcesses)
+            Process[] processes = Process.GetProcessesByName("csrss.exe");
+            foreach (var p in processes)
             {
                 try
                 {
@@ -210,8 +210,8 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 {
                 }
             }
-            tmpProcesses = Process.GetProcessesByName("csrss");
-            foreach (var p in tmpProcesses)
+            processes = Process.GetProcessesByName("csrss");
+            foreach (var p in processes)
             {
                 try
                 {
@@ -400,35 +400,35 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         }
         private System.Windows.Point tryGetWindows()
         {
-            if (tmpPoint != System.Drawing.PointF.Empty)
+            if (cachedPosition != System.Drawing.PointF.Empty)
             {
-                return new Point(tmpPoint.X, tmpPoint.Y);
+                return new Point(cachedPosition.X, cachedPosition.Y);
             }
             System.Windows.Point result;
-            if (tmpWindow != null)
+            if (hostWindow != null)
             {
-                if (double.IsNaN(tmpWindow.Margin.Top) || double.IsNaN(tmpWindow.Margin.Left) || double.IsNaN(tmpWindow.Left) || double.IsNaN(tmpWindow.Top) || Canvas.LeftProperty == null || Canvas.TopProperty == null)
+                if (double.IsNaN(hostWindow.Margin.Top) || double.IsNaN(hostWindow.Margin.Left) || double.IsNaN(hostWindow.Left) || double.IsNaN(hostWindow.Top) || Canvas.LeftProperty == null || Canvas.TopProperty == null)
                 {
                     NTrace.LogAppMessage(LogFileTag.Player, "windows的区域未获取到");
                 }
-                result = new Point(tmpWindow.Left + tmpWindow.Margin.Left + double.Parse(this.GetValue(Canvas.LeftProperty).ToString()), tmpWindow.Top + tmpWindow.Margin.Top + double.Parse(this.GetValue(Canvas.TopProperty).ToString()));
+                result = new Point(hostWindow.Left + hostWindow.Margin.Left + double.Parse(this.GetValue(Canvas.LeftProperty).ToString()), hostWindow.Top + hostWindow.Margin.Top + double.Parse(this.GetValue(Canvas.TopProperty).ToString()));
                 NTrace.LogAppMessage(LogFileTag.Player, "PlayFile===>3-1====>{0},{1}", result.X, result.Y);
-                tmpPoint.X = (float)result.X;
-                tmpPoint.Y = (float)result.Y;
+                cachedPosition.X = (float)result.X;
+                cachedPosition.Y = (float)result.Y;
                 return result;
             }
             while (true)
             {
                 try
                 {
-                    if (tmpWindow == null) tmpWindow = Window.GetWindow(this);
+                    if (hostWindow == null) hostWindow = Window.GetWindow(this);
                 }
                 catch
                 {
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(1000);
                 }
-                if (tmpWindow == null)
+                if (hostWindow == null)
                 {
                     if (System.Windows.Application.Current == null) continue;
                     foreach (Window item in System.Windows.Application.Current.Windows)
@@ -438,21 +438,21 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                         NTrace.LogAppMessage(LogFileTag.Player, "3tryGetWindows=>{0}", item.GetType().ToString());
                         if (item.GetType().FullName.ToLower() == ("RendaDex.Media.Terminal.Player.MainWindow").ToLower())
                         {
-                            tmpWindow = item;
+                            hostWindow = item;
                             break;
                         }
                     }
                 }
                 break;
             }
-            if (double.IsNaN(tmpWindow.Margin.Top) || double.IsNaN(tmpWindow.Margin.Left) || double.IsNaN(tmpWindow.Left) || double.IsNaN(tmpWindow.Top) || Canvas.LeftProperty == null || Canvas.TopProperty == null)
+            if (double.IsNaN(hostWindow.Margin.Top) || double.IsNaN(hostWindow.Margin.Left) || double.IsNaN(hostWindow.Left) || double.IsNaN(hostWindow.Top) || Canvas.LeftProperty == null || Canvas.TopProperty == null)
             {
                 NTrace.LogAppMessage(LogFileTag.Player, "windows的区域未获取到");
             }
-            result = new Point(tmpWindow.Left + tmpWindow.Margin.Left + double.Parse(this.GetValue(Canvas.LeftProperty).ToString()), tmpWindow.Top + tmpWindow.Margin.Top + double.Parse(this.GetValue(Canvas.TopProperty).ToString()));
+            result = new Point(hostWindow.Left + hostWindow.Margin.Left + double.Parse(this.GetValue(Canvas.LeftProperty).ToString()), hostWindow.Top + hostWindow.Margin.Top + double.Parse(this.GetValue(Canvas.TopProperty).ToString()));
             NTrace.LogAppMessage(LogFileTag.Player, "PlayFile===>3-2====>{0},{1}", result.X, result.Y);
-            tmpPoint.X = (float)result.X;
-            tmpPoint.Y = (float)result.Y;
+            cachedPosition.X = (float)result.X;
+            cachedPosition.Y = (float)result.Y;
             return result;
         }
         private bool HasRunning()
@@ -546,7 +546,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     Status = "WAITING"
                 });
             }
-            Panel.SetZIndex(this, 1010);
+            Panel.SetZIndex(this, ElementZIndex.VideoFull);
             TryGetCacheIndex();
         }
         private void TryGetCacheIndex()
@@ -593,12 +593,12 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
             CurrentIndex += 1;
             if (srcFileList.Count > 0) CurrentIndex %= srcFileList.Count;
             errortime_hasRun = false;
-            bool tmpRet = false;
+            bool completed = false;
             if (CurrentIndex == 0)
             {
-                tmpRet = element.OnComplate();
+                completed = element.OnComplate();
             }
-            if (!tmpRet) PlayFile();
+            if (!completed) PlayFile();
         }
         public override void Play()
         {
@@ -710,39 +710,39 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                     return;
                 }
                 var itemID = tryGetFileID_FromsrcFileList(CurrentIndex);
-                foreach (ElementItemStatus tmpItemStatus in CurrentStatus.ProgramChildNodeAttrs)
+                foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
                 {
-                    if (tmpItemStatus.ID == itemID)
+                    if (itemStatus.ID == itemID)
                     {
-                        tmpItemStatus.Status = "PLAYING";
+                        itemStatus.Status = "PLAYING";
                     }
                     else
                     {
-                        tmpItemStatus.Status = "WAITING";
+                        itemStatus.Status = "WAITING";
                     }
                 }
-                var tmpItem = tryGetItem_FromsrcFileList(CurrentIndex);
-                if (tmpItem == null)
+                var playItem = tryGetItem_FromsrcFileList(CurrentIndex);
+                if (playItem == null)
                 {
                     NTrace.LogAppMessage(LogFileTag.Player, "tmpItem == null; index={0}", CurrentIndex);
                     return;
                 }
-                AppID = tmpItem.ItemID;
-                var tmpWindows = tryGetWindows();
+                AppID = playItem.ItemID;
+                var position = tryGetWindows();
                 if (VideoPlayerArgs == null)
                 {
-                    VideoPlayerArgs = new VideoPlayerArgs(tmpItem.ItemID, tmpItem.Volume, tmpItem.Volume == 0, tmpItem.ItemFile, 0, cfg.CanPlaycontinue, (int)tmpWindows.X, (int)tmpWindows.Y, element.width, element.height, cfg.PlayerMode, cfg.IsDebug, cfg.IsVideoMenu);
+                    VideoPlayerArgs = new VideoPlayerArgs(playItem.ItemID, playItem.Volume, playItem.Volume == 0, playItem.ItemFile, 0, cfg.CanPlaycontinue, (int)position.X, (int)position.Y, element.width, element.height, cfg.PlayerMode, cfg.IsDebug, cfg.IsVideoMenu);
                 }
                 else
                 {
-                    VideoPlayerArgs.Left = (int)tmpWindows.X;
-                    VideoPlayerArgs.Top = (int)tmpWindows.Y;
+                    VideoPlayerArgs.Left = (int)position.X;
+                    VideoPlayerArgs.Top = (int)position.Y;
                     VideoPlayerArgs.Width = element.width;
                     VideoPlayerArgs.Height = element.height;
-                    VideoPlayerArgs.Appid = tmpItem.ItemID;
-                    VideoPlayerArgs.Volume = tmpItem.Volume;
-                    VideoPlayerArgs.Mute = tmpItem.Volume == 0;
-                    VideoPlayerArgs.VideoFile = tmpItem.ItemFile;
+                    VideoPlayerArgs.Appid = playItem.ItemID;
+                    VideoPlayerArgs.Volume = playItem.Volume;
+                    VideoPlayerArgs.Mute = playItem.Volume == 0;
+                    VideoPlayerArgs.VideoFile = playItem.ItemFile;
                     VideoPlayerArgs.IsDebug = cfg.IsDebug;
                 }
 
@@ -773,7 +773,7 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 {
                     NTrace.LogAppMessage(LogFileTag.Player, "PlayFile===>inner = {0}", ex.ToString());
                 }
-                NTrace.LogAppMessage(LogFileTag.Player, "PlayFile===>6 正在播放{0}", tmpItem.ItemFile);
+                NTrace.LogAppMessage(LogFileTag.Player, "PlayFile===>6 正在播放{0}", playItem.ItemFile);
             }
             catch (ThreadAbortException)
             {
@@ -848,10 +848,10 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
         {
             if (videoHandle != IntPtr.Zero) return videoHandle;
             videoHandle = IntPtr.Zero;
-            int tmpTimeout = Timeout;
+            int timeout = Timeout;
             while (true)
             {
-                if (videoHandle != IntPtr.Zero || videoProcess == null || videoProcess.HasExited || tmpTimeout <= 0)
+                if (videoHandle != IntPtr.Zero || videoProcess == null || videoProcess.HasExited || timeout <= 0)
                     break;
                 try
                 {
@@ -864,12 +864,12 @@ namespace RendaDex.Media.PlayerComponent.VideoAudio
                 {
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(50);
-                    tmpTimeout -= 50;
+                    timeout -= 50;
                     continue;
                 }
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
-                tmpTimeout -= 50;
+                timeout -= 50;
             }
             return videoHandle;
         }
