@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         /// <summary>
         /// VideoElement容器 用于计算坐标
         /// </summary>
-        private Window tmpWindow = null;
+        private Window hostWindow = null;
         /// <summary>
         /// 视频播放区域的坐标
         /// </summary>
@@ -93,31 +93,30 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         /// <summary>
         /// 当前广告
         /// </summary>
-        private AdSendModel C_adModels;
+        private AdSendModel currentAdModel;
 
         private Window tryGetWindows(ref Point pf)
         {
-            if (null != tmpWindow)
+            if (null != hostWindow)
             {
-                var m = tmpWindow.Margin;
-                if (double.IsNaN(tmpWindow.Margin.Top) || double.IsNaN(tmpWindow.Margin.Left)
-                    || double.IsNaN(tmpWindow.Left) || double.IsNaN(tmpWindow.Top)
+                if (double.IsNaN(hostWindow.Margin.Top) || double.IsNaN(hostWindow.Margin.Left)
+                    || double.IsNaN(hostWindow.Left) || double.IsNaN(hostWindow.Top)
                     || Canvas.LeftProperty == null || Canvas.TopProperty == null)
                 {
                     NTrace.LogAppMessage("Player", "windows的区域未获取到");
                 }
-                PlayerPoint = new Point(tmpWindow.Left + tmpWindow.Margin.Left + double.Parse(GetValue(Canvas.LeftProperty).ToString()),
-                    tmpWindow.Top + tmpWindow.Margin.Top + double.Parse(GetValue(Canvas.TopProperty).ToString()));
+                PlayerPoint = new Point(hostWindow.Left + hostWindow.Margin.Left + double.Parse(GetValue(Canvas.LeftProperty).ToString()),
+                    hostWindow.Top + hostWindow.Margin.Top + double.Parse(GetValue(Canvas.TopProperty).ToString()));
                 NTrace.LogAppMessage("Player", $"PlayFile===>3-1====>{PlayerPoint.X},{PlayerPoint.Y}");
-                return tmpWindow;
+                return hostWindow;
             }
             while (true)
             {
                 try
                 {
-                    if (null == tmpWindow)
+                    if (null == hostWindow)
                     {
-                        tmpWindow = Window.GetWindow(this);
+                        hostWindow = Window.GetWindow(this);
                     }
                 }
                 catch (Exception e)
@@ -125,7 +124,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                     System.Windows.Forms.Application.DoEvents();
                     Thread.Sleep(1000);
                 }
-                if (null != tmpWindow)
+                if (null != hostWindow)
                 {
                     break;
                 }
@@ -138,24 +137,23 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                         NTrace.LogAppMessage("Player", $"3tryGetWindows=>{win.GetType().ToString()}");
                         if (win.GetType().FullName.ToLower().Equals("RendaDex.Media.Terminal.Player.MainWindow".ToLower()))
                         {
-                            tmpWindow = win;
+                            hostWindow = win;
                             break;
                         }
                     }
                 }
             }
 
-            var m2 = tmpWindow.Margin;
-            if (double.IsNaN(tmpWindow.Margin.Top) || double.IsNaN(tmpWindow.Margin.Left)
-                || double.IsNaN(tmpWindow.Left) || double.IsNaN(tmpWindow.Top)
+            if (double.IsNaN(hostWindow.Margin.Top) || double.IsNaN(hostWindow.Margin.Left)
+                || double.IsNaN(hostWindow.Left) || double.IsNaN(hostWindow.Top)
                 || Canvas.LeftProperty == null || Canvas.TopProperty == null)
             {
                 NTrace.LogAppMessage("Player", "windows的区域未获取到");
             }
-            PlayerPoint = new Point(tmpWindow.Left + tmpWindow.Margin.Left + double.Parse(GetValue(Canvas.LeftProperty).ToString()),
-                tmpWindow.Top + tmpWindow.Margin.Top + double.Parse(GetValue(Canvas.TopProperty).ToString()));
+            PlayerPoint = new Point(hostWindow.Left + hostWindow.Margin.Left + double.Parse(GetValue(Canvas.LeftProperty).ToString()),
+                hostWindow.Top + hostWindow.Margin.Top + double.Parse(GetValue(Canvas.TopProperty).ToString()));
             NTrace.LogAppMessage("Player", $"PlayFile===>3-1====>{PlayerPoint.X},{PlayerPoint.Y}");
-            return tmpWindow;
+            return hostWindow;
         }
         public AdElementPlayer()
         {
@@ -165,13 +163,13 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         }
         public void PlayNext(bool isError)
         {
-            if (null != C_adModels)
+            if (null != currentAdModel)
             {
-                lock (C_adModels)
+                lock (currentAdModel)
                 {
-                    if (!C_adModels.AddTimes())
+                    if (!currentAdModel.AddTimes())
                     {
-                        C_adModels.ClearTimes();
+                        currentAdModel.ClearTimes();
                     }
                 }
             }
@@ -216,9 +214,9 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
             if (CurrentState == PlayState.PAUSED)
             {
                 if (adTaskTimer != null) adTaskTimer.IsEnabled = true;
-                if (C_adModels != null && C_adModels.Length > 0)
+                if (currentAdModel != null && currentAdModel.Length > 0)
                 {
-                    switcherTimer.Interval = TimeSpan.FromSeconds(C_adModels.Length);
+                    switcherTimer.Interval = TimeSpan.FromSeconds(currentAdModel.Length);
                     switcherTimer.Start();
                 }
                 switch (adType)
@@ -287,7 +285,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                 //停止广告任务执行
                 AdProgramTask_Stop();
                 if (adTaskTimer != null) adTaskTimer.Stop();
-                C_adModels = null;
+                currentAdModel = null;
                 Children.Clear();
                 Visibility = System.Windows.Visibility.Hidden;
                 CurrentState = PlayState.STOPED;
@@ -345,7 +343,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                         Status = "WAITING"
                     });
                 }
-                C_adModels = null;
+                currentAdModel = null;
             }
             else
             {
@@ -384,11 +382,11 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                         {
                             try
                             {
-                                if (C_adModels == null)
+                                if (currentAdModel == null)
                                 {
                                     return;
                                 }
-                                lock (C_adModels)
+                                lock (currentAdModel)
                                 {
                                     Visibility = System.Windows.Visibility.Hidden;
                                     this.Children.Clear();
@@ -397,7 +395,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         mp.Relase();
 
                                     }
-                                    C_adModels = null;
+                                    currentAdModel = null;
                                 }
                             }
                             catch
@@ -408,13 +406,13 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                 }
 
 
-                bool bRet = false;
+                bool completed = false;
                 if (adModel == null || adModel.GetTimes() == ComplateTimes)
                 {
                     ComplateTimes++;
-                    bRet = element.OnComplate();
+                    completed = element.OnComplate();
                 }
-                if (bRet)
+                if (completed)
                 {
                     return;
                 }
@@ -451,10 +449,10 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                             this.image = new Image();
                                             this.image.Stretch = Stretch.Fill;
                                             this.Children.Add(this.image);
-                                            BitmapImage tmpImage = new BitmapImage(new Uri(resultPicPath));
-                                            this.image.Source = tmpImage.Clone();
+                                            BitmapImage bitmap = new BitmapImage(new Uri(resultPicPath));
+                                            this.image.Source = bitmap.Clone();
                                         }
-                                        C_adModels = adModel;
+                                        currentAdModel = adModel;
                                         if (adModel.Length == 0)
                                         {
                                             if (!adModel.AddTimes())
@@ -493,12 +491,12 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         mp.PlayCompletd += new CB(mp_PlayCompletd);
                                     }
                                     string resultVideoPath = GetADPath(element.DataProvider.FilePrefix) + adModel.Path;
-                                    PlayFileListItem playFileList = new PlayFileListItem(element.ElementData["id"], resultVideoPath, adModel.Volume);
+                                    PlayFileListItem playFileItem = new PlayFileListItem(element.ElementData["id"], resultVideoPath, adModel.Volume);
                                    
                                     tryGetWindows(ref PlayerPoint);
                                     if (mpArgs == null)
                                     {
-                                        mpArgs = new VideoPlayerArgs(playFileList.ItemID, playFileList.Volume, playFileList.Volume == 0, playFileList.ItemFile,
+                                        mpArgs = new VideoPlayerArgs(playFileItem.ItemID, playFileItem.Volume, playFileItem.Volume == 0, playFileItem.ItemFile,
                                             0, cfg.CanPlaycontinue, (int)PlayerPoint.X, (int)PlayerPoint.Y, element.width, element.height,
                                             cfg.PlayerMode, cfg.IsDebug, cfg.IsVideoMenu);
                                     }
@@ -509,10 +507,10 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         mpArgs.Top = (int)PlayerPoint.Y;
                                         mpArgs.Width = element.width;
                                         mpArgs.Height = element.height;
-                                        mpArgs.Appid = playFileList.ItemID;
-                                        mpArgs.Volume = playFileList.Volume;
-                                        mpArgs.Mute = playFileList.Volume == 0;
-                                        mpArgs.VideoFile = playFileList.ItemFile;
+                                        mpArgs.Appid = playFileItem.ItemID;
+                                        mpArgs.Volume = playFileItem.Volume;
+                                        mpArgs.Mute = playFileItem.Volume == 0;
+                                        mpArgs.VideoFile = playFileItem.ItemFile;
 
 
                                     }
@@ -524,7 +522,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                             mp.Play(mpArgs);
                                             
                                         }
-                                        C_adModels = adModel;
+                                        currentAdModel = adModel;
                                         if (adModel.Length==0)
                                         {
                                             IsMediaLenZero = true;
@@ -562,7 +560,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                                         flashControl.Url = flashPath;
                                         flashControl.Play();
                                         adType = "ad_flash";
-                                        C_adModels = adModel;
+                                        currentAdModel = adModel;
                                         if (adModel.Length == 0)
                                         {
                                             IsMediaLenZero = true;
@@ -647,9 +645,9 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         {
             return Directory.GetParent(path).FullName + @"\" + "ad_resource";
         }
-        public bool CompareElement(AdSendModel adModels)
+        public bool CompareElement(AdSendModel adModel)
         {
-            if (C_adModels == null || adModels.Id != C_adModels.Id)
+            if (currentAdModel == null || adModel.Id != currentAdModel.Id)
             {
                 return true;
             }
