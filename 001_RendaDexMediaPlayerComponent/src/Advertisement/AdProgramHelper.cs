@@ -13,14 +13,14 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         /// <summary>
         /// 查找合适的广告
         /// </summary>
-        /// <param name="array">广告列表</param>
+        /// <param name="adModels">广告列表</param>
         /// <returns></returns>
-        public static AdSendModel GetSuitable(List<AdSendModel> array)
+        public static AdSendModel GetSuitable(List<AdSendModel> adModels)
         {
             lock (lockObj)
             {
                 AdSendModel result = null;
-                foreach (AdSendModel adModel in array)
+                foreach (AdSendModel adModel in adModels)
                 {
                     if (IsEnable(adModel))
                     {
@@ -68,8 +68,8 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         }
         private static AdSendModel CompareTiming(AdSendModel modelA, AdSendModel modelB)
         {
-            int Result = modelA.Priority - modelB.Priority; //带正负号的值
-            if (Result == 0)
+            int priorityResult = modelA.Priority - modelB.Priority; //带正负号的值
+            if (priorityResult == 0)
             {
                 if (modelA.CheckTime >= modelB.CheckTime)
                 {
@@ -82,7 +82,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
 
 
             }
-            else if (Result > 0)
+            else if (priorityResult > 0)
             {
                 return modelA;
             }
@@ -96,9 +96,9 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         {
  
 
-            long Result = modelA.GetTimes() - modelB.GetTimes();
+            long timesResult = modelA.GetTimes() - modelB.GetTimes();
    
-            if (Result == 0)
+            if (timesResult == 0)
             {
                 int priorityResult = modelA.Priority - modelB.Priority;
                 if (priorityResult == 0)
@@ -121,7 +121,7 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
                     return modelB;
                 }
             }
-            else if (Result > 0)
+            else if (timesResult > 0)
             {
                 return modelB;
  
@@ -139,11 +139,11 @@ namespace RendaDex.Media.PlayerComponent.Advertisement
         private static Boolean CompareTime(AdSendModel AdModel)
         {
             Boolean bResult = false;
-            TimeSpan ts = DateTime.Now.TimeOfDay;
-            long t1 = ts.Hours * 3600 + ts.Minutes * 60 + ts.Seconds;
-            long t2 = (long)AdModel.BeginTime.Hour * 3600 + (long)AdModel.BeginTime.Minute * 60 + (long)AdModel.BeginTime.Second;
-            long t3 = t2 + AdModel.Length;
-            if (t1 >= t2 && t1 <= t3)
+            TimeSpan timeOfDay = DateTime.Now.TimeOfDay;
+            long nowSeconds = timeOfDay.Hours * 3600 + timeOfDay.Minutes * 60 + timeOfDay.Seconds;
+            long beginSeconds = (long)AdModel.BeginTime.Hour * 3600 + (long)AdModel.BeginTime.Minute * 60 + (long)AdModel.BeginTime.Second;
+            long endSeconds = beginSeconds + AdModel.Length;
+            if (nowSeconds >= beginSeconds && nowSeconds <= endSeconds)
             {
                 bResult = true;
             }
