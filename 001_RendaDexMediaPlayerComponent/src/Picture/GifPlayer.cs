@@ -33,16 +33,16 @@ namespace RendaDex.Media.PlayerComponent.Picture
             Images.Clear();
             foreach (var src in srcList)
             {
-                var tmpImage = new GifImage();
-                tmpImage.GIFPlayEnd += tmpImage_GIFPlayEnd;
-                GifPanel.Children.Add(tmpImage);
-                Images.Add(tmpImage);
+                var gifImage = new GifImage();
+                gifImage.GIFPlayEnd += gifImage_GIFPlayEnd;
+                GifPanel.Children.Add(gifImage);
+                Images.Add(gifImage);
 
-                tmpImage.Source = src;
-                tmpImage.Tag = Path.GetFileNameWithoutExtension(src);
-                tmpImage.Stretch = Stretch.Fill;
-                tmpImage.Visibility = Visibility.Hidden;
-                tmpImage.Stop();
+                gifImage.Source = src;
+                gifImage.Tag = Path.GetFileNameWithoutExtension(src);
+                gifImage.Stretch = Stretch.Fill;
+                gifImage.Visibility = Visibility.Hidden;
+                gifImage.Stop();
             }
         }
 
@@ -115,11 +115,11 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 {
                     srcList.Add(filepath);
                 }
-                var es = new ElementItemStatus();
-                es.ID = item["id"];
-                es.Src = item["src"];
-                es.Status = "WAITING";
-                CurrentStatus.ProgramChildNodeAttrs.Add(es);
+                var itemStatus = new ElementItemStatus();
+                itemStatus.ID = item["id"];
+                itemStatus.Src = item["src"];
+                itemStatus.Status = "WAITING";
+                CurrentStatus.ProgramChildNodeAttrs.Add(itemStatus);
             }
 
             CurrentPlayItem = "";
@@ -167,15 +167,15 @@ namespace RendaDex.Media.PlayerComponent.Picture
         {
             var child = data.Items[index];
             CurrentPlayItem = child["id"];
-            foreach (ElementItemStatus ess in CurrentStatus.ProgramChildNodeAttrs)
+            foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
             {
-                if (ess.ID == CurrentPlayItem)
+                if (itemStatus.ID == CurrentPlayItem)
                 {
-                    ess.Status = "PLAYING";
+                    itemStatus.Status = "PLAYING";
                 }
                 else
                 {
-                    ess.Status = "WAITING";
+                    itemStatus.Status = "WAITING";
                 }
             }
             var src = child["src"];
@@ -246,8 +246,8 @@ namespace RendaDex.Media.PlayerComponent.Picture
         {
             try
             {
-                var id = index % data.Items.Count;
-                var item = data.Items[id];
+                var current = index % data.Items.Count;
+                var item = data.Items[current];
                 this.CurrentPlayItem = item["id"];
                 var len = IntParse(item["len"]);
                 var src = item["src"];
@@ -259,19 +259,19 @@ namespace RendaDex.Media.PlayerComponent.Picture
             }
         }
 
-        private void tmpImage_GIFPlayEnd()
+        private void gifImage_GIFPlayEnd()
         {
             tryWriteLog();
             try
             {
                 index++;
                 index %= data.Items.Count;
-                var arePlayd = false;
+                var completed = false;
                 if (index == 0)
                 {
-                    arePlayd = element.OnComplate();
+                    completed = element.OnComplate();
                 }
-                if (!arePlayd)
+                if (!completed)
                 {
                     Start(data.Items[index]["src"]);
                 }

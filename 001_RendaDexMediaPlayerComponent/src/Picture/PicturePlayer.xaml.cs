@@ -201,16 +201,16 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 {
                     continue;
                 }
-                string fPath = mFilePrefix + filePath;
-                if (File.Exists(fPath))
+                string fullPath = mFilePrefix + filePath;
+                if (File.Exists(fullPath))
                 {
                     filePath = filePath.ToLower();
                     if (!filePath.Contains("deviceid"))
                     {
                         continue;
                     }
-                    string diretory = Path.GetDirectoryName(fPath);
-                    string extention = Path.GetExtension(fPath);
+                    string diretory = Path.GetDirectoryName(fullPath);
+                    string extention = Path.GetExtension(fullPath);
                     string newFileName = string.Format("{0}{1}{2}", element.DataProvider.DeviceName, element.DataProvider.DeviceID, extention);
                     if (File.Exists(Path.Combine(diretory, newFileName)))
                     {
@@ -229,14 +229,14 @@ namespace RendaDex.Media.PlayerComponent.Picture
 
             for (int i = 0; i < len; i++)
             {
-                string str = data.Items[i]["src"].Replace("/", "\\");
-                if (string.IsNullOrEmpty(str))
+                string src = data.Items[i]["src"].Replace("/", "\\");
+                if (string.IsNullOrEmpty(src))
                 {
                     continue;
                 }
 
-                str = str.ToLower();
-                if (str.Contains("deviceid"))
+                src = src.ToLower();
+                if (src.Contains("deviceid"))
                 {
                     return true;
                 }
@@ -398,29 +398,29 @@ namespace RendaDex.Media.PlayerComponent.Picture
 
 
                 CurrentPlayItem = item["id"];
-                foreach (var ik in CurrentStatus.ProgramChildNodeAttrs)
+                foreach (var itemStatus in CurrentStatus.ProgramChildNodeAttrs)
                 {
                     if (gallAll)
                     {
-                        string filePath = Path.Combine(Path.GetDirectoryName(ik.Src), string.Format("{0}{1}{2}", element.DataProvider.DeviceName, element.DataProvider.DeviceID, ".png"));
-                        if (ik.Src.ToLower() == filePath.Replace("\\", "/").ToLower())
+                        string filePath = Path.Combine(Path.GetDirectoryName(itemStatus.Src), string.Format("{0}{1}{2}", element.DataProvider.DeviceName, element.DataProvider.DeviceID, ".png"));
+                        if (itemStatus.Src.ToLower() == filePath.Replace("\\", "/").ToLower())
                         {
-                            ik.Status = "PLAYING";
+                            itemStatus.Status = "PLAYING";
                         }
                         else
                         {
-                            ik.Status = "WAITING";
+                            itemStatus.Status = "WAITING";
                         }
                     }
                     else
                     {
-                        if (ik.ID == CurrentPlayItem)
+                        if (itemStatus.ID == CurrentPlayItem)
                         {
-                            ik.Status = "PLAYING";
+                            itemStatus.Status = "PLAYING";
                         }
                         else
                         {
-                            ik.Status = "WAITING";
+                            itemStatus.Status = "WAITING";
                         }
                     }
                 }

@@ -42,7 +42,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
         ImageItem currentImageItem;
         DispatcherTimer timer;
         Image image;
-        Thread thr = null;
+        Thread runThread = null;
         bool stopRequested = false;
         bool isPause = false;
 
@@ -90,9 +90,9 @@ namespace RendaDex.Media.PlayerComponent.Picture
                 int sleepTime = 1000;
                 if (currentImageItem != null && totalTime > 0 && !isPause)
                 {
-                    DateTime curr = DateTime.Now;
-                    int time = DateTimeToHM(curr) % totalTime;
-                    sleepTime = sleepTime - DateTimeToHM(curr) % sleepTime;
+                    DateTime now = DateTime.Now;
+                    int time = DateTimeToHM(now) % totalTime;
+                    sleepTime = sleepTime - DateTimeToHM(now) % sleepTime;
                     var imageItem = currentImageItem;
                     do
                     {
@@ -108,15 +108,15 @@ namespace RendaDex.Media.PlayerComponent.Picture
                     string src = imageItem.url;
                     if (!string.IsNullOrEmpty(src))
                     {
-                        foreach (var ik in CurrentStatus.ProgramChildNodeAttrs)
+                        foreach (var itemStatus in CurrentStatus.ProgramChildNodeAttrs)
                         {
-                            if (ik.Src == src)
+                            if (itemStatus.Src == src)
                             {
-                                ik.Status = "PLAYING";
+                                itemStatus.Status = "PLAYING";
                             }
                             else
                             {
-                                ik.Status = "WAITING";
+                                itemStatus.Status = "WAITING";
                             }
                         }
 
@@ -170,9 +170,9 @@ namespace RendaDex.Media.PlayerComponent.Picture
             }
             else if (CurrentState == Implements.PlayState.PAUSED)
             {
-                if (thr != null)
+                if (runThread != null)
                 {
-                    thr.Resume();
+                    runThread.Resume();
                     stopRequested = false;
                 }
                 timer.Start();
@@ -180,9 +180,9 @@ namespace RendaDex.Media.PlayerComponent.Picture
             else
             {
                 Visibility = Visibility.Visible;
-                thr = new Thread(Run);
-                thr.IsBackground = true;
-                thr.Start();
+                runThread = new Thread(Run);
+                runThread.IsBackground = true;
+                runThread.Start();
             }
             base.Play();
         }
@@ -192,9 +192,9 @@ namespace RendaDex.Media.PlayerComponent.Picture
             if (CurrentState == Implements.PlayState.PLAYING)
             {
                 stopRequested = true;
-                if (thr != null)
+                if (runThread != null)
                 {
-                    thr.Suspend();
+                    runThread.Suspend();
                 }
                 timer.Stop();
                 base.Pause();
@@ -209,14 +209,14 @@ namespace RendaDex.Media.PlayerComponent.Picture
             {
                 this.Visibility = Visibility.Collapsed;
                 stopRequested = true;
-                if (thr != null)
+                if (runThread != null)
                 {
                     if (CurrentState == Implements.PlayState.PAUSED)
                     {
-                        thr.Resume();
+                        runThread.Resume();
                     }
-                    thr.Abort();
-                    thr = null;
+                    runThread.Abort();
+                    runThread = null;
                     stopRequested = false;
                 }
                 timer.IsEnabled = false;
