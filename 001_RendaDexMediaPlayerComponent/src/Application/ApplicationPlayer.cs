@@ -72,35 +72,35 @@ namespace RendaDex.Media.PlayerComponent.Application
             base.Prepare();
         }
 
-        private void Update(object obj)
+        private void Update(object updateTime)
         {
-            bool flag = false;
-            int seconds = 86400; //1天
-            string timeString = obj as string;
-            string[] time = timeString.Split(':');
+            bool waiting = false;
+            int daySeconds = 86400; //1天
+            string timeString = updateTime as string;
+            string[] parts = timeString.Split(':');
             int time_hour = 0;
             int time_minute = 0;
-            int times = 0;
+            int updateSeconds = 0;
 
-            if (time.Length > 1)
+            if (parts.Length > 1)
             {
-                int.TryParse(time[0], out time_hour);
-                int.TryParse(time[1], out time_minute);
-                times = time_hour * 3600 + time_minute * 60;
-                flag = true;
+                int.TryParse(parts[0], out time_hour);
+                int.TryParse(parts[1], out time_minute);
+                updateSeconds = time_hour * 3600 + time_minute * 60;
+                waiting = true;
             }
             bool canupdate = false;
-            while (flag)
+            while (waiting)
             {
                 DateTime now = DateTime.Now;
 
-                int s = now.Hour * 3600 + now.Minute * 60 + now.Second;
-                if (s > times && s - times < 5)
+                int nowSeconds = now.Hour * 3600 + now.Minute * 60 + now.Second;
+                if (nowSeconds > updateSeconds && nowSeconds - updateSeconds < 5)
                 {
                     canupdate = true;
-                    flag = false;
+                    waiting = false;
                 }
-                else if ((times + seconds - s) % seconds > 60)
+                else if ((updateSeconds + daySeconds - nowSeconds) % daySeconds > 60)
                 {
                     Thread.Sleep(60 * 1000);
                 }
@@ -170,14 +170,14 @@ namespace RendaDex.Media.PlayerComponent.Application
                 index = 0;
             }
 
-            bool bReturn = false;
+            bool completed = false;
 
             if (index == 0)
             {
-                bReturn = element.OnComplate();
+                completed = element.OnComplate();
             }
 
-            if (!bReturn && data.Items.Count > 1)
+            if (!completed && data.Items.Count > 1)
             {
                 PlayApplication();
             }
