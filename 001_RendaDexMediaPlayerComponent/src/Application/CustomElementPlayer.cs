@@ -45,7 +45,7 @@ namespace RendaDex.Media.PlayerComponent.Application
                 CurrentStatus = new ElementStatus();
                 CurrentStatus.ID = data["id"];
                 CurrentStatus.Typename = data["type"];
-                bool flag = false;
+                bool modeFound = false;
 
                 foreach (ItemData item in data.Items)
                 {
@@ -57,11 +57,11 @@ namespace RendaDex.Media.PlayerComponent.Application
                     });
                     if (!string.IsNullOrEmpty(item["parameter"]))
                     {
-                        if (!flag && item["parameter"].ToLower() != "queuebg")
+                        if (!modeFound && item["parameter"].ToLower() != "queuebg")
                         {
                             QueueMode = item["parameter"].ToLower();
                             MaterialPath = element.DataProvider.FilePrefix + item["src"];
-                            flag = true;
+                            modeFound = true;
                         }
                         else if (item["parameter"].ToLower() == "queuebg")
                         {
@@ -103,10 +103,10 @@ namespace RendaDex.Media.PlayerComponent.Application
                     }
                     if (QueueObj.IsCall && QueueObj.MaxCallShowCount == 1)
                     {
-                        string textx = QueueObj.Free.ToRunForWPF_nowait("", "", "");
-                        if (!string.IsNullOrEmpty(textx))
+                        string content = QueueObj.Free.ToRunForWPF_nowait("", "", "");
+                        if (!string.IsNullOrEmpty(content))
                         {
-                            spList.Children.Add(GetTextBlockFromContent(textx,true));//初始化时，先判断显示最前面的一个值，不需要等到数据接受
+                            spList.Children.Add(GetTextBlockFromContent(content,true));//初始化时，先判断显示最前面的一个值，不需要等到数据接受
                         }
 
                     }
@@ -120,7 +120,7 @@ namespace RendaDex.Media.PlayerComponent.Application
             }
         }
 
-        private void zx_PickWaitDataEventHandler(ZXData obj)
+        private void zx_PickWaitDataEventHandler(ZXData zxData)
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -136,19 +136,19 @@ namespace RendaDex.Media.PlayerComponent.Application
                 {
                     return;
                 }
-                if (obj.State == zx_State.None)
+                if (zxData.State == zx_State.None)
                 {
                     spList.Children.Clear();
-                    string textx = QueueObj.Wait.ToRunForWPF_wait(obj.MaxCol, obj.WaittingItems);
-                    if (!string.IsNullOrEmpty(textx))
+                    string content = QueueObj.Wait.ToRunForWPF_wait(zxData.MaxCol, zxData.WaittingItems);
+                    if (!string.IsNullOrEmpty(content))
                     {
-                        spList.Children.Add(GetTextBlockFromContent(textx, false));
+                        spList.Children.Add(GetTextBlockFromContent(content, false));
                     }
                 }
             }));
         }
 
-        private void zx_PickDataEventHandler(ZXData obj)
+        private void zx_PickDataEventHandler(ZXData zxData)
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -164,33 +164,33 @@ namespace RendaDex.Media.PlayerComponent.Application
                 {
                     return;
                 }
-                if (obj.State == zx_State.W)
+                if (zxData.State == zx_State.W)
                 {
 
-                    ModifySpList_Call(QueueObj.Call, obj.TickNum.ToString(), obj.WinNum.ToString(),obj.AliasName.ToString());
+                    ModifySpList_Call(QueueObj.Call, zxData.TickNum.ToString(), zxData.WinNum.ToString(),zxData.AliasName.ToString());
                 }
-                else if (obj.State == zx_State.None)
+                else if (zxData.State == zx_State.None)
                 {
                     if (QueueObj.IsQuery == 2)
                     {
 
-                        ModifySpList_Call(QueueObj.Free, obj.TickNum.ToString(), obj.WinNum.ToString(), obj.AliasName.ToString());
+                        ModifySpList_Call(QueueObj.Free, zxData.TickNum.ToString(), zxData.WinNum.ToString(), zxData.AliasName.ToString());
                     }
                 }
-                else if (obj.State == zx_State.E)
+                else if (zxData.State == zx_State.E)
                 {
                     if (QueueObj.IsQuery == 2)
                     {
 
-                        ModifySpList_Call(QueueObj.Pause, obj.TickNum.ToString(), obj.WinNum.ToString(),obj.AliasName.ToString());
+                        ModifySpList_Call(QueueObj.Pause, zxData.TickNum.ToString(), zxData.WinNum.ToString(),zxData.AliasName.ToString());
                     }
                 }
-                 else if (obj.State == zx_State.S)
+                 else if (zxData.State == zx_State.S)
                 {
                     if (QueueObj.IsQuery == 2)
                     {
 
-                        ModifySpList_Call(QueueObj.Work, obj.TickNum.ToString(), obj.WinNum.ToString(), obj.AliasName.ToString());
+                        ModifySpList_Call(QueueObj.Work, zxData.TickNum.ToString(), zxData.WinNum.ToString(), zxData.AliasName.ToString());
                     }
                 }
             }));
@@ -333,14 +333,14 @@ namespace RendaDex.Media.PlayerComponent.Application
                 index = 0;
             }
 
-            bool bReturn = false;
+            bool completed = false;
 
             if (index == 0)
             {
-                bReturn = element.OnComplate();
+                completed = element.OnComplate();
             }
 
-            if (!bReturn && data.Items.Count > 1)
+            if (!completed && data.Items.Count > 1)
             {
                 PlayApplication();
             }
@@ -351,39 +351,39 @@ namespace RendaDex.Media.PlayerComponent.Application
             timer.IsEnabled = false;
 
             ItemData item = data.Items[index];
-            foreach (ElementItemStatus statusxxx in CurrentStatus.ProgramChildNodeAttrs)
+            foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
             {
-                if (statusxxx.ID == CurrentPlayItem)
+                if (itemStatus.ID == CurrentPlayItem)
                 {
-                    statusxxx.Status = "WAITING";
+                    itemStatus.Status = "WAITING";
                 }
-                if (statusxxx.ID == item["id"])
+                if (itemStatus.ID == item["id"])
                 {
-                    statusxxx.Status = "PLAYING";
+                    itemStatus.Status = "PLAYING";
                 }
             }
             CurrentPlayItem = item["id"];
-            bool flag = true;
+            bool canStart = true;
             ItemData itemData = data.Items[index];
             string parameter = itemData["parameter"];
-            string text = itemData["src"];
+            string src = itemData["src"];
             if (!parameter.EndsWith(".exe") && !parameter.EndsWith(".bat"))
             {
-                flag = false;
+                canStart = false;
             }
             if (parameter.ToLower().Contains("adapter.exe") || parameter.ToLower().Contains("player.exe"))
             {
-                flag = false;
+                canStart = false;
             }
-            if (flag)
+            if (canStart)
             {
-                if (Path.GetExtension(text).ToLower() == ".zip")
+                if (Path.GetExtension(src).ToLower() == ".zip")
                 {
-                    string text2 = Path.Combine(Path.Combine(FileHelper.AssemblyFolder, "temp"), "resource") + text.Replace("/", "\\");
+                    string zipPath = Path.Combine(Path.Combine(FileHelper.AssemblyFolder, "temp"), "resource") + src.Replace("/", "\\");
                     string tempFolder = FileHelper.GetTempFolder();
-                    if (File.Exists(text2))
+                    if (File.Exists(zipPath))
                     {
-                        new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(text2, tempFolder, string.Empty);
+                        new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zipPath, tempFolder, string.Empty);
                         parameter = Path.Combine(tempFolder, parameter);
                     }
                 }
@@ -391,9 +391,9 @@ namespace RendaDex.Media.PlayerComponent.Application
                 {
                     parameter = AppDomain.CurrentDomain.BaseDirectory + "temp\\resource" + parameter.Replace('/', '\\');
                 }
-                int num = 5;
-                if (!int.TryParse(itemData["len"], out num)) num = 5;
-                StartProcess(parameter, "",  num); 
+                int length = 5;
+                if (!int.TryParse(itemData["len"], out length)) length = 5;
+                StartProcess(parameter, "",  length); 
                 timer.Start();
                 return;
             }
@@ -408,7 +408,7 @@ namespace RendaDex.Media.PlayerComponent.Application
             try
             {
                 Process process = Process.Start(appUrl, parameter);
-                timer.Interval = TimeSpan.FromSeconds((double)length);
+                timer.Interval = TimeSpan.FromSeconds(length);
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
                 while (!process.HasExited)
@@ -427,16 +427,16 @@ namespace RendaDex.Media.PlayerComponent.Application
                     if (process.MainWindowHandle != IntPtr.Zero && process.MainWindowHandle.ToInt32() != 0)
                     {
                         IntPtr mainWindowHandle = process.MainWindowHandle;
-                        long num = (long)Win32.API.User32.GetWindowLong(mainWindowHandle, -16);
-                        long num2 = num & 4286578687L & 4294705151L & 4290772991L;
-                        Win32.API.User32.SetWindowLong(mainWindowHandle, -16, num2);
+                        long style = Win32.API.User32.GetWindowLong(mainWindowHandle, -16);
+                        long newStyle = style & 4286578687L & 4294705151L & 4290772991L;
+                        Win32.API.User32.SetWindowLong(mainWindowHandle, -16, newStyle);
                         Win32.API.User32.SetWindowPos(mainWindowHandle, Win32.API.WindowPosition.HWND_TOPMOST, element.x, element.y, element.width, element.height, 64u);
                         if (currentProcess != null && !currentProcess.HasExited)
                         {
                             currentProcess.Kill();
                         }
                         currentProcess = process;
-                        timer.Interval = TimeSpan.FromSeconds((double)length);
+                        timer.Interval = TimeSpan.FromSeconds(length);
                         break;
                     }
                    
