@@ -44,12 +44,12 @@ namespace RendaDex.Media.PlayerComponent.Text
                 ItemSrc, 0);
              index++;
             index %= data.Items.Count;
-            bool tf = false;
+            bool completed = false;
             if (index == 0)
             {
-                tf = element.OnComplate();
+                completed = element.OnComplate();
             }
-            if (!tf)
+            if (!completed)
             {
                 if (data.Items.Count > 1)
                 {
@@ -153,18 +153,18 @@ namespace RendaDex.Media.PlayerComponent.Text
             model.IsItalic = temp;
             bool.TryParse(item["stretch"], out temp);
             model.IsStretch = temp;
-            TextModel.AlignType at;
-            if (Enum.TryParse<TextModel.AlignType>(item["horizontalposition"], out at))
+            TextModel.AlignType horizontalAlign;
+            if (Enum.TryParse<TextModel.AlignType>(item["horizontalposition"], out horizontalAlign))
             {
-                model.HorizontalAlignment = at;
+                model.HorizontalAlignment = horizontalAlign;
             }
-            TextModel.AlignType va;
-            Enum.TryParse<TextModel.AlignType>(item["verticalposition"], out va);
-            model.VerticalAlignment = va;
+            TextModel.AlignType verticalAlign;
+            Enum.TryParse<TextModel.AlignType>(item["verticalposition"], out verticalAlign);
+            model.VerticalAlignment = verticalAlign;
 
-            TextModel.AlignType platypeone;
-            Enum.TryParse<TextModel.AlignType>(item["position"], out platypeone);
-            model.Align = platypeone;
+            TextModel.AlignType align;
+            Enum.TryParse<TextModel.AlignType>(item["position"], out align);
+            model.Align = align;
             try
             {
                 model.HAlign = item["horizontalposition"];
@@ -537,12 +537,12 @@ namespace RendaDex.Media.PlayerComponent.Text
 
                 case "s":
                     DoubleAnimation animation = new DoubleAnimation();
-                    double from1 = 0, to1 = 0;
+                    double fromValue = 0, toValue = 0;
 
                     int.TryParse(item["speed"], out scrollTime);
 
                     Storyboard.SetTarget(animation, txtBlock);
-                    DependencyProperty[] pro = new DependencyProperty[] {
+                    DependencyProperty[] properties = new DependencyProperty[] {
                                 UIElement.RenderTransformProperty,
                                 TranslateTransform.XProperty,
                                 TranslateTransform.YProperty
@@ -558,33 +558,33 @@ namespace RendaDex.Media.PlayerComponent.Text
 
                             if (direction == "tb")
                             {
-                                from1 = -textHeight   ;
-                                to1 = element.height;
+                                fromValue = -textHeight   ;
+                                toValue = element.height;
                             }
                             else
                             {
-                                from1 = element.height;
-                                to1 = -textHeight ;
+                                fromValue = element.height;
+                                toValue = -textHeight ;
                             }
                             scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
 
-                            Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(2)", pro));
+                            Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(2)", properties));
                             t = (element.height + textHeight) / (scrollTime * 5 + 10);
                             break;
                         case "s":
                             scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
 
-                            Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(1)", pro));
+                            Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(1)", properties));
                             if (!double.TryParse(item["len"], out t) || t <= 0) t = 1;
                             break;
                         default:
                             break;
                     }
 
-                    animation.From = from1;
-                    animation.To = to1;
+                    animation.From = fromValue;
+                    animation.To = toValue;
                     animation.Duration = TimeSpan.FromSeconds(t);
                     storyboard.Children.Add(animation);
                     int time = 0;
@@ -607,12 +607,12 @@ namespace RendaDex.Media.PlayerComponent.Text
                 ItemSrc, 0);
             CurrentIndex++;
             CurrentIndex %= data.Items.Count;
-            bool tf = false;
+            bool completed = false;
             if(CurrentIndex ==0)
             {
-                tf = element.OnComplate();
+                completed = element.OnComplate();
             }
-            if (!tf)
+            if (!completed)
             {
                 if (data.Items.Count > 1 || storyboard == null)
                 {
@@ -652,11 +652,11 @@ namespace RendaDex.Media.PlayerComponent.Text
 
         private string SortTextByRL(string text)
         {
-            StringBuilder s = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             for (int i = text.Length - 1; i >= 0; i--)
             {
                 char c = text[i];
-                bool tf = false;
+                bool swapped = false;
                 for (int j = 0; j < LeftChar.Length; j++)
                 {
                     for (int k = 0; k < LeftChar[j].Length; k++)
@@ -664,29 +664,29 @@ namespace RendaDex.Media.PlayerComponent.Text
                         if (LeftChar[j][k] == c)
                         {
                             c = LeftChar[1 - j][k];
-                            tf = true;
+                            swapped = true;
                             break;
                         }
                     }
-                    if (tf)
+                    if (swapped)
                     {
                         break;
                     }
                 }
-                s.Append(c);
+                builder.Append(c);
             }
-            return s.ToString();
+            return builder.ToString();
         }
 
         private string SortTextByBT(string text)
         {
-            StringBuilder s = new StringBuilder();
-            string[] sts = text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = sts.Length - 1; i >= 0; i--)
+            StringBuilder builder = new StringBuilder();
+            string[] lines = text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = lines.Length - 1; i >= 0; i--)
             {
-                s.Append(sts[i] + "\r\n");
+                builder.Append(lines[i] + "\r\n");
             }
-            return s.ToString();
+            return builder.ToString();
         }
         #endregion
         #region 获取元素状态
