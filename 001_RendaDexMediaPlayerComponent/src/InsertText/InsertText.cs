@@ -51,42 +51,42 @@ namespace RendaDex.Media.PlayerComponent.InsertText
 
         private void LoadText()
         {
-            var data = this.data.Items[0];
+            var item = this.data.Items[0];
             //设置字体大小
             double fontsize = 0;
-            double.TryParse(data["fontsize"], out fontsize);
+            double.TryParse(item["fontsize"], out fontsize);
             txtBlock.FontSize = fontsize;
             //设置粗体
             var bold = false;
-            bool.TryParse(data["bold"], out bold);
+            bool.TryParse(item["bold"], out bold);
             //设置下划线
             var underline = false;
-            bool.TryParse(data["underline"], out underline);
+            bool.TryParse(item["underline"], out underline);
             //设置删除线
             var strikeout = false;
-            bool.TryParse(data["strikeout"], out strikeout);
+            bool.TryParse(item["strikeout"], out strikeout);
             //设置斜体
             var italic = false;
-            bool.TryParse(data["italic"], out italic);
+            bool.TryParse(item["italic"], out italic);
             List<TextDecoration> textDecorations = new List<TextDecoration>();
             if (strikeout)
             {
-                foreach (var sd in TextDecorations.Strikethrough)
+                foreach (var decoration in TextDecorations.Strikethrough)
                 {
-                    textDecorations.Add(sd);
+                    textDecorations.Add(decoration);
                 }
             }
             if (underline)
             {
-                foreach (var sd in TextDecorations.Underline)
+                foreach (var decoration in TextDecorations.Underline)
                 {
-                    textDecorations.Add(sd);
+                    textDecorations.Add(decoration);
                 }
             }
             txtBlock.TextDecorations = new TextDecorationCollection(textDecorations);
             txtBlock.FontStyle = italic ? FontStyles.Italic : FontStyles.Normal;
             txtBlock.FontWeight = bold ? FontWeights.Bold : FontWeights.Normal;
-            txtBlock.Text = data["content"];
+            txtBlock.Text = item["content"];
         }
 
         private void LoadPosition()
@@ -110,24 +110,24 @@ namespace RendaDex.Media.PlayerComponent.InsertText
 
         private void LoadColor()
         {
-            var data = this.data.Items[0];
+            var item = this.data.Items[0];
             //设置字体颜色
             var forcolor = 0xff0000;
-            if (!int.TryParse(data["forecolor"], out forcolor)) forcolor = 0xff0000;
+            if (!int.TryParse(item["forecolor"], out forcolor)) forcolor = 0xff0000;
             System.Windows.Media.Color fcolor = System.Windows.Media.Color.FromRgb((byte)(forcolor >> 16),
                 (byte)((forcolor & 0xff00) >> 8),
                 (byte)(forcolor));
             txtBlock.Foreground = new SolidColorBrush(fcolor);
             //设置背景颜色
             var transparent = false;
-            bool.TryParse(data["transparent"], out transparent);
+            bool.TryParse(item["transparent"], out transparent);
             if (transparent)
             {
                 Background = new SolidColorBrush(Colors.Transparent);
                 return;
             }
             var backcolor = 0;
-            int.TryParse(data["backcolor"], out backcolor);
+            int.TryParse(item["backcolor"], out backcolor);
             System.Windows.Media.Color bcolor = System.Windows.Media.Color.FromRgb((byte)(backcolor >> 16),
                 (byte)((backcolor & 0xff00) >> 8),
                 (byte)(backcolor));
@@ -152,8 +152,8 @@ namespace RendaDex.Media.PlayerComponent.InsertText
             }
             var speed = 0;
             int.TryParse(data.Items[0]["speed"], out speed);
-            double len = (element.width + txtWidth) / (speed * 30 + 100);
-            doubleAnimation.Duration = TimeSpan.FromSeconds(len);
+            double seconds = (element.width + txtWidth) / (speed * 30 + 100);
+            doubleAnimation.Duration = TimeSpan.FromSeconds(seconds);
             Storyboard.SetTarget(doubleAnimation, txtBlock);
             Storyboard.SetTargetProperty(
                 doubleAnimation, new PropertyPath("(0).(1)",
