@@ -79,15 +79,15 @@ namespace RendaDex.Media.PlayerComponent.Buttons
             }
 
             string prefix = element.DataProvider.FilePrefix;
-            string destPath = string.Empty;
+            string upPath = string.Empty;
             bool hasUp = false;
             bool hasDown = false;
 
             if (!string.IsNullOrWhiteSpace(stateUpSrc))
             {
-                destPath = prefix + stateUpSrc;
-                destPath = destPath.Replace("/", "\\");
-                if (System.IO.File.Exists(destPath))
+                upPath = prefix + stateUpSrc;
+                upPath = upPath.Replace("/", "\\");
+                if (System.IO.File.Exists(upPath))
                 {
                     hasUp = true;
                 }
@@ -95,20 +95,20 @@ namespace RendaDex.Media.PlayerComponent.Buttons
 
             if (hasUp)
             {
-                mUpImageSrc = destPath;
+                mUpImageSrc = upPath;
             }
             else
             {
                 mUpImageSrc = DEFAULT_UP;
             }
 
-            string destPath02 = string.Empty;
+            string downPath = string.Empty;
 
             if (!string.IsNullOrWhiteSpace(stateDownSrc))
             {
-                destPath02 = prefix + stateDownSrc;
-                destPath02 = destPath02.Replace("/", "\\");
-                if (System.IO.File.Exists(destPath02))
+                downPath = prefix + stateDownSrc;
+                downPath = downPath.Replace("/", "\\");
+                if (System.IO.File.Exists(downPath))
                 {
                     hasDown = true;
                 }
@@ -116,13 +116,13 @@ namespace RendaDex.Media.PlayerComponent.Buttons
 
             if (hasDown)
             {
-                mDownImageSrc = destPath02;
+                mDownImageSrc = downPath;
             }
             else
             {
                 if (hasUp)
                 {
-                    mDownImageSrc = destPath;
+                    mDownImageSrc = upPath;
                 }
                 else
                 {
