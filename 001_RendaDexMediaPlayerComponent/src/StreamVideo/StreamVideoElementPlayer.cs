@@ -52,12 +52,12 @@ namespace RendaDex.Media.PlayerComponent.StreamVideo
                 ItemSrc, len * 1000);
             index++;
             index %= element.ElementData.Items.Count;
-            bool tf = false;
+            bool completed = false;
             if (index == 0)
             {
-                tf = element.OnComplate();
+                completed = element.OnComplate();
             }
-            if (!tf && element.ElementData.Items.Count > 1)
+            if (!completed && element.ElementData.Items.Count > 1)
             {
                 media.Stop();
                 JobHandler();
