@@ -84,15 +84,15 @@ namespace RendaDex.Media.PlayerComponent.QRCode
 					{
 						string src = item["url"];
 						imgQrcode.Source = BitmapPool.GetBitmap(src);
-						foreach (ElementItemStatus s in CurrentStatus.ProgramChildNodeAttrs)
+						foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
 						{
-							if (s.ID == CurrentPlayItem)
+							if (itemStatus.ID == CurrentPlayItem)
 							{
-								s.Status = "WAITING";
+								itemStatus.Status = "WAITING";
 							}
-							if(s.ID==item["id"])
+							if(itemStatus.ID==item["id"])
 							{
-								s.Status = "PLAYING";
+								itemStatus.Status = "PLAYING";
 							}
 						}
 						CurrentPlayItem = item["id"];

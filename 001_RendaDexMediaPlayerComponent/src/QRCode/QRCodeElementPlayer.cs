@@ -57,12 +57,12 @@ namespace RendaDex.Media.PlayerComponent.QRCode
 		{
 			index += 1;
 			index %= element.ElementData.Items.Count;
-			bool flag = false;
+			bool completed = false;
 			if (index == 0)
 			{
-				flag = element.OnComplate();
+				completed = element.OnComplate();
 			}
-			if (!flag)
+			if (!completed)
 			{
 				PlayFile();
 			}
@@ -75,15 +75,15 @@ namespace RendaDex.Media.PlayerComponent.QRCode
 				return;
 			}
 			RendaDex.Media.Model.ProgramData.ItemData item = data.Items[index];
-            foreach (ElementItemStatus s in CurrentStatus.ProgramChildNodeAttrs)
+            foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
             {
-                if (s.ID == CurrentPlayItem)
+                if (itemStatus.ID == CurrentPlayItem)
                 {
-                    s.Status = "WAITING";
+                    itemStatus.Status = "WAITING";
                 }
-                if (s.ID == item["id"])
+                if (itemStatus.ID == item["id"])
                 {
-                    s.Status = "PLAYING";
+                    itemStatus.Status = "PLAYING";
                 }
             }
             CurrentPlayItem = item["id"];
@@ -125,9 +125,9 @@ namespace RendaDex.Media.PlayerComponent.QRCode
 
 			data = element.ElementData;
 
-           string strlocation = data["location"];
+           string location = data["location"];
             //布局方位与媒体匹配
-            if (strlocation.IndexOf('l') >= 0)//左
+            if (location.IndexOf('l') >= 0)//左
             {
                 this.imgQrcode.HorizontalAlignment = HorizontalAlignment.Left;
             }
@@ -136,7 +136,7 @@ namespace RendaDex.Media.PlayerComponent.QRCode
                 this.imgQrcode.HorizontalAlignment = HorizontalAlignment.Right;
             }
 
-            if (strlocation.IndexOf('t') >= 0)//上
+            if (location.IndexOf('t') >= 0)//上
             {
                 this.imgQrcode.VerticalAlignment = VerticalAlignment.Top;
             }
