@@ -59,7 +59,7 @@ namespace RendaDex.Media.PlayerComponent.WeiXin
 
         private void LoadModel(ref TextModel model)
         {
-            int forecolor = unchecked((int)0xff0000);
+            int forecolor = 0xff0000;
             int backcolor = 0;
             if (!int.TryParse(data["forecolor"], out forecolor)) forecolor = 0xff0000;
             int.TryParse(data["backcolor"], out backcolor);
@@ -87,9 +87,9 @@ namespace RendaDex.Media.PlayerComponent.WeiXin
             model.IsItalic = isTransparent;
             bool.TryParse(data["stretch"], out isTransparent);
             model.IsStretch = isTransparent;
-            TextModel.AlignType autoPlay;
-            Enum.TryParse(data["position"], out autoPlay);
-            model.Align = autoPlay;
+            TextModel.AlignType align;
+            Enum.TryParse(data["position"], out align);
+            model.Align = align;
         }
 
 
