@@ -141,18 +141,18 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
                 NTrace.LogAppMessage("Player", "setState findindex start ====>>>>");
 
                 int destIndex = 0;
-				bool flag = false;
+				bool found = false;
 				string actionID = action["contentId"];
-				IEnumerable<int> index = from e in (element.Children.Cast<Element>())
+				IEnumerable<int> indexes = from e in (element.Children.Cast<Element>())
 										 where e.ElementData["id"] == actionID
 										 select element.Children.IndexOf(e);
 
-				if (index.Count() > 0)
+				if (indexes.Count() > 0)
 				{
-					destIndex = index.First();
+					destIndex = indexes.First();
 					if (destIndex != -1)
 					{
-						flag = true;
+						found = true;
 					}
 				}
 				else
@@ -163,20 +163,20 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 						if (ch1.ElementData["id"] == actionID)
 						{
 							destIndex = i;
-							flag = true;
+							found = true;
 							break;
 						}
 						if (ch2.ElementData["id"] == actionID)
 						{
 							destIndex = j;
-							flag = true;
+							found = true;
 							break;
 						}
 					}
 				}
 				NTrace.LogAppMessage("Player", "setState findindex end ====>>>>");
 
-                if (flag)
+                if (found)
 				{
 					ChangeToIndex(destIndex, action["animation"]);
 				}
@@ -198,7 +198,7 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 
             ImageSource source = null;
             System.Windows.Controls.Image ImgMask = null;
-            bool flag = false;
+            bool masked = false;
             if (activeChild != null)
             {
                 source = GetScreenImage();
@@ -211,14 +211,14 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
                 ImgMask.SetValue(Canvas.LeftProperty, this.GetValue(Canvas.LeftProperty));
                 ImgMask.SetValue(Canvas.TopProperty, this.GetValue(Canvas.TopProperty));
                 ImgMask.SetValue(Canvas.ZIndexProperty, 2000);
-                flag = true;
+                masked = true;
 
                 activeChild.Release();
             }
             destElement.Prepare();
             destElement.Play();
 
-            if (flag)
+            if (masked)
             {
                 var transition = transitionFactory.CreateTransition(trans);
                 if (transition != null)
@@ -255,14 +255,14 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 			Bitmap bitmap = new Bitmap(ScreenBounds.Width, ScreenBounds.Height);
 			Graphics g = Graphics.FromImage(bitmap);
 			g.CopyFromScreen(0, 0, 0, 0, ScreenBounds);
-			Bitmap bitmap2 = CutImage(bitmap, new Rectangle((int)Canvas.GetLeft(this), (int)Canvas.GetTop(this), (int)ActualWidth, (int)ActualHeight));
+			Bitmap cutBitmap = CutImage(bitmap, new Rectangle((int)Canvas.GetLeft(this), (int)Canvas.GetTop(this), (int)ActualWidth, (int)ActualHeight));
 			MemoryStream ms = new MemoryStream();
-			bitmap2.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+			cutBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
 			ms.Position = 0;
 			ImageSourceConverter Converter = new ImageSourceConverter();
 			ImageSource image = (ImageSource)Converter.ConvertFrom(ms);
 			g.Dispose();
-			bitmap2.Dispose();
+			cutBitmap.Dispose();
 			bitmap.Dispose();
 			return image;
 		}
