@@ -53,11 +53,11 @@ namespace RendaDex.Media.PlayerComponent.PPT
 			this.mTransition.Content = new Image();
 			Children.Add(mTransition);
 			this.TouchUp += PPTPlayer_TouchUp;
-			this.MouseLeftButtonUp += PPTtPlayer_MouseLeftButtonUp;
+			this.MouseLeftButtonUp += PPTPlayer_MouseLeftButtonUp;
 			CurrentState = PlayState.NONE;
 		}
 
-		private void PPTtPlayer_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		private void PPTPlayer_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			this.NextPage();
 		}
@@ -175,12 +175,12 @@ namespace RendaDex.Media.PlayerComponent.PPT
 							   src, playTime * 1000);
 			index++;
 			index %= element.ElementData.Items.Count;
-			bool flag = false;
+			bool completed = false;
 			if (index == 0)
 			{
-				flag = element.OnComplate();
+				completed = element.OnComplate();
 			}
-			if (!flag)
+			if (!completed)
 			{
 				LoadInitialize();
 			}
@@ -204,15 +204,15 @@ namespace RendaDex.Media.PlayerComponent.PPT
 			}
 			RendaDex.Media.Model.ProgramData.ItemData item = data.Items[index];
 			CurrentPlayItem = item["id"];
-			foreach (ElementItemStatus s in CurrentStatus.ProgramChildNodeAttrs)
+			foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
 			{
-				if (s.ID == CurrentPlayItem)
+				if (itemStatus.ID == CurrentPlayItem)
 				{
-					s.Status = "PLAYING";
+					itemStatus.Status = "PLAYING";
 				}
 				else
 				{
-					s.Status = "WAITING";
+					itemStatus.Status = "WAITING";
 				}
 			}
 			string src = item["src"];
@@ -236,9 +236,9 @@ namespace RendaDex.Media.PlayerComponent.PPT
 					if (fileName.Length > 0)
 					{
 						fileLength = fileName.Length;
-						int inval = 0;
-						if (!int.TryParse(item["interval"], out inval))
-							inval = 5;
+						int interval = 0;
+						if (!int.TryParse(item["interval"], out interval))
+							interval = 5;
 						picindex = 0;
 						//show pic
 						if (!BeginTransition(fileName[picindex], tranType))
@@ -250,11 +250,11 @@ namespace RendaDex.Media.PlayerComponent.PPT
 							picindex++;
 						}
 
-						if (inval > int.MaxValue / 1000)
+						if (interval > int.MaxValue / 1000)
 						{
-							inval = int.MaxValue / 1000;
+							interval = int.MaxValue / 1000;
 						}
-						SwitchTimer.Interval = TimeSpan.FromSeconds(inval);
+						SwitchTimer.Interval = TimeSpan.FromSeconds(interval);
 						SwitchTimer.Start();
 					}
 				}
