@@ -83,9 +83,9 @@ namespace RendaDex.Media.PlayerComponent.Web
             index++;
             index %= element.ElementData.Items.Count;
             //完成本次轮循
-            bool flag = false;
-            if (index == 0) flag = element.OnComplate();
-            if (!flag && (data.Items.Count >= 1)) ShowWeb();
+            bool completed = false;
+            if (index == 0) completed = element.OnComplate();
+            if (!completed && (data.Items.Count >= 1)) ShowWeb();
         }
 
         private void ShowWeb()
@@ -99,12 +99,12 @@ namespace RendaDex.Media.PlayerComponent.Web
 
                 var Current = data.Items[index];
                 CurrentPlayItem = Current["id"];
-                foreach (ElementItemStatus ast in CurrentStatus.ProgramChildNodeAttrs)
+                foreach (ElementItemStatus itemStatus in CurrentStatus.ProgramChildNodeAttrs)
                 {
-                    if (ast.ID == CurrentPlayItem)
-                        ast.Status = BaseElementView.StatusValue.PLAYING;
+                    if (itemStatus.ID == CurrentPlayItem)
+                        itemStatus.Status = BaseElementView.StatusValue.PLAYING;
                     else
-                        ast.Status = BaseElementView.StatusValue.WAITING;
+                        itemStatus.Status = BaseElementView.StatusValue.WAITING;
                 }
 
                 string Src = Current["url"];
@@ -169,19 +169,18 @@ namespace RendaDex.Media.PlayerComponent.Web
 
         static WebPlayer()
         {
-            var brwsubprocess = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cef");
-            lib = Path.Combine(brwsubprocess, "libcef.dll");
-            brwsp = Path.Combine(brwsubprocess, "CefSharp.BrowserSubprocess.exe");
-            locales = Path.Combine(brwsubprocess, "locales\\");
-            res = brwsubprocess;
+            var cefFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cef");
+            lib = Path.Combine(cefFolder, "libcef.dll");
+            browserSubprocessPath = Path.Combine(cefFolder, "CefSharp.BrowserSubprocess.exe");
+            locales = Path.Combine(cefFolder, "locales\\");
+            res = cefFolder;
             var handle = new CefLibraryHandle(lib);
-            var isInvalid = handle.IsInvalid;
 
             InitializeCef();
         }
 
         private static string lib;
-        private static string brwsp;
+        private static string browserSubprocessPath;
         private static string locales;
         private static string res;
 
@@ -189,7 +188,7 @@ namespace RendaDex.Media.PlayerComponent.Web
         {
             CefSharpSettings.ShutdownOnExit = true;
             var settings = new CefSharp.WinForms.CefSettings();
-            settings.BrowserSubprocessPath = brwsp;
+            settings.BrowserSubprocessPath = browserSubprocessPath;
             settings.LocalesDirPath = locales;
             settings.ResourcesDirPath = res;
 
