@@ -138,7 +138,7 @@ namespace RendaDex.Media.PlayerComponent.Buttons
             bool.TryParse(mData["topmost"], out isTopmost);
             if (isTopmost)
             {
-                Panel.SetZIndex(this, 1000);
+                Panel.SetZIndex(this, ElementZIndex.TopMask);
             }
         }
 

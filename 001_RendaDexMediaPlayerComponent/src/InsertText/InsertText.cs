@@ -188,7 +188,7 @@ namespace RendaDex.Media.PlayerComponent.InsertText
             {
                 storyboard.Begin();
             }
-            Panel.SetZIndex(this, 1111);
+            Panel.SetZIndex(this, Core.ElementZIndex.InsertText);
             Visibility = Visibility.Visible;
             base.Play();
         }

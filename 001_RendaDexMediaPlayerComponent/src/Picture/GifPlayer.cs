@@ -127,7 +127,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             bool.TryParse(data["topmost"], out topmost);
             if (topmost)
             {
-                Panel.SetZIndex(this, 1000);
+                Panel.SetZIndex(this, Core.ElementZIndex.TopMask);
             }
 
             InitSrc();

@@ -287,7 +287,7 @@ namespace RendaDex.Media.PlayerComponent.Picture
             //如果图片或者图片列表需要同步置顶的情况
             if (top || CanLoadALL(data))
             {
-                Panel.SetZIndex(this, 1000);
+                Panel.SetZIndex(this, ElementZIndex.TopMask);
             }
 
         }

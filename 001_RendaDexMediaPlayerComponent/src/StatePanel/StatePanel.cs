@@ -210,7 +210,7 @@ namespace RendaDex.Media.PlayerComponent.StatePanel
 
                 ImgMask.SetValue(Canvas.LeftProperty, this.GetValue(Canvas.LeftProperty));
                 ImgMask.SetValue(Canvas.TopProperty, this.GetValue(Canvas.TopProperty));
-                ImgMask.SetValue(Canvas.ZIndexProperty, 2000);
+                ImgMask.SetValue(Canvas.ZIndexProperty, ElementZIndex.StateChange);
                 masked = true;
 
                 activeChild.Release();

@@ -67,7 +67,7 @@ namespace RendaDex.Media.PlayerComponent.Text
         public override void Play()
         {
             data = element.ElementData;
-            SetZIndex(this, 1000);
+            SetZIndex(this, ElementZIndex.TopMask);
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];
@@ -252,7 +252,7 @@ namespace RendaDex.Media.PlayerComponent.Text
                     Status = "WAITING"
                 });
             }
-            Panel.SetZIndex(this, 1000);
+            Panel.SetZIndex(this, ElementZIndex.TopMask);
             this.Visibility = Visibility.Collapsed;
             base.Prepare();
         }
