@@ -42,25 +42,25 @@ namespace RendaDex.Media.PlayerComponent.Web
                     return IEVersion.None;
                 }
 
-                int s = 0;
-                if (!int.TryParse(items[0], out s))
+                int major = 0;
+                if (!int.TryParse(items[0], out major))
                 {
                     return IEVersion.None;
                 }
 
-                if (s == 7)
+                if (major == 7)
                 {
                     return IEVersion.IE7;
                 }
-                if (s == 8)
+                if (major == 8)
                 {
                     return IEVersion.IE8;
                 }
-                if (s == 9)
+                if (major == 9)
                 {
                     return IEVersion.IE9;
                 }
-                if (s == 11)
+                if (major == 11)
                 {
                     return IEVersion.IE11;
                 }
@@ -183,9 +183,9 @@ namespace RendaDex.Media.PlayerComponent.Web
                     }
                     if (!hasRange)
                     {
-                        var _range = ranges.CreateSubKey("Range" + findMinNumber(rangeIds));
-                        _range.SetValue(":Range", server, RegistryValueKind.String);
-                        _range.SetValue(protocol, 2, RegistryValueKind.DWord);
+                        var newRange = ranges.CreateSubKey("Range" + findMinNumber(rangeIds));
+                        newRange.SetValue(":Range", server, RegistryValueKind.String);
+                        newRange.SetValue(protocol, 2, RegistryValueKind.DWord);
                     }
 
 
