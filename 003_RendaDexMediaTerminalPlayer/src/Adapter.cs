@@ -230,7 +230,7 @@ namespace RendaDex.Media.Terminal.Player
                     {
                         buf = TCPSafeOperator.Receive(client, count);
                     }
-                    TCPSafeOperator.Send(client, MessageHelper.Pack(1));
+                    TCPSafeOperator.Send(client, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
                     client.Shutdown(SocketShutdown.Both);
                     return new KeyValuePair<int, byte[]>(recvType, buf);
                 }

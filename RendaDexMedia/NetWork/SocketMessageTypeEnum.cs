@@ -2,7 +2,7 @@ namespace RendaDex.Media.NetWork
 {
     /// <summary>
     /// Message types of the local protocol (MessageHelper frames). A session ends with Ack (1), as
-    /// the Adapter's Pack(1) does. The player's commands (port 6104) are numbered like the Adapter's
+    /// the Adapter's sessions do. The player's commands (port 6104) are numbered like the Adapter's
     /// requests to the terminal service: a request odd, its own reply the even number after it; the
     /// replies 3122, 3124 and 3126 and the ad and heartbeat types 4012, 4014 and 4103 are written as
     /// numbers in LocalServer and are not repeated here.
