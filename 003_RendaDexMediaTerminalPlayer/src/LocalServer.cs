@@ -102,7 +102,7 @@ namespace RendaDex.Media.Terminal.Player
                 }
                 catch (SocketException ex)
                 {
-                    if (ex.ErrorCode == 10004)
+                    if (ex.ErrorCode == (int)SocketError.Interrupted)
                     {
                         NTrace.LogAppError(App.AppName, "已取消阻止 Socket 调用的操作");
                     }
