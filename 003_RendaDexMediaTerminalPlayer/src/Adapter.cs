@@ -100,12 +100,12 @@ namespace RendaDex.Media.Terminal.Player
         public T GetRequestData<T>(int mesType, object param)
         {
             KeyValuePair<int, byte[]> kv = DoSocket(mesType, param, remotePort);
-            var rt = default(T);
+            var result = default(T);
             if (kv.Key == mesType && kv.Value != null && kv.Value.Length > 0)
             {
-                rt = MessageHelper.Unpack<T>(kv.Value);
+                result = MessageHelper.Unpack<T>(kv.Value);
             }
-            return rt;
+            return result;
         }
 
         public void RegisterAdIds(List<string> ids)
@@ -209,7 +209,7 @@ namespace RendaDex.Media.Terminal.Player
             }
         }
 
-        private KeyValuePair<int, byte[]> DoSocket(int messageType, object obj, int remotePort)
+        private KeyValuePair<int, byte[]> DoSocket(int messageType, object param, int remotePort)
         {
             try
             {
@@ -218,8 +218,7 @@ namespace RendaDex.Media.Terminal.Player
                 {
                     client.Connect(new IPEndPoint(IPAddress.Parse("127.0.0.1"), remotePort));
 
-                    byte[] df = MessageHelper.Pack(messageType, obj);
-                    TCPSafeOperator.Send(client, df);
+                    TCPSafeOperator.Send(client, MessageHelper.Pack(messageType, param));
 
                     byte[] buf = TCPSafeOperator.Receive(client, 4);
                     int recvType = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buf, 0));
