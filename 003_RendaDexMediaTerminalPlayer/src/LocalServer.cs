@@ -126,30 +126,29 @@ namespace RendaDex.Media.Terminal.Player
             Socket conn = arg as Socket;
             try
             {
-                var cstr = conn.RemoteEndPoint.ToString();
+                var remoteAddress = conn.RemoteEndPoint.ToString();
 
                 conn.ReceiveTimeout = 60 * 1000;
                 conn.SendTimeout = 60 * 1000;
                 while (true)
                 {
-                    string tmp = string.Format(LocalizationManager.Get("fmtPluginListenReceiveFrom"), cstr) + ",";
+                    string logText = string.Format(LocalizationManager.Get("fmtPluginListenReceiveFrom"), remoteAddress) + ",";
                     byte[] buf = TCPSafeOperator.Receive(conn, 4);
                     int recvType = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buf, 0));
                     buf = TCPSafeOperator.Receive(conn, 4);
                     long count = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buf, 0));
 
-                    tmp += string.Format(LocalizationManager.Get("fmtPluginListenTypeLength"), recvType, count);
+                    logText += string.Format(LocalizationManager.Get("fmtPluginListenTypeLength"), recvType, count);
                     if (count > MaxMessageLength)
                     {
-                        tmp += "," + LocalizationManager.Get("PluginListenMessageTooLong");
-                        NTrace.LogAppError(App.AppName, tmp);
+                        logText += "," + LocalizationManager.Get("PluginListenMessageTooLong");
+                        NTrace.LogAppError(App.AppName, logText);
                         while (conn.Available > 0)
                         {
                             var data = new byte[ReceiveBufferSize];
                             conn.Receive(data);
                         }
-                        var bs = MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeFail);
-                        TCPSafeOperator.Send(conn, bs);
+                        TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeFail));
                         continue;
                     }
                     if (0 < count)
@@ -240,24 +239,24 @@ namespace RendaDex.Media.Terminal.Player
                             TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeSuccess, isVisible));
                             break;
                         case (int)SocketMessageTypeEnum.RequestPlayerVisibleSet:
-                            bool ivbisible = MessageHelper.Unpack<bool>(buf);
+                            bool visible = MessageHelper.Unpack<bool>(buf);
                             if (LocalServerObserver != null)
                             {
-                                LocalServerObserver.PlayerVisible = ivbisible;
+                                LocalServerObserver.PlayerVisible = visible;
                             }
                             TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.PlayerVisibleSetSuccess));
                             break;
                         case (int)SocketMessageTypeEnum.LocalRequestSetProgram:
                             NTrace.LogAppMessage(App.AppName, "LocalRequestSetProgram");
-                            string st = MessageHelper.Unpack<string>(buf);
-                            if(string.IsNullOrEmpty(st))
+                            string programXml = MessageHelper.Unpack<string>(buf);
+                            if(string.IsNullOrEmpty(programXml))
                             {
                                 NTrace.LogAppMessage(App.AppName, "LocalRequestSetProgram   string.IsNullOrEmpty(ed)");
                             }
 
                             if (LocalServerObserver != null)
                             {
-                                LocalServerObserver.SetProgram(st);
+                                LocalServerObserver.SetProgram(programXml);
                             }
                             TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.PlayerSetProgramSuccess));
                             break;
@@ -269,10 +268,10 @@ namespace RendaDex.Media.Terminal.Player
                             TCPSafeOperator.Send(conn, MessageHelper.Pack(3122));
                             break;
                         case (int)SocketMessageTypeEnum.LocalRequestSetProgramText:
-                            string pt = MessageHelper.Unpack<string>(buf);
+                            string textProgram = MessageHelper.Unpack<string>(buf);
                             if (LocalServerObserver != null)
                             {
-                                LocalServerObserver.SetTextProgram(pt);
+                                LocalServerObserver.SetTextProgram(textProgram);
                             }
                             TCPSafeOperator.Send(conn, MessageHelper.Pack(3124));
                             break;
@@ -322,10 +321,10 @@ namespace RendaDex.Media.Terminal.Player
                             TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
                             break;
                         case (int)SocketMessageTypeEnum.SetQueueSource:
-                            List<QueueModel> sourceQuery = MessageHelper.Unpack<List<QueueModel>>(buf);
-                            if (sourceQuery != null)
+                            List<QueueModel> queues = MessageHelper.Unpack<List<QueueModel>>(buf);
+                            if (queues != null)
                             {
-                                QueueManager.ResponceSource(sourceQuery);
+                                QueueManager.ResponceSource(queues);
                             }
                             TCPSafeOperator.Send(conn, MessageHelper.Pack((int)SocketMessageTypeEnum.SocketMessageTypeAck));
                             break;
