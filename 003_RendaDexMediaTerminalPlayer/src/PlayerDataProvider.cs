@@ -76,8 +76,8 @@ namespace RendaDex.Media.Terminal.Player
                 case "updateresource":
                     if (0 == parameters.Length)
                         break;
-                    bool flag = (bool)parameters[0];
-                    if (flag)
+                    bool force = (bool)parameters[0];
+                    if (force)
                     {
                         adapter.RequestData(3013, null);
                     }
@@ -129,12 +129,12 @@ namespace RendaDex.Media.Terminal.Player
                 case "print":
                     if (string.IsNullOrWhiteSpace(action) || 0 == observer.Length || (!(observer[0] is PlayerComponent.Core.IonFinishListener<int>)))
                         break;
-                    PlayerComponent.Core.IonFinishListener<int> tempListener = (PlayerComponent.Core.IonFinishListener<int>)observer[0];
+                    PlayerComponent.Core.IonFinishListener<int> printListener = (PlayerComponent.Core.IonFinishListener<int>)observer[0];
                     WeiXinPrintManager printManager = WeiXinPrintManager.Instance;
                     if ("addlistener" == action.ToLower())
-                        printManager.RequestPrintListener(tempListener);
+                        printManager.RequestPrintListener(printListener);
                     else if ("removelistener" == action.ToLower())
-                        printManager.RemovePrintListener(tempListener);
+                        printManager.RemovePrintListener(printListener);
                     break;
                 case "datasource":
                     if (string.IsNullOrWhiteSpace(action) || 1 >= observer.Length || (!(observer[1] is PlayerComponent.Core.IonFinishListener<string>)))
