@@ -63,14 +63,14 @@ namespace RendaDex.Media.Localization
             for (int i = 0; i < languageNodes.Count; i++)
             {
                 XmlNode languageNode = languageNodes[i];
-                string s = languageNode.Attributes["id"].Value;
-                s += "|";
-                s += languageNode.Attributes["name"].Value;
+                string entry = languageNode.Attributes["id"].Value;
+                entry += "|";
+                entry += languageNode.Attributes["name"].Value;
                 if (languageNode.Attributes["default"] != null && Convert.ToBoolean(languageNode.Attributes["default"].Value))
                 {
                     defaultIndex = i;
                 }
-                languages.Add(s);
+                languages.Add(entry);
             }
             if (languages.Count > 0)
             {
@@ -84,12 +84,12 @@ namespace RendaDex.Media.Localization
         /// <returns>默认值为String.Emply</returns>
         public static string Get(string id)
         {
-            string s = texts[id] as string;
-            if (string.IsNullOrEmpty(s))
+            string text = texts[id] as string;
+            if (string.IsNullOrEmpty(text))
             {
-                s = string.Empty;
+                text = string.Empty;
             }
-            return s;
+            return text;
         }
         /// <summary>
         /// 根据某种条件从词典中取值
@@ -124,13 +124,13 @@ namespace RendaDex.Media.Localization
             XmlNodeList languageNodes = doc.SelectNodes("/resources/languages/language");
             foreach (XmlNode languageNode in languageNodes)
             {
-                string s = languageNode.Attributes["id"].Value;
+                string id = languageNode.Attributes["id"].Value;
                 if (languageNode.Attributes["default"] == null)
                 {
                     XmlAttribute def = doc.CreateAttribute("default");
                     languageNode.Attributes.Append(def);
                 }
-                languageNode.Attributes["default"].Value = (s == lan).ToString().ToLower();
+                languageNode.Attributes["default"].Value = (id == lan).ToString().ToLower();
             }
             doc.Save(xmlFile);
         }
