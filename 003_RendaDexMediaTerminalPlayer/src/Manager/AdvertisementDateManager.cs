@@ -99,12 +99,12 @@ namespace RendaDex.Media.Terminal.Player.Manager
                         pool = new DataPool<AdListSendModel>();
                         advertisementlists.Add(list.Id, pool);
                     }
-                    AdListSendModel netlist = pool.GetData();
-                    if (netlist != null && netlist.Items != null)
+                    AdListSendModel currentList = pool.GetData();
+                    if (currentList != null && currentList.Items != null)
                     {
-                        if (list.Items == null || netlist == null)
+                        if (list.Items == null || currentList == null)
                             continue;
-                        if ((list.UpdateTime - netlist.UpdateTime).TotalSeconds <= 0)
+                        if ((list.UpdateTime - currentList.UpdateTime).TotalSeconds <= 0)
                             continue;
                     }
                     pool.Update(list);
