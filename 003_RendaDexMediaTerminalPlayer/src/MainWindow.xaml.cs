@@ -87,14 +87,14 @@ namespace RendaDex.Media.Terminal.Player
         /// Named system-wide semaphores, so any process that opens the same names can take part in
         /// the handshake in AliveRoutine.
         /// </summary>
-        private Semaphore s1;
-        private Semaphore s2;
+        private Semaphore guardSignal;
+        private Semaphore guardAnswer;
 
         /// <summary>
         /// Shared "no program" notice with an 18-point font; one instance serves the whole window
         /// and is shown or hidden only through SetNoProgram.
         /// </summary>
-        private static MessageForm ms = new MessageForm(18);
+        private static MessageForm noProgramForm = new MessageForm(18);
 
         #endregion
 
@@ -123,10 +123,10 @@ namespace RendaDex.Media.Terminal.Player
             // example the local server never starts) and is only logged.
             try
             {
-                var f = Path.Combine(FileHelper.AssemblyFolder, "digifaw.ttf");
-                if (File.Exists(f))
+                var fontFile = Path.Combine(FileHelper.AssemblyFolder, "digifaw.ttf");
+                if (File.Exists(fontFile))
                 {
-                    system_font.tryInstallFont(f, "DigifaceWide"); 
+                    system_font.tryInstallFont(fontFile, "DigifaceWide"); 
                 }
 
                 #region 当前LED屏的宽高限制
@@ -204,32 +204,32 @@ namespace RendaDex.Media.Terminal.Player
         /// </summary>
         private void SetNoProgram(bool show)
         {
-            NTrace.LogAppMessage(App.AppName, $"ms.Visible=>{ms.Visible} isShow={show}");
+            NTrace.LogAppMessage(App.AppName, $"ms.Visible=>{noProgramForm.Visible} isShow={show}");
             try
             {
                 
                 if (show)
                 {
-                    ms.Location = ScreenHelper.ScreenDisplayRectangle.Location;
-                    ms.Size = ScreenHelper.ScreenDisplayRectangle.Size;
-                    ms.Clear();
-                    ms.AddMessage(LocalizationManager.Get("NoProgram"));
-                    ms.TopMost = true;
-                    ms.BringToFront();
-                    ms.Show();
-                    if (!ms.Visible)
+                    noProgramForm.Location = ScreenHelper.ScreenDisplayRectangle.Location;
+                    noProgramForm.Size = ScreenHelper.ScreenDisplayRectangle.Size;
+                    noProgramForm.Clear();
+                    noProgramForm.AddMessage(LocalizationManager.Get("NoProgram"));
+                    noProgramForm.TopMost = true;
+                    noProgramForm.BringToFront();
+                    noProgramForm.Show();
+                    if (!noProgramForm.Visible)
                     {
-                        ms.Visible = true;
+                        noProgramForm.Visible = true;
                     }
                 }
                 else
                 {
-                    if (!ms.Visible)
+                    if (!noProgramForm.Visible)
                     {
                         return;
                     }
 
-                    ms.Visible = false;
+                    noProgramForm.Visible = false;
                 }
 
 
@@ -446,10 +446,10 @@ namespace RendaDex.Media.Terminal.Player
                 return;
             }
             //更新节目状态
-            PlayerAttributeModel cs = new PlayerAttributeModel();
-            cs.Name = "PlayerProgramInfo";
-            cs.Value = programPlayer.GetCurrentState().ToString();
-            adapter.RequestUpdateAttribute(new List<PlayerAttributeModel> { cs });
+            PlayerAttributeModel attribute = new PlayerAttributeModel();
+            attribute.Name = "PlayerProgramInfo";
+            attribute.Value = programPlayer.GetCurrentState().ToString();
+            adapter.RequestUpdateAttribute(new List<PlayerAttributeModel> { attribute });
         }
 
         /// <summary>
@@ -656,32 +656,32 @@ namespace RendaDex.Media.Terminal.Player
         private void ClearPlayTempFiles()
         {
             string appFolder = FileHelper.AssemblyFolder;
-            string[] insertFiles = Directory.GetFiles(appFolder, "*.id");
-            foreach (string file in insertFiles)
+            string[] idFiles = Directory.GetFiles(appFolder, "*.id");
+            foreach (string file in idFiles)
             {
                 if (FileHelper.CanNonShareAccess(file))
                 {
                     FileHelper.TryDeleteFile(file);
                 }
             }
-            string[] execFiles = Directory.GetFiles(appFolder, "*.vbm");
-            foreach (string file in execFiles)
+            string[] vbmFiles = Directory.GetFiles(appFolder, "*.vbm");
+            foreach (string file in vbmFiles)
             {
                 if (FileHelper.CanNonShareAccess(file))
                 {
                     FileHelper.TryDeleteFile(file);
                 }
             }
-            string[] insertFiles1 = Directory.GetFiles(appFolder, "*.in");
-            foreach (string file in insertFiles1)
+            string[] inFiles = Directory.GetFiles(appFolder, "*.in");
+            foreach (string file in inFiles)
             {
                 if (FileHelper.CanNonShareAccess(file))
                 {
                     FileHelper.TryDeleteFile(file);
                 }
             }
-            string[] execFiles1 = Directory.GetFiles(appFolder, "*.ts");
-            foreach (string file in execFiles1)
+            string[] tsFiles = Directory.GetFiles(appFolder, "*.ts");
+            foreach (string file in tsFiles)
             {
                 if (FileHelper.CanNonShareAccess(file))
                 {
@@ -767,26 +767,26 @@ namespace RendaDex.Media.Terminal.Player
         #endregion
 
         /// <summary>
-        /// Each wait on s1 is answered by one release of s2. Because both semaphores have a maximum
+        /// Each wait on guardSignal is answered by one release of guardAnswer. Because both semaphores have a maximum
         /// of 1, every signal on UIGuard1 from a peer process lets it receive one signal on
         /// UIGuard2 while this loop is running. Exceptions are logged and the loop continues.
         /// </summary>
         private void AliveRoutine()
         {
-            s1 = new Semaphore(0, 1, "RendaDex.Media.Terminal.UIGuard1");
-            s2 = new Semaphore(0, 1, "RendaDex.Media.Terminal.UIGuard2");
+            guardSignal = new Semaphore(0, 1, "RendaDex.Media.Terminal.UIGuard1");
+            guardAnswer = new Semaphore(0, 1, "RendaDex.Media.Terminal.UIGuard2");
             while (true)
             {
                 try
                 {
-                    s1.WaitOne();
+                    guardSignal.WaitOne();
 
                     try
                     {
-                        // If s2 is already at its maximum count of 1 because the peer has not
+                        // If guardAnswer is already at its maximum count of 1 because the peer has not
                         // consumed the last release, Release throws. The exception is logged and
                         // the loop waits again.
-                        s2.Release();
+                        guardAnswer.Release();
                     }
                     catch (ThreadAbortException)
                     {
@@ -850,12 +850,12 @@ namespace RendaDex.Media.Terminal.Player
         /// </summary>
         public bool Compte(PrintSystemJobInfo job1, PrintSystemJobInfo job2)
         {
-            bool res = false;
+            bool sameJob = false;
             this.Dispatcher.Invoke(new Action(() =>
             {
-                res = job1.JobIdentifier == job2.JobIdentifier;
+                sameJob = job1.JobIdentifier == job2.JobIdentifier;
             }));
-            return res;
+            return sameJob;
         }
 
         public void CancelJob(PrintSystemJobInfo job)
@@ -936,7 +936,7 @@ namespace RendaDex.Media.Terminal.Player
             CanPenetrate();
         }
 
-        private void UCopyForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+        private void MessageForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
         }
 
