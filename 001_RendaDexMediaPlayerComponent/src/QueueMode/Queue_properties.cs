@@ -86,17 +86,17 @@ namespace QueueMode
         /// </summary>
         public Queue_properties ParseJson(string json)
         {
-            Queue_properties lis = JsonHelper.DeserializeObject1<Queue_properties>(json, false);
-            this.Call = lis.Call;
-            this.Free = lis.Free;
-            this.Work = lis.Work;
-            this.Pause = lis.Pause;
-            this.Wait = lis.Wait;
-            this.BackgroundColor = lis.BackgroundColor;
-            this.IsQuery = lis.IsQuery;
-            this.MaxCallShowCount = lis.MaxCallShowCount;
-            this.InsertStart = lis.InsertStart;
-            return lis;
+            Queue_properties parsed = JsonHelper.DeserializeObject1<Queue_properties>(json, false);
+            this.Call = parsed.Call;
+            this.Free = parsed.Free;
+            this.Work = parsed.Work;
+            this.Pause = parsed.Pause;
+            this.Wait = parsed.Wait;
+            this.BackgroundColor = parsed.BackgroundColor;
+            this.IsQuery = parsed.IsQuery;
+            this.MaxCallShowCount = parsed.MaxCallShowCount;
+            this.InsertStart = parsed.InsertStart;
+            return parsed;
         }
 
         #region static
@@ -263,26 +263,24 @@ namespace QueueMode
             }
 
             //组合数据块
-            string root_2 = "";
+            string runs = "";
             //第一行的换行符 ；因为Wrap控件会自动换行，所以最后一排不用考虑换行的问题
             for (int i = 0; i < data.Count; i++)
             {
                 string item = data[i];
-                root_2 = root_2 + sb.ToString().Replace("{number}", System.Security.SecurityElement.Escape(item));
+                runs = runs + sb.ToString().Replace("{number}", System.Security.SecurityElement.Escape(item));
 
                 if (i % colCount == colCount - 1)
                 {
-                    root_2 = root_2 + "<LineBreak/>";
+                    runs = runs + "<LineBreak/>";
                 }
 
              
             }
            
-            string result = root_2;
-           
 
             //返回结果
-            return result;
+            return runs;
         }
 
         public static string PadLeftWhileDouble(string input, int length, char paddingChar = ' ')
@@ -372,10 +370,10 @@ namespace QueueMode
         public string SetWinName(string winName, int winNameLength)
         {
             winNameLength = winNameLength * 2;
-            int strlen_window = GetSingleLength(winName);
-            if (winNameLength > 0 && winNameLength > strlen_window)
+            int strlen_winName = GetSingleLength(winName);
+            if (winNameLength > 0 && winNameLength > strlen_winName)
             {
-                int heji = winNameLength - strlen_window;
+                int heji = winNameLength - strlen_winName;
                 if (heji % 2 > 0)
                 {
                     if (heji == 1)
@@ -385,14 +383,14 @@ namespace QueueMode
                     else
                     {
                         int half = heji / 2;
-                        winName = PadLeftWhileDouble(winName, strlen_window + half, ' ');
+                        winName = PadLeftWhileDouble(winName, strlen_winName + half, ' ');
                         winName = PadRightWhileDouble(winName, winNameLength, ' ');
                     }
                 }
                 else
                 {
                     int half = heji / 2;
-                    winName = PadLeftWhileDouble(winName, strlen_window + half, ' ');
+                    winName = PadLeftWhileDouble(winName, strlen_winName + half, ' ');
                     winName = PadRightWhileDouble(winName, winNameLength, ' ');
                 }
             }
@@ -403,10 +401,10 @@ namespace QueueMode
         public string SetName(string name, int nameLength)
         {
             nameLength = nameLength * 2;
-            int strlen_winName = GetSingleLength(name);
-            if (nameLength > 0 && nameLength > strlen_winName)
+            int strlen_name = GetSingleLength(name);
+            if (nameLength > 0 && nameLength > strlen_name)
             {
-                int heji = nameLength - strlen_winName;
+                int heji = nameLength - strlen_name;
                 if (heji % 2 > 0)
                 {
                     if (heji == 1)
@@ -416,14 +414,14 @@ namespace QueueMode
                     else
                     {
                         int half = heji / 2;
-                        name = PadLeftWhileDouble(name, strlen_winName + half, ' ');
+                        name = PadLeftWhileDouble(name, strlen_name + half, ' ');
                         name = PadRightWhileDouble(name, nameLength, ' ');
                     }
                 }
                 else
                 {
                     int half = heji / 2;
-                    name = PadLeftWhileDouble(name, strlen_winName + half, ' ');
+                    name = PadLeftWhileDouble(name, strlen_name + half, ' ');
                     name = PadRightWhileDouble(name, nameLength, ' ');
                 }
             }
