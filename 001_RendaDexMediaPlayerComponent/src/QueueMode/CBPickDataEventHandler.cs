@@ -3,10 +3,10 @@ namespace QueueMode
     /// <summary>
     /// 呼叫数据解析完成事件
     /// </summary>
-    public delegate void CBPickCallDataEventHandler(ZXData obj);
+    public delegate void CBPickCallDataEventHandler(ZXData data);
 
     /// <summary>
     /// 等待数据解析完成事件
     /// </summary>
-    public delegate void CBPickWaitDataEventHandler(ZXData obj);
+    public delegate void CBPickWaitDataEventHandler(ZXData data);
 }

@@ -139,12 +139,12 @@ namespace QueueMode
             if (string.IsNullOrEmpty(data))
                 return;
 
-            ZXData obj = ZXData.tryParse_call(data);
-            if (obj != null)
-                OnPickCallDataEvent(obj);
-            obj = ZXData.tryParse_wait(data);
-            if (obj != null)
-                OnPickWaitDataEvent(obj);
+            ZXData parsed = ZXData.tryParse_call(data);
+            if (parsed != null)
+                OnPickCallDataEvent(parsed);
+            parsed = ZXData.tryParse_wait(data);
+            if (parsed != null)
+                OnPickWaitDataEvent(parsed);
         }
 
         #region Event
