@@ -102,25 +102,25 @@ namespace RendaDex.Media.PlayerComponent.Queue
             mDataProvider = element.DataProvider;
 
             //字体颜色
-            int temp = 0xff0000; //红色字体
-            if (!int.TryParse(data["forecolor"], out temp)) temp = 0xff0000;
-            ForeColor = Color.FromRgb((byte)(temp >> 16), (byte)((temp & 0xff00) >> 8), (byte)(temp));
+            int foreRgb = 0xff0000; //红色字体
+            if (!int.TryParse(data["forecolor"], out foreRgb)) foreRgb = 0xff0000;
+            ForeColor = Color.FromRgb((byte)(foreRgb >> 16), (byte)((foreRgb & 0xff00) >> 8), (byte)(foreRgb));
 
             bool isTransparent = false; //是否透明
             bool.TryParse(data["transparent"], out isTransparent);
             if (!isTransparent)
             {
                 //背景颜色
-                int tr = 0xff0000; //红色背景
-                if (!int.TryParse(data["backcolor"], out tr)) tr = 0xff0000;
-                Color bcolor = Color.FromRgb((byte)(tr >> 16), (byte)((tr & 0xff00) >> 8), (byte)(tr));
-                MainPanel.Background = new SolidColorBrush(bcolor);
+                int backRgb = 0xff0000; //红色背景
+                if (!int.TryParse(data["backcolor"], out backRgb)) backRgb = 0xff0000;
+                Color backColor = Color.FromRgb((byte)(backRgb >> 16), (byte)((backRgb & 0xff00) >> 8), (byte)(backRgb));
+                MainPanel.Background = new SolidColorBrush(backColor);
             }
 
             //闪烁字体颜色取值
-            int fc = 0xff0000; //红色字体
-            if (!int.TryParse(data["flashcolor"], out fc)) fc = 0xff0000;
-            FlashColor = Color.FromRgb((byte)(fc >> 16), (byte)((fc & 0xff00) >> 8), (byte)(fc));
+            int flashRgb = 0xff0000; //红色字体
+            if (!int.TryParse(data["flashcolor"], out flashRgb)) flashRgb = 0xff0000;
+            FlashColor = Color.FromRgb((byte)(flashRgb >> 16), (byte)((flashRgb & 0xff00) >> 8), (byte)(flashRgb));
             int.TryParse(data["fontsize"], out ForeSize);
             int.TryParse(data["showcount"], out ShowCount);
             bool.TryParse(data["topmost"], out TopMost);
