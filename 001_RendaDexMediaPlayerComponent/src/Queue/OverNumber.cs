@@ -168,26 +168,26 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         public override void Prepare()
         {
-            var element = this.element.ElementData;
-            var Items = element.Items[0];
+            var data = this.element.ElementData;
+            var item = data.Items[0];
 
-            WebUrl = element["url"];
-            WinNumber = element["groupID"];
-            FontSize = int.Parse(Items["fontsize"]);
-            IsBold = bool.Parse(Items["bold"]);
-            IsItalic = bool.Parse(Items["italic"]);
-            IsUnderLine = bool.Parse(Items["underline"]);
-            FontFamily = new System.Windows.Media.FontFamily(Items["font"]);
-            Strikeout = bool.Parse(Items["strikeout"]);
-            IsTransparent = bool.Parse(Items["transparent"]);
-            MoveDirection = Items["movedirection"];
-            Speed = int.Parse(Items["speed"]);
-            RefreshInterval = int.Parse(Items["datarefreshtime"]);
+            WebUrl = data["url"];
+            WinNumber = data["groupID"];
+            FontSize = int.Parse(item["fontsize"]);
+            IsBold = bool.Parse(item["bold"]);
+            IsItalic = bool.Parse(item["italic"]);
+            IsUnderLine = bool.Parse(item["underline"]);
+            FontFamily = new System.Windows.Media.FontFamily(item["font"]);
+            Strikeout = bool.Parse(item["strikeout"]);
+            IsTransparent = bool.Parse(item["transparent"]);
+            MoveDirection = item["movedirection"];
+            Speed = int.Parse(item["speed"]);
+            RefreshInterval = int.Parse(item["datarefreshtime"]);
             if (RefreshInterval < 1)
             {
                 RefreshInterval = 1;
             }
-            OverNumberShowtime = int.Parse(Items["overnumbershowtime"]);
+            OverNumberShowtime = int.Parse(item["overnumbershowtime"]);
             if (string.IsNullOrEmpty(WinNumber))
             {
                 WinNumber = "1";
@@ -196,7 +196,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             textList = GetQueuePass();
 
             int forecolor;
-            if (!int.TryParse(Items["forecolor"], out forecolor))
+            if (!int.TryParse(item["forecolor"], out forecolor))
             {
                 forecolor = 0xFF0000;
             }
@@ -218,7 +218,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             else
             {
                 long backcolor;
-                if (!long.TryParse(Items["backcolor"], out backcolor))
+                if (!long.TryParse(item["backcolor"], out backcolor))
                 {
                     backcolor = 0;
                 }
@@ -371,22 +371,22 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             double from = 0;
             double to = 0;
-            double Duration = 0;
+            double distance = 0;
 
             switch (MoveDirection)
             {
                 case "rl":
                     propertyPath = new PropertyPath(HorizontalOffsetProperty);
 
-                    var verticalPanel = new FrameworkElementFactory(typeof(VirtualizingStackPanel));
-                    verticalPanel.SetValue(VirtualizingStackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
-                    var verticalItemsPanel = new ItemsPanelTemplate();
-                    verticalItemsPanel.VisualTree = verticalPanel;
-                    verticalItemsPanel.Seal();
-                    frameworkElement.ItemsPanel = verticalItemsPanel;
+                    var rightToLeftPanel = new FrameworkElementFactory(typeof(VirtualizingStackPanel));
+                    rightToLeftPanel.SetValue(VirtualizingStackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
+                    var rightToLeftItemsPanel = new ItemsPanelTemplate();
+                    rightToLeftItemsPanel.VisualTree = rightToLeftPanel;
+                    rightToLeftItemsPanel.Seal();
+                    frameworkElement.ItemsPanel = rightToLeftItemsPanel;
 
                     frameworkElement.UpdateLayout();
-                    to = Duration = scrollView.ExtentWidth - frameworkElementWidth;
+                    to = distance = scrollView.ExtentWidth - frameworkElementWidth;
                     break;
 
                 case "lr":
@@ -401,7 +401,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     frameworkElement.UpdateLayout();
                     propertyPath = new PropertyPath(HorizontalOffsetProperty);
 
-                    Duration = from = scrollView.ExtentWidth - frameworkElementWidth;
+                    distance = from = scrollView.ExtentWidth - frameworkElementWidth;
                     to = 0;
                     break;
 
@@ -410,14 +410,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     frameworkElement.UpdateLayout();
                     from = scrollView.ExtentHeight - frameworkElementHeight;
 
-                    Duration = from;
+                    distance = from;
                     break;
 
                 case "bt":
                     propertyPath = new PropertyPath(VerticalOffsetProperty);
                     frameworkElement.UpdateLayout();
-                    Duration = scrollView.ExtentHeight - scrollView.ViewportHeight;
-                    to = Duration;
+                    distance = scrollView.ExtentHeight - scrollView.ViewportHeight;
+                    to = distance;
                     break;
 
                 default:
@@ -427,7 +427,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     return;
             }
 
-            double duration = Duration / 100;
+            double duration = distance / 100;
             if (duration < 2)
             {
                 duration = 2;
