@@ -81,45 +81,45 @@ namespace RendaDex.Media.PlayerComponent.Queue
             //拼接图片资源路径
             string filePrefix = element.DataProvider.FilePrefix;
             //默认图片路径
-            string imageSource = string.Empty;
-            //在抬起图片资源存在时，flag为true,否则使用默认图片资源
-            bool flag = false;
-            bool flag1 = false;
+            string upImagePath = string.Empty;
+            //在抬起图片资源存在时，upImageFound为true,否则使用默认图片资源
+            bool upImageFound = false;
+            bool downImageFound = false;
             if (!string.IsNullOrWhiteSpace(uimageSrc))
             {
-                imageSource = filePrefix + uimageSrc;
-                imageSource = imageSource.Replace("/", @"\");
-                if (File.Exists(imageSource))
+                upImagePath = filePrefix + uimageSrc;
+                upImagePath = upImagePath.Replace("/", @"\");
+                if (File.Exists(upImagePath))
                 {
-                    flag = true;
+                    upImageFound = true;
                 }
             }
-            if (flag)
+            if (upImageFound)
             {
-                mUpImageSrc = imageSource;
+                mUpImageSrc = upImagePath;
             }
             else
             {
                 mUpImageSrc = DEFAULT_UP;
             }
 
-            string imageSource1 = string.Empty;
+            string downImagePath = string.Empty;
             if (!string.IsNullOrWhiteSpace(dimageSrc))
             {
-                imageSource1 = filePrefix + dimageSrc;
-                imageSource1 = imageSource1.Replace("/", @"\");
-                if (File.Exists(imageSource1))
+                downImagePath = filePrefix + dimageSrc;
+                downImagePath = downImagePath.Replace("/", @"\");
+                if (File.Exists(downImagePath))
                 {
-                    flag1 = true;
+                    downImageFound = true;
                 }
             }
-            if (flag1)
+            if (downImageFound)
             {
-                mDownImageSrc = imageSource1;
+                mDownImageSrc = downImagePath;
             }
-            else if (flag)
+            else if (upImageFound)
             {
-                mDownImageSrc = imageSource;
+                mDownImageSrc = upImagePath;
             }
             else
             {
@@ -205,15 +205,15 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 colorStr = mData["textColor"];
             }
-            Color color = ColorTranslator.FromHtml(colorStr);
-            System.Windows.Media.Color Color = System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+            Color drawingColor = ColorTranslator.FromHtml(colorStr);
+            System.Windows.Media.Color mediaColor = System.Windows.Media.Color.FromArgb(drawingColor.A, drawingColor.R, drawingColor.G, drawingColor.B);
 
             string fontStyle = mData["style"];
             //显示文字
             TextBlock txt = new TextBlock();
             txt.Text = content;
             txt.FontSize = fontSize;
-            txt.Foreground = new SolidColorBrush(Color);
+            txt.Foreground = new SolidColorBrush(mediaColor);
             txt.HorizontalAlignment = HorizontalAlignment.Center;
             txt.VerticalAlignment = VerticalAlignment.Center;
             txt.FontFamily = new System.Windows.Media.FontFamily(fontType);
@@ -275,14 +275,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
         public bool OnAction(string eventString)
         {
             //默认为true,不拦截事件
-            bool flag = true;
+            bool result = true;
             //处理完成播放逻辑
             complateTimer.IsEnabled = false;
             complateTimer.IsEnabled = true;
 
             if (eventString == "click")
             {
-                flag = Handle(eventString);
+                result = Handle(eventString);
                 //交互日志
                 PlayerLog.InteractionInfo_WriteLog(cfg.LogSize, "button", element.DataProvider.ProgramID,
                     mData["name"], "click");
@@ -296,7 +296,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 SetBackground(STATE_UP);
             }
 
-            return flag;
+            return result;
         }
     }
 }
