@@ -87,7 +87,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         private TextBlock mainTextBlock;
         private TextBlock waitTextBlock;
-        private PromptWindow win = null;
+        private PromptWindow promptWindow = null;
 
         private string serverTypeName = "";
         private string serverTypeID;
@@ -214,41 +214,41 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         private void ShowPrompt(string msg, bool button, double second = 5.0)
         {
-            if (win != null)
+            if (promptWindow != null)
             {
                 this.HidePromptWindow();
-                win.Close();
+                promptWindow.Close();
             }
 
-            win = new PromptWindow();
-            win.Show(msg, second, button);
+            promptWindow = new PromptWindow();
+            promptWindow.Show(msg, second, button);
         }
 
         private void ShowError(string msg)
         {
-            if (win != null)
+            if (promptWindow != null)
             {
                 this.HidePromptWindow();
-                win.Close();
+                promptWindow.Close();
             }
-            win = new PromptWindow();
-            win.ShowError(msg);
+            promptWindow = new PromptWindow();
+            promptWindow.ShowError(msg);
         }
 
         private void ShowWaiting(string msg)
         {
-            if (win != null)
+            if (promptWindow != null)
             {
                 this.HidePromptWindow();
-                win.Close();
+                promptWindow.Close();
             }
-            win = new PromptWindow();
-            win.ShowWaiting(msg);
+            promptWindow = new PromptWindow();
+            promptWindow.ShowWaiting(msg);
         }
 
         private void HidePromptWindow()
         {
-            win.HideWindow();
+            promptWindow.HideWindow();
         }
 
         public override void Prepare()
@@ -258,43 +258,43 @@ namespace RendaDex.Media.PlayerComponent.Queue
             string bgImage_up = mData["background_up"];
             string bgImage_down = mData["background_down"];
             string localPrefix = element.DataProvider.FilePrefix;
-            string tmpUpImage = string.Empty;
+            string upImagePath = string.Empty;
             bool checkUpFileResult = false;
             bool checkDownFileResult = false;
             if (!string.IsNullOrWhiteSpace(bgImage_up))
             {
-                tmpUpImage = localPrefix + bgImage_up;
-                tmpUpImage = tmpUpImage.Replace("/", "\\"); //兼容有些机器无法解析
-                if (File.Exists(tmpUpImage))
+                upImagePath = localPrefix + bgImage_up;
+                upImagePath = upImagePath.Replace("/", "\\"); //兼容有些机器无法解析
+                if (File.Exists(upImagePath))
                 {
                     checkUpFileResult = true;
                 }
             }
             if (checkUpFileResult)
             {
-                mUpImageSrc = tmpUpImage;
+                mUpImageSrc = upImagePath;
             }
             else
             {
                 mUpImageSrc = DEFAULT_UP;
             }
-            string tmpDownImage = string.Empty;
+            string downImagePath = string.Empty;
             if (!string.IsNullOrWhiteSpace(bgImage_down))
             {
-                tmpDownImage = localPrefix + bgImage_down;
-                tmpDownImage = tmpDownImage.Replace("/", "\\"); //兼容有些机器无法解析
-                if (File.Exists(tmpDownImage))
+                downImagePath = localPrefix + bgImage_down;
+                downImagePath = downImagePath.Replace("/", "\\"); //兼容有些机器无法解析
+                if (File.Exists(downImagePath))
                 {
                     checkDownFileResult = true;
                 }
             }
             if (checkDownFileResult)
             {
-                mDownImageSrc = tmpDownImage;
+                mDownImageSrc = downImagePath;
             }
             else if (checkUpFileResult)
             {
-                mDownImageSrc = tmpUpImage;
+                mDownImageSrc = upImagePath;
             }
             else
             {
@@ -354,15 +354,15 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     config = GetPrintConfig();
                 });
             }
-            string tmp1 = mData["serverTypeName"];
-            string tmp2 = mData["aliasName"];
-            if (string.IsNullOrEmpty(tmp2))
+            string typeName = mData["serverTypeName"];
+            string aliasName = mData["aliasName"];
+            if (string.IsNullOrEmpty(aliasName))
             {
-                serverTypeName = tmp1;
+                serverTypeName = typeName;
             }
             else
             {
-                serverTypeName = tmp2;
+                serverTypeName = aliasName;
             }
 
             refreshInterva = 15.0;
@@ -421,7 +421,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             mainTextBlock = new TextBlock();
 
-            if (!string.IsNullOrEmpty(tmp2))
+            if (!string.IsNullOrEmpty(aliasName))
             {
                 var tmps = serverTypeName.Split(new string[] { "\\n" }, StringSplitOptions.None);
                 var sb = new StringBuilder();
@@ -455,7 +455,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
 
             var waitCountPaddingBottom = mData["waitCountPaddingBottom"];
-            var w_Color = mData["wTextColor"];
+            var waitTextColor = mData["wTextColor"];
             waitTextBlock = new TextBlock();
             waitTextBlock.Text = $"{LocalizationManager.Get("QUEUE_WAITING")}:{0}";
             waitTextBlock.FontSize = wFontSize;
@@ -464,7 +464,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             waitTextBlock.VerticalAlignment = VerticalAlignment.Bottom;
             waitTextBlock.Margin = new Thickness(0, 0, 0, double.Parse(string.IsNullOrEmpty(waitCountPaddingBottom) ? "10" : waitCountPaddingBottom));
             waitTextBlock.FontFamily = new FontFamily(wFont);
-            waitTextBlock.Foreground = string.IsNullOrEmpty(w_Color) ? Brushes.White : new SolidColorBrush((Color)ColorConverter.ConvertFromString(w_Color));
+            waitTextBlock.Foreground = string.IsNullOrEmpty(waitTextColor) ? Brushes.White : new SolidColorBrush((Color)ColorConverter.ConvertFromString(waitTextColor));
             waitTextBlock.Visibility = showWaiting ? Visibility.Visible : Visibility.Hidden;
             if (!string.IsNullOrEmpty(wStyle))
             {
@@ -645,13 +645,13 @@ namespace RendaDex.Media.PlayerComponent.Queue
                         var second = json["second"];
                         if (second != null)
                         {
-                            var sjson = second as Newtonsoft.Json.Linq.JObject;
-                            queue = sjson["queue"].ToString();
-                            id = sjson["iD"].ToString();
-                            var itime = sjson["remark"].ToString();
-                            if (!string.IsNullOrEmpty(itime))
+                            var ticketJson = second as Newtonsoft.Json.Linq.JObject;
+                            queue = ticketJson["queue"].ToString();
+                            id = ticketJson["iD"].ToString();
+                            var waitTimeText = ticketJson["remark"].ToString();
+                            if (!string.IsNullOrEmpty(waitTimeText))
                             {
-                                waittime = (int)double.Parse(itime);
+                                waittime = (int)double.Parse(waitTimeText);
                             }
                             if (string.IsNullOrWhiteSpace(queue))
                             {
@@ -680,12 +680,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
                                 if (jsonWindows["first"].ToString() == bool.TrueString)
                                 {
                                     var windows = jsonWindows["second"] as Newtonsoft.Json.Linq.JArray;
-                                    var ws = waitingWindow.Split(new char[] { ',' });
+                                    var waitingWindows = waitingWindow.Split(new char[] { ',' });
                                     var windowsNames = new StringBuilder();
                                     foreach (var winJson in windows)
                                     {
                                         string win_no = winJson["winNumber"].ToString();
-                                        foreach (var win in ws)
+                                        foreach (var win in waitingWindows)
                                         {
                                             if (win == win_no)
                                             {
@@ -903,13 +903,13 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 else
                 {
                     int status = -1;
-                    string tmp = string.Empty;
+                    string printType = string.Empty;
                     if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["PrintType"]))
                     {
-                        tmp = ConfigurationManager.AppSettings["PrintType"].ToLower();
+                        printType = ConfigurationManager.AppSettings["PrintType"].ToLower();
                     }
-                    LogManger.log.Info("打印机类型为 {0}", tmp);
-                    switch (tmp)
+                    LogManger.log.Info("打印机类型为 {0}", printType);
+                    switch (printType)
                     {
                         case "txprinter":
                             {
@@ -1031,12 +1031,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             string id = "";
             bool result = false;
             LogManger.log.Info("开始取号");
-            Task task1 = Task.Factory.StartNew(()=>
+            Task takeTicketTask = Task.Factory.StartNew(()=>
             {
                 LogManger.log.Info("11111111111111111");
                 result = TakeTicket(idCardNo, phonenum, cardName, limitNumber, out waitingPersion, out waitingWindow, out winname, out queue, out msg, out id, out waittime);
             });
-            Task.WaitAll(new Task[] { task1 });
+            Task.WaitAll(new Task[] { takeTicketTask });
 
             if (!result || string.IsNullOrWhiteSpace(queue))
             {
@@ -1052,12 +1052,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             LogManger.log.Info("--------------queue : {0}", queue);
             if (!string.IsNullOrEmpty(this.wecharturl))
             {
-                Task task3 = Task.Factory.StartNew(() =>
+                Task qrCodeTask = Task.Factory.StartNew(() =>
                {
                    ewmpath = GetEwmPath(id + "|" + queue);
 
                });
-                Task.WaitAll(new Task[] { task3 });
+                Task.WaitAll(new Task[] { qrCodeTask });
             }
 
             if (showWaiting)
@@ -1154,16 +1154,16 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 {
                     var json = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStr) as Newtonsoft.Json.Linq.JObject;
                     {
-                        var first = json["second"];
-                        if (first != null)
+                        var tokenJson = json["second"];
+                        if (tokenJson != null)
                         {
-                            var token = first.ToString(); //token               
+                            var token = tokenJson.ToString(); //token               
                         }
 
-                        var second = json["third"];
-                        if (second != null)
+                        var pathJson = json["third"];
+                        if (pathJson != null)
                         {
-                            path = dataUrl + second.ToString();
+                            path = dataUrl + pathJson.ToString();
                         }
                     }
                 }
@@ -1297,9 +1297,9 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 {
                     return "";
                 }
-                bool boolSuccess = false;
-                bool.TryParse(response.First.ToString(), out boolSuccess);
-                if (boolSuccess)
+                bool success = false;
+                bool.TryParse(response.First.ToString(), out success);
+                if (success)
                 {
                     result = response.Second.ToString();
                     QueuePrintConfig.AddConfig(serverTypeID, result);
