@@ -530,7 +530,6 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 LogManger.log.Info(url);
                 HttpClient client = new HttpClient();
                 var responseStr = client.Get(url, Timeout: 10000);
-                ResponseModel response = new ResponseModel();
                 if (!string.IsNullOrEmpty(responseStr))
                 {
                     var json = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStr) as Newtonsoft.Json.Linq.JObject;
@@ -1137,9 +1136,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 string path = "";
 
-                string dataUrl = null;
-
-                dataUrl = this.wecharturl;
+                string dataUrl = this.wecharturl;
                 if (!dataUrl.Trim().EndsWith("/"))
                 {
                     dataUrl += "/";
@@ -1149,7 +1146,6 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 HttpClient client = new HttpClient();
                 var responseStr = client.Get(url, Timeout: 10000);
                 LogManger.log.Info("生成二维码返回值:"+responseStr);
-                ResponseModel response = new ResponseModel();
                 if (!string.IsNullOrEmpty(responseStr))
                 {
                     var json = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStr) as Newtonsoft.Json.Linq.JObject;
