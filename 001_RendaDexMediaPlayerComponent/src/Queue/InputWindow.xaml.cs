@@ -140,13 +140,13 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         #endregion
 
-        void CloseWindow(bool v = false)
+        void CloseWindow(bool dialogResult = false)
         {
             timer.Stop();
             timer.Tick -= Timer_Tick;
             if (System.Windows.Interop.ComponentDispatcher.IsThreadModal && DialogResult.HasValue == false)
             {
-                DialogResult = v;
+                DialogResult = dialogResult;
             }
             Close();
         }
@@ -200,10 +200,10 @@ namespace RendaDex.Media.PlayerComponent.Queue
         private void input_PreviewTextInput2(object sender, TextCompositionEventArgs e)
         {
             isUsing = true;
-            string v = e.Text;
-            foreach (var vitem in v)
+            string text = e.Text;
+            foreach (var ch in text)
             {
-                if (!((vitem >= 'A' && vitem <= 'Z') || (vitem >= 'a' && vitem <= 'z') || (vitem >= '0' && vitem <= '9')))
+                if (!((ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9')))
                 {
                     e.Handled = true;
                     return;
@@ -224,8 +224,8 @@ namespace RendaDex.Media.PlayerComponent.Queue
         private void input_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             isUsing = true;
-            short _deceased;
-            if (short.TryParse(e.Text, out _deceased) == false)
+            short digit;
+            if (short.TryParse(e.Text, out digit) == false)
             {
                 e.Handled = true;
             }
@@ -238,29 +238,29 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
         private void next_Click(object sender, RoutedEventArgs e)
         {
-            bool blockok = false;
+            bool hasError = false;
             StringBuilder builder = new StringBuilder();
             if (idinput.IsEnabled == true)
             {
-                string str = ValidVM["Number"];
-                if (string.IsNullOrEmpty(str) == false)
+                string error = ValidVM["Number"];
+                if (string.IsNullOrEmpty(error) == false)
                 {
-                    blockok = true;
-                    builder.AppendLine(str);
+                    hasError = true;
+                    builder.AppendLine(error);
                     popuptxt.Text = builder.ToString();
                 }
             }
             if (phoneinput.IsEnabled == true)
             {
-                string str = ValidVM["PhoneNum"];
-                if (string.IsNullOrEmpty(str) == false)
+                string error = ValidVM["PhoneNum"];
+                if (string.IsNullOrEmpty(error) == false)
                 {
-                    blockok = true;
-                    builder.Append(str);
+                    hasError = true;
+                    builder.Append(error);
                     popuptxt.Text = builder.ToString();
                 }
             }
-            if (blockok)
+            if (hasError)
             {
                 popup.IsOpen = true;
             }
@@ -289,8 +289,8 @@ namespace RendaDex.Media.PlayerComponent.Queue
             char num = Convert.ToChar(e.Parameter);
             HwndSource aHwndSource = PresentationSource.FromVisual(this) as HwndSource;
             Int32 numInt32 = num;
-            System.Windows.Forms.Keys rKey = (System.Windows.Forms.Keys)Enum.ToObject(typeof(System.Windows.Forms.Keys), numInt32);
-            PostMessage(aHwndSource.Handle, WM_CHAR, (System.Windows.Forms.Keys)rKey, 1);
+            System.Windows.Forms.Keys key = (System.Windows.Forms.Keys)Enum.ToObject(typeof(System.Windows.Forms.Keys), numInt32);
+            PostMessage(aHwndSource.Handle, WM_CHAR, key, 1);
         }
 
         private void BackspaceCommand_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -515,8 +515,8 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 return  new ValidationResult("身份证号码为空");
             }
-            var x = s[0];
-            if ((x >= 'A' && x <= 'Z') || (x >= 'a' && x <= 'z'))
+            var first = s[0];
+            if ((first >= 'A' && first <= 'Z') || (first >= 'a' && first <= 'z'))
             {
                 return ValidationRules.CheckPassport(s);
             }
@@ -632,8 +632,8 @@ namespace RendaDex.Media.PlayerComponent.Queue
         public static bool CheckBirthday(string date, out string msg)
         {
             System.IFormatProvider ifp = System.Globalization.CultureInfo.GetCultureInfo("zh-CN");
-            DateTime dTme;
-            if (DateTime.TryParseExact(date, "yyyyMMdd", ifp, System.Globalization.DateTimeStyles.None, out dTme))
+            DateTime birthday;
+            if (DateTime.TryParseExact(date, "yyyyMMdd", ifp, System.Globalization.DateTimeStyles.None, out birthday))
             {
                 msg = "";
                 return true;
