@@ -30,7 +30,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
         public object ReadCardData = null;
         public bool ReadCardResult = false;
 
-        NYCardReader.ICardReader reader = null;
+        NYCardReader.ICardReader nyreader = null;
         HSCardReader.ICardReader hsreader = null;
         YACardReader.ICardReader yareader = null;
 
@@ -69,7 +69,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             //timeout timer
 
-            reader = new NYCardReader.SynjonesCardReader();
+            nyreader = new NYCardReader.SynjonesCardReader();
             hsreader = new HSCardReader.SdtapiCardReader();
             yareader = new YinanCardReader();
 
@@ -110,17 +110,17 @@ namespace RendaDex.Media.PlayerComponent.Queue
         {
             if(task==null|| task.Status== TaskStatus.RanToCompletion||task.Status== TaskStatus.Faulted || task.Status == TaskStatus.Canceled)
             {
-                Func<ReadIDCardModel> action = null;
+                Func<ReadIDCardModel> readCard = null;
 
                 if (CardType == "NY")
                 {
-                    _cancelAction = () => { reader.IsCancel = true; };
-                    reader.IsCancel = false;
-                    action = () =>
+                    _cancelAction = () => { nyreader.IsCancel = true; };
+                    nyreader.IsCancel = false;
+                    readCard = () =>
                     {
                         var model = new ReadIDCardModel();
-                        model.IsSuccess = reader.ReadCard(out model.Data,out model.Message);
-                        model.IsCancel = reader.IsCancel;
+                        model.IsSuccess = nyreader.ReadCard(out model.Data,out model.Message);
+                        model.IsCancel = nyreader.IsCancel;
                         return model;
                     };
 
@@ -132,13 +132,10 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     {
                         _cancelAction = () => { hsreader.IsCancel = true; };
                         hsreader.IsCancel = false;
-                        action = () =>
+                        readCard = () =>
                         {
                             var model = new ReadIDCardModel();
-                            bool result = false;
-
-                            result = hsreader.ReadCard(out model.Data,out model.Message, int.Parse(port));
-                            model.IsSuccess = result;
+                            model.IsSuccess = hsreader.ReadCard(out model.Data,out model.Message, int.Parse(port));
                             model.IsCancel = hsreader.IsCancel;
                             return model;
                         };
@@ -157,13 +154,10 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     {
                         _cancelAction = () => { yareader.IsCancel = true; };
                         yareader.IsCancel = false;
-                        action = () =>
+                        readCard = () =>
                         {
                             var model = new ReadIDCardModel();
-                            bool result = false;
-
-                            result = yareader.ReadCard(out model.Data,out model.Message, int.Parse(port));
-                            model.IsSuccess = result;
+                            model.IsSuccess = yareader.ReadCard(out model.Data,out model.Message, int.Parse(port));
                             model.IsCancel = yareader.IsCancel;
                             return model;
                         };
@@ -176,9 +170,9 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     }
                 }
 
-                if (action != null)
+                if (readCard != null)
                 {
-                    task = Task<ReadIDCardModel>.Factory.StartNew(action, TaskCreationOptions.LongRunning);
+                    task = Task<ReadIDCardModel>.Factory.StartNew(readCard, TaskCreationOptions.LongRunning);
                     task.ContinueWith((t) =>
                     {
                         try
@@ -259,14 +253,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
         
 
 
-        private void CloseWindow(bool v=true)
+        private void CloseWindow(bool dialogResult=true)
         {
             timer.Stop();
 
             timer.Tick -= Timer_Tick;
             if (this.DialogResult == null || !this.DialogResult.HasValue)
             {
-                DialogResult = v;
+                DialogResult = dialogResult;
             }
 
             if (_cancelAction != null)
@@ -287,25 +281,25 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             if (inputphone)
             {
-                InputWindow PhoneWindow = null;
+                InputWindow phoneWindow = null;
                 if (ReadCardData != null)
                 {
-                    PhoneWindow = new InputWindow(ReadIdCard(), null, inputidcard, inputphone, false);
+                    phoneWindow = new InputWindow(ReadIdCard(), null, inputidcard, inputphone, false);
                 }
                 else
                 {
-                    PhoneWindow = new InputWindow(inputidcard, inputphone, false);
+                    phoneWindow = new InputWindow(inputidcard, inputphone, false);
                 }
-                PhoneWindow.Owner = this;
+                phoneWindow.Owner = this;
                 timer.Stop();
-                PhoneWindow.ShowDialog();
-                if (PhoneWindow.DialogResult == true)
+                phoneWindow.ShowDialog();
+                if (phoneWindow.DialogResult == true)
                 {
-                    PhoneNumber = PhoneWindow.PhoneNumber;
+                    PhoneNumber = phoneWindow.PhoneNumber;
 
                     if (this.inputidcard)
                     {
-                        IDCardNumber = PhoneWindow.IDCardNumber;
+                        IDCardNumber = phoneWindow.IDCardNumber;
                     }
                 }
                 else
@@ -320,7 +314,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             {
                 InitilizeFaceWindow();
 
-                bool v = false;
+                bool passed = false;
                 switch (CompareModel)
                 {
                     case 1:
@@ -330,20 +324,20 @@ namespace RendaDex.Media.PlayerComponent.Queue
                             var result = facewin.ShowDialog();
                             if (result.Value)
                             {
-                                v = true;
+                                passed = true;
                                 await PopupAsync("人证核验通过", 1500);
                             }
                         }
                         else
                         {
-                            v = true;
+                            passed = true;
                         }
                         break;
                     default:
-                        v = true;
+                        passed = true;
                         break;
                 }
-                CloseWindow(v);
+                CloseWindow(passed);
             }
 
             CloseWindow(true);
@@ -547,11 +541,11 @@ namespace RendaDex.Media.PlayerComponent.Queue
             facewin.ShowDialog();
 
             // FaceResult holds the matched face entry, or false when the window was closed without one.
-            dynamic name = facewin.FaceResult;
-            if (name != null && !(name is bool))
+            dynamic face = facewin.FaceResult;
+            if (face != null && !(face is bool))
             {
-                PersonName = name.name;
-                IDCardNumber = name.idNo;
+                PersonName = face.name;
+                IDCardNumber = face.idNo;
                 CloseWindow(true);
             }
             else
