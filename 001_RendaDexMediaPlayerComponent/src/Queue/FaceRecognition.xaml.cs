@@ -106,7 +106,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             LiveIndex = int.Parse(appconfig["livenessCameraIndex"]);
 
             VideoSources = global::WPFMediaKit.DirectShow.Controls.MultimediaUtil.VideoInputNames;
-            Closed += Window1_Closed;
+            Closed += Window_Closed;
             mainEngine = new ArcSoftEngine(ASF_DetectMode.ASF_DETECT_MODE_IMAGE, ArcSoftFace_OrientCode.ASF_OC_0, 4, 5,
                  (int)(FaceEngineMask.ASF_FACE_DETECT | FaceEngineMask.ASF_FACERECOGNITION | FaceEngineMask.ASF_AGE | FaceEngineMask.ASF_GENDER | FaceEngineMask.ASF_LIVENESS), ASF_CompareModel.ASF_LIFE_PHOTO);
 
@@ -127,7 +127,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                         (int)(FaceEngineMask.ASF_FACE_DETECT | FaceEngineMask.ASF_IR_LIVENESS), ASF_CompareModel.ASF_LIFE_PHOTO);
                 timer.Interval = TimeSpan.FromMilliseconds(interval);
                 timer.Tick += Timer_Tick;
-                Loaded += Window1_Loaded;
+                Loaded += Window_Loaded;
             }
         }
 
@@ -160,7 +160,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
         }
 
-        private void Window1_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             timer.Start();
             lastDetectSuccessTime = DateTime.Now;
@@ -171,7 +171,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             });
         }
 
-        private void Window1_Closed(object sender, EventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             timer.Stop();
             if (compareTask != null && !compareTask.IsCompleted) compareTask.Wait();
@@ -208,14 +208,14 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             bool islive = false;
             int res;
-            FrameworkElement fe = string.IsNullOrEmpty(irvideo.VideoCaptureSource) ? rgbvideo : (FrameworkElement)irvideo;
-            Bitmap src = ScreenShot(fe);
-            Bitmap src2 = ScreenShot(rgbvideo);
+            FrameworkElement liveSource = string.IsNullOrEmpty(irvideo.VideoCaptureSource) ? rgbvideo : (FrameworkElement)irvideo;
+            Bitmap liveFrame = ScreenShot(liveSource);
+            Bitmap rgbFrame = ScreenShot(rgbvideo);
             nlog.Info("fdcount {0} , takephoto {1}", fdcount, sw.ElapsedMilliseconds);
             FaceInfo info = null;
             try
             {
-                info = QuickDetect(src);
+                info = QuickDetect(liveFrame);
                 nlog.Info("fdcount {0} , detectface1 {1}", fdcount, sw.ElapsedMilliseconds);
                 if (info != null)
                 {
@@ -226,7 +226,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     {
                         islive = true;
                         info.Dispose();
-                        info = mainEngine.DetectAndTakeFaceFeature(src2, out res, false, false);//预览帧用RGB摄像头
+                        info = mainEngine.DetectAndTakeFaceFeature(rgbFrame, out res, false, false);//预览帧用RGB摄像头
                         nlog.Info("fdcount {0} , detectface2 {1}", fdcount, sw.ElapsedMilliseconds);
                         if (res != 0 || info == null)
                         {
@@ -283,12 +283,12 @@ namespace RendaDex.Media.PlayerComponent.Queue
             }
             finally
             {
-                if (src != null) src.Dispose();
-                if (compareTask != null && compareTask.AsyncState == info) compareTask.ContinueWith(t => src2.Dispose());
+                if (liveFrame != null) liveFrame.Dispose();
+                if (compareTask != null && compareTask.AsyncState == info) compareTask.ContinueWith(t => rgbFrame.Dispose());
                 else
                 {
                     if (info != null) info.Dispose();
-                    if (src2 != null) src2.Dispose();
+                    if (rgbFrame != null) rgbFrame.Dispose();
                 }
             }
             timer.Start();
@@ -323,20 +323,20 @@ namespace RendaDex.Media.PlayerComponent.Queue
                     if (currentFeature == null || currentFeature.Length < 1) return null;
 
                     nlog.Info("fdcount {0} , takefeature {1}", fdcount, sw.ElapsedMilliseconds);
-                    float result;
+                    float similarity;
                     float max = 0;
                     var count = 0;
                     if (FaceList != null && FaceList.Count > 0)
                     {
-                        foreach (var x in FaceList)
+                        foreach (var candidate in FaceList)
                         {
-                            if (mainEngine.FeatureCompare(currentFeature, x.faceFeature, out result))
+                            if (mainEngine.FeatureCompare(currentFeature, candidate.faceFeature, out similarity))
                             {
                                 count++;
-                                if (result > max)
+                                if (similarity > max)
                                 {
-                                    face = x;
-                                    max = result;
+                                    face = candidate;
+                                    max = similarity;
                                 }
                             }
                         }
@@ -378,15 +378,15 @@ namespace RendaDex.Media.PlayerComponent.Queue
                 if (!f.Directory.Exists) f.Directory.Create();
                 if (!f.Exists || f.Length < 1 || f.LastWriteTime < DateTime.Today)
                 {
-                    string res = client.Get(datongface_url, 300000);
-                    if (!string.IsNullOrEmpty(res))
+                    string response = client.Get(datongface_url, 300000);
+                    if (!string.IsNullOrEmpty(response))
                     {
-                        JObject result = JObject.Parse(res);
+                        JObject result = JObject.Parse(response);
                         if (result["first"].ToString() == "True")
                         {
                             FaceList = JsonConvert.DeserializeObject<List<object>>(result["second"].ToString());
                             this.Dispatcher.Invoke(() => totalBlk.Text = FaceList.Count.ToString());
-                            if (FaceList != null) using (StreamWriter sw = File.CreateText(facepath)) sw.Write(result["second"].ToString());
+                            if (FaceList != null) using (StreamWriter writer = File.CreateText(facepath)) writer.Write(result["second"].ToString());
                         }
                     }
                 }
