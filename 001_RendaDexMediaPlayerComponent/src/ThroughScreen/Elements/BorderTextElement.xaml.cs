@@ -77,14 +77,14 @@ namespace RendaDex.Media.PlayerComponent.ThroughScreen.Elements
             }
         }
 
-        private double tempTextWidth;
-        private double tempTextHeight;
+        private double lastTextWidth;
+        private double lastTextHeight;
         public void SetText(TextBlock tb, double textWidth, double textHeight, string isCircle, string circleColor, string borderWidth, string borderRadius, QueueMode.Format_Type type)
         {
             try
             {
-                tempTextWidth = textWidth;
-                tempTextHeight = textHeight;
+                lastTextWidth = textWidth;
+                lastTextHeight = textHeight;
                 if (tb != null)
                 {
                     if (this.canvas.FindName("txt") != null)
@@ -133,7 +133,7 @@ namespace RendaDex.Media.PlayerComponent.ThroughScreen.Elements
                     }
                     this.canvas.Children.Add(tb);
                 }
-                this.SetSizeAndScrollAnimation(tempTextWidth, tempTextHeight, type);
+                this.SetSizeAndScrollAnimation(lastTextWidth, lastTextHeight, type);
             }
             catch (System.Exception)
             {
@@ -143,7 +143,7 @@ namespace RendaDex.Media.PlayerComponent.ThroughScreen.Elements
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.SetSizeAndScrollAnimation(tempTextWidth, tempTextHeight, QueueMode.Format_Type.Free);
+            this.SetSizeAndScrollAnimation(lastTextWidth, lastTextHeight, QueueMode.Format_Type.Free);
         }
 
         private void SetSizeAndScrollAnimation(double textWidth, double textHeight, QueueMode.Format_Type type)
@@ -161,16 +161,16 @@ namespace RendaDex.Media.PlayerComponent.ThroughScreen.Elements
             textBlock.Width = double.NaN;
             double width = this.ActualWidth;
             double height = this.ActualHeight;
-            double left = 0;
+            double top = 0;
             if (double.IsNaN(width))
             {
                 return;
             }
             if (!double.IsNaN(textHeight) && textHeight <= height - 3)
             {
-                left =
+                top =
                 height / 2 - textHeight / 2;
-                Canvas.SetTop(textBlock, left);
+                Canvas.SetTop(textBlock, top);
             }
             if (double.IsNaN(textWidth) || textWidth < width - 3)
             {
@@ -193,26 +193,26 @@ namespace RendaDex.Media.PlayerComponent.ThroughScreen.Elements
                 return;
             }
             double space = 100;
-            double dura = (width + textWidth) / (space + 10);
+            double duration = (width + textWidth) / (space + 10);
             this.storyboard = new Storyboard();
             DoubleAnimationUsingPath toLeftAnimation = new DoubleAnimationUsingPath();
             toLeftAnimation.Source = PathAnimationSource.X;
-            PathGeometry pathGeometry2 = new PathGeometry();
-            PathFigure pathFigure2 = new PathFigure();
-            pathFigure2.IsClosed = false;
+            PathGeometry pathGeometry = new PathGeometry();
+            PathFigure pathFigure = new PathFigure();
+            pathFigure.IsClosed = false;
             Point startPoint = new Point(width + 5, 0);
             Point endPoint = new Point(-5, 0);
-            toLeftAnimation.Duration = new Duration(TimeSpan.FromSeconds(dura));
-            pathFigure2.StartPoint = startPoint;
-            pathFigure2.Segments.Add(new ArcSegment()
+            toLeftAnimation.Duration = new Duration(TimeSpan.FromSeconds(duration));
+            pathFigure.StartPoint = startPoint;
+            pathFigure.Segments.Add(new ArcSegment()
             {
                 Point = endPoint,
                 Size = new Size(0, 0),
                 IsSmoothJoin = true,
                 SweepDirection = SweepDirection.Counterclockwise
             });
-            pathGeometry2.Figures.Add(pathFigure2);
-            toLeftAnimation.PathGeometry = pathGeometry2;
+            pathGeometry.Figures.Add(pathFigure);
+            toLeftAnimation.PathGeometry = pathGeometry;
             Storyboard.SetTarget(toLeftAnimation, textBlock);
             Storyboard.SetTargetProperty(toLeftAnimation, new PropertyPath(Canvas.LeftProperty));
             this.storyboard.Children.Add(toLeftAnimation);
