@@ -208,7 +208,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
 
             bool islive = false;
             int res;
-            FrameworkElement liveSource = string.IsNullOrEmpty(irvideo.VideoCaptureSource) ? rgbvideo : (FrameworkElement)irvideo;
+            FrameworkElement liveSource = string.IsNullOrEmpty(irvideo.VideoCaptureSource) ? rgbvideo : irvideo;
             Bitmap liveFrame = ScreenShot(liveSource);
             Bitmap rgbFrame = ScreenShot(rgbvideo);
             nlog.Info("fdcount {0} , takephoto {1}", fdcount, sw.ElapsedMilliseconds);
