@@ -195,7 +195,7 @@ namespace QueueMode
 
             List<string> items = null;
             int colCount = -1;
-            TryParse_wait(parts[1].Trim(), out items, out colCount);
+            SplitWaitItems(parts[1].Trim(), out items, out colCount);
             if (items == null || colCount == -1 || items.Count == 0)
                 return null;
 
@@ -208,7 +208,7 @@ namespace QueueMode
         /// <summary>
         /// 拆分等待项与列数
         /// </summary>
-        public static void TryParse_wait(string data, out List<string> items, out int colCount)
+        public static void SplitWaitItems(string data, out List<string> items, out int colCount)
         {
             colCount = 1;
             items = new List<string>();
