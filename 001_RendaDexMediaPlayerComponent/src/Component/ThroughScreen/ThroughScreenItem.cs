@@ -55,30 +55,29 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         {
             //split content para in queue_properties
             var value = element.ElementData.Content;
-            var str2 = element.ElementData["propertyData"];
+            var propertyData = element.ElementData["propertyData"];
 
             iscircle = element.ElementData["isAddCircle"];
             circleColor = element.ElementData["circleColor"];
             borderWidth = element.ElementData["borderWidth"];
             borderRadius = element.ElementData["borderRadius"];
 
-            var str3 = element.ElementData["background"];
-            if (!string.IsNullOrEmpty(str3))
+            var backgroundPath = element.ElementData["background"];
+            if (!string.IsNullOrEmpty(backgroundPath))
             {
-                str3 = str3.Replace(@"/", @"\");
-                str3 = element.DataProvider.FilePrefix + str3;
-                if (System.IO.File.Exists(str3))
+                backgroundPath = backgroundPath.Replace(@"/", @"\");
+                backgroundPath = element.DataProvider.FilePrefix + backgroundPath;
+                if (System.IO.File.Exists(backgroundPath))
                 {
-                    BitmapPool.RegisterBitmap(str3);
-                    this.background = str3;
+                    BitmapPool.RegisterBitmap(backgroundPath);
+                    this.background = backgroundPath;
                 }
             }
 
-            if (string.IsNullOrWhiteSpace(str2)) return;
+            if (string.IsNullOrWhiteSpace(propertyData)) return;
             try
             {
-                var o = JsonHelper.DeserializeObject<QueueMode.Queue_properties>(str2);
-                queue_properties = o;
+                queue_properties = JsonHelper.DeserializeObject<QueueMode.Queue_properties>(propertyData);
                 SetCallStatus(QueueMode.Format_Type.Free, "", "", "", "");
             }
             catch (Exception ex)
@@ -234,19 +233,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 textxaml.Append(
                  $"<Run Foreground=\"{XamlAttributeValue(w.FontColor)}\" FontFamily=\"{XamlAttributeValue(w.FontName)}\" FontSize=\"{XamlAttributeValue(w.FontSize)}\" {fontStyle} Text=\"{XamlAttributeValue(text)}\"></Run>");
 
-                double height = BorderTextElement.MeasureTextWidth(text, Convert.ToDouble(w.FontSize), w.FontName);
-                double width = BorderTextElement.MeasureTextHeight(text, Convert.ToDouble(w.FontSize), w.FontName);
+                double width = BorderTextElement.MeasureTextWidth(text, Convert.ToDouble(w.FontSize), w.FontName);
+                double height = BorderTextElement.MeasureTextHeight(text, Convert.ToDouble(w.FontSize), w.FontName);
 
                 if (islinebreak)
                 {
-                    textWidth = Math.Max(height, textWidth);
-                    textHeight += width;
+                    textWidth = Math.Max(width, textWidth);
+                    textHeight += height;
                     islinebreak = false;
                 }
                 else
                 {
-                    textWidth += height;
-                    textHeight = Math.Max(width, textHeight);
+                    textWidth += width;
+                    textHeight = Math.Max(height, textHeight);
                 }
 
                 if (w.HasLineBreak)
