@@ -152,16 +152,16 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             }
 
 
-                            foreach (var wndCld in win.GetElement().Children)
+                            foreach (var windowChild in win.GetElement().Children)
                             {
-                                if (wndCld.View is ThroughScreenItem)
+                                if (windowChild.View is ThroughScreenItem)
                                 {
                                     try
                                     {
-                                        var sitem = wndCld.View as ThroughScreenItem;
-                                        if (sitem == null)
+                                        var screenItem = windowChild.View as ThroughScreenItem;
+                                        if (screenItem == null)
                                             continue;
-                                        sitem.SetCallStatus(type, userName, trsQueue, windNum, busName);
+                                        screenItem.SetCallStatus(type, userName, trsQueue, windNum, busName);
 
                                     }
                                     catch (Exception ex)
@@ -170,14 +170,14 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                                     }
 
                                 }
-                                if (wndCld.View is ThroughQueuesynthesize)
+                                if (windowChild.View is ThroughQueuesynthesize)
                                 {
                                     try
                                     {
-                                        var ssif = wndCld.View as ThroughQueuesynthesize;
-                                        if (ssif == null)
+                                        var callInfo = windowChild.View as ThroughQueuesynthesize;
+                                        if (callInfo == null)
                                             continue;
-                                        ssif.SetCallText(trsQueue,windNum,busName);
+                                        callInfo.SetCallText(trsQueue,windNum,busName);
 
                                     }
                                     catch (Exception ex)
