@@ -24,9 +24,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
         private string windowNumber;
 
-        private string _DEFAULT_BORDER_COLOR = "#000000";
+        private string borderColorText = "#000000";
 
-        private string _DEFAULT_BORDER_WIDTH = "1";
+        private string borderWidthText = "1";
 
         public ThroughScreenWindow()
         {
@@ -54,26 +54,26 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             #endregion
 
             double borderWidth = 0;
-            _DEFAULT_BORDER_COLOR = element.ElementData["borderColor"];
-            _DEFAULT_BORDER_WIDTH = element.ElementData["borderWidth"];     //边框宽度
+            borderColorText = element.ElementData["borderColor"];
+            borderWidthText = element.ElementData["borderWidth"];     //边框宽度
 
             Color borderColor = new Color();
-            if (!string.IsNullOrEmpty(_DEFAULT_BORDER_COLOR))
+            if (!string.IsNullOrEmpty(borderColorText))
             {
-                borderColor = (Color)ColorConverter.ConvertFromString(_DEFAULT_BORDER_COLOR);
+                borderColor = (Color)ColorConverter.ConvertFromString(borderColorText);
             }
-            if (!string.IsNullOrEmpty(_DEFAULT_BORDER_WIDTH))
+            if (!string.IsNullOrEmpty(borderWidthText))
             {
-                borderWidth = Double.Parse(_DEFAULT_BORDER_WIDTH);
+                borderWidth = Double.Parse(borderWidthText);
             }
             if (borderWidth > 0)
             {
-                var model = new Border();
-                model.BorderBrush = new SolidColorBrush(borderColor);
-                model.BorderThickness = new Thickness(borderWidth);
-                model.Width = this.Width;
-                model.Height = this.Height;
-                Children.Add(model);
+                var border = new Border();
+                border.BorderBrush = new SolidColorBrush(borderColor);
+                border.BorderThickness = new Thickness(borderWidth);
+                border.Width = this.Width;
+                border.Height = this.Height;
+                Children.Add(border);
             }
 
             windowNumber = string.IsNullOrEmpty(windNum) ? "" : windNum;
