@@ -180,17 +180,17 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
 
                 //“一”作为贯穿的统一高度，等宽字体的中文等于两倍英文
-                string hh = "一";
+                string sampleChar = "一";
                 FlowDirection dir = this.FlowDirection;
                 Typeface tf = new Typeface(this.listview.FontFamily, this.listview.FontStyle, this.listview.FontWeight, this.listview.FontStretch);
-                double fontsizee = this.listview.FontSize;
+                double listFontSize = this.listview.FontSize;
                 Brush fontcolor = this.listview.Foreground;
                 DpiScale myDpiScale = VisualTreeHelper.GetDpi(this.listview);
-                var txtHeight = GetTextWidth(hh, dir, tf, fontsizee, fontcolor, myDpiScale.PixelsPerDip);
+                var txtHeight = GetTextWidth(sampleChar, dir, tf, listFontSize, fontcolor, myDpiScale.PixelsPerDip);
 
                 //解析成GridView
                 var tr = doc.SelectSingleNode("descendant::tr");
-                WpfStylesFromCss css2 = new WpfStylesFromCss();
+                WpfStylesFromCss cellCss = new WpfStylesFromCss();
 
                 Dictionary<string, TableCellTemplateSelector> selectors = new Dictionary<string, TableCellTemplateSelector>();
                 string dataTemplateXaml = @"<DataTemplate xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation""
@@ -210,9 +210,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         StringBuilder sb = new StringBuilder();
                         if (!string.IsNullOrEmpty(node.Attributes["style"].Value))
                         {
-                            if (css2.ParseCssStyle(node.Attributes["style"].Value))
+                            if (cellCss.ParseCssStyle(node.Attributes["style"].Value))
                             {
-                                foreach (var item in css2.WpfStyleValues)
+                                foreach (var item in cellCss.WpfStyleValues)
                                 {
                                     sb.AppendFormat("{0}=\"{1}\" ", item.Key, item.Value);
                                 }
@@ -232,10 +232,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         foreach (XmlNode td in trs[i].ChildNodes)
                         {
                             var name = td.Attributes["name"].Value;
-                            var t = selectors[name];
-                            if (t != null)
+                            var selector = selectors[name];
+                            if (selector != null)
                             {
-                                t.ParseCellTemplate(i, name, td.Attributes["style"].Value);
+                                selector.ParseCellTemplate(i, name, td.Attributes["style"].Value);
                             };
                         }
                     }
@@ -287,8 +287,8 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 rowContainerStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
                 rowContainerStyle.Setters.Add(new Setter(Control.VerticalContentAlignmentProperty, VerticalAlignment.Stretch));
                 var type = typeof(ZeroMarginGridViewRowPresenter);
-                var zeroMargin = type.Assembly.GetName();
-                var ns = string.Format(@"xmlns:local=""clr-namespace:{0};assembly={1}""", type.Namespace, zeroMargin.Name);
+                var assemblyName = type.Assembly.GetName();
+                var ns = string.Format(@"xmlns:local=""clr-namespace:{0};assembly={1}""", type.Namespace, assemblyName.Name);
 
                 var rowTemplate = XamlReader.Parse(@"
 <ControlTemplate xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" TargetType='{x:Type ListViewItem}' " + ns + @">
@@ -335,10 +335,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             if (string.IsNullOrEmpty(getwaitbywin))
             {
                 ThroughScreenWindow window = null;
-                var e = element.Parent;
-                if (e.View is ThroughScreenWindow)
+                var parent = element.Parent;
+                if (parent.View is ThroughScreenWindow)
                 {
-                    window = e.View as ThroughScreenWindow;
+                    window = parent.View as ThroughScreenWindow;
                 }
                 else
                 {
@@ -592,9 +592,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                                     {
                                         if (s.DataContext is TypeWaitPersonModel)
                                         {
-                                            TypeWaitPersonModel x = s.DataContext as TypeWaitPersonModel;
-                                            this.SetTextAndAnimation(s, x.Queue, "rl");
-                                            nlog.Debug("对 {0} 生成动画", x.Queue);
+                                            TypeWaitPersonModel waitModel = s.DataContext as TypeWaitPersonModel;
+                                            this.SetTextAndAnimation(s, waitModel.Queue, "rl");
+                                            nlog.Debug("对 {0} 生成动画", waitModel.Queue);
                                         }
                                     }
                                     storyboard.Begin();
@@ -605,9 +605,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 }
                 #endregion
             }
-            catch (Exception noop)
+            catch (Exception ex)
             {
-                nlog.Error(noop);
+                nlog.Error(ex);
             }
             finally
             {
