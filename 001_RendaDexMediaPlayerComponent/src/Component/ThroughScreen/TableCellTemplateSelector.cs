@@ -42,10 +42,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         {
             if (container != null)
             {
-                var el = NYVisualTreeHelper.FindParent<ListView>(container);
-                var itemsControl = el.ItemContainerGenerator;
-                DependencyObject containerToDataItem = itemsControl.ContainerFromItem(item);
-                int index = itemsControl.IndexFromContainer(containerToDataItem);
+                var listView = NYVisualTreeHelper.FindParent<ListView>(container);
+                var generator = listView.ItemContainerGenerator;
+                DependencyObject itemContainer = generator.ContainerFromItem(item);
+                int index = generator.IndexFromContainer(itemContainer);
                 return _table[index];
             }
             return base.SelectTemplate(item, container);
@@ -104,8 +104,8 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     default:
                         return;
                 }
-                var t = XamlReader.Parse(xaml) as DataTemplate;
-                _table.Add(rowIndex, t);
+                var template = XamlReader.Parse(xaml) as DataTemplate;
+                _table.Add(rowIndex, template);
             }
         }
     }
