@@ -133,11 +133,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         {
             if (state == null)
                 return;
-            var tmp = state as string;
-            if (string.IsNullOrEmpty(tmp))
+            var message = state as string;
+            if (string.IsNullOrEmpty(message))
                 return;
 
-            OnPickDataEvent(tmp);
+            OnPickDataEvent(message);
         }
 
         private static Thread cbThread = null;

@@ -24,8 +24,8 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
 
             css.Clear();
             WpfStyleValues.Clear();
-            string[] arrys = style.Split(';');
-            foreach (var item in arrys)
+            string[] declarations = style.Split(';');
+            foreach (var item in declarations)
             {
                 for (int i = 0; i < item.Length; i++)
                 {
