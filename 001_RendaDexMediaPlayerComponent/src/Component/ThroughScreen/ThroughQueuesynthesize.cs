@@ -41,9 +41,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
             //循环逻辑
             try
             {
-                int Row = queueList.Count / QueueObj.MaxCallShowCount;
+                int pageCount = queueList.Count / QueueObj.MaxCallShowCount;
                 if (queueList.Count % QueueObj.MaxCallShowCount > 0)
-                { Row++; }
+                { pageCount++; }
                 if (queueList.Count > QueueObj.MaxCallShowCount)
                 {
                     spList = new StackPanel();
@@ -54,11 +54,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     this.Children.Clear();
                     this.Children.Add(spList);
                     index++;
-                    if (index >= Row)
+                    if (index >= pageCount)
                     { index = 0; }
                     for (int i = 0; i < QueueObj.MaxCallShowCount; i++)
                     {
-                        string Num = "";
+                        string queueNumber = "";
                         var j = index * QueueObj.MaxCallShowCount + i + 1;
                         if (j > queueList.Count) { break; }
                         string SynthesisStr = "";
@@ -68,20 +68,20 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             {
                                 SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[queueList.Count % QueueObj.MaxCallShowCount + i].Name, queueList[queueList.Count % QueueObj.MaxCallShowCount + i].QueueNumber,
                                 queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinNumber, queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                Num = queueList[queueList.Count % QueueObj.MaxCallShowCount + i].QueueNumber;
+                                queueNumber = queueList[queueList.Count % QueueObj.MaxCallShowCount + i].QueueNumber;
                             }
                             else
                             {
                                 SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber,
                                 queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                Num = queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber;
+                                queueNumber = queueList[(queueList.Count % QueueObj.MaxCallShowCount + j - 1) % queueList.Count].QueueNumber;
                             }
                         }
                         else
                         {
                             SynthesisStr = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[j - 1].Name, queueList[j - 1].QueueNumber,
                             queueList[j - 1].WinNumber, queueList[j - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                            Num = queueList[j - 1].QueueNumber;
+                            queueNumber = queueList[j - 1].QueueNumber;
                         }
                         if (string.IsNullOrEmpty(SynthesisStr))
                         {
@@ -89,14 +89,14 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         }
                         TextBlock textBlock = null;
                         textBlock = GetTextBlockFromContent(SynthesisStr, true);
-                        TextBlock tx = spList.FindName("A" + Num) as TextBlock;
+                        TextBlock tx = spList.FindName("A" + queueNumber) as TextBlock;
                         if (tx != null)
                         {
                             spList.Children.Remove(tx);
-                            spList.UnregisterName("A" + Num);
+                            spList.UnregisterName("A" + queueNumber);
                         }
-                        textBlock.Name = "A" + Num;
-                        spList.RegisterName("A" + Num, textBlock);
+                        textBlock.Name = "A" + queueNumber;
+                        spList.RegisterName("A" + queueNumber, textBlock);
                         if (sender.Equals(1))
                         {
                             if (j != queueList.Count)
@@ -216,11 +216,11 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 {
                     int count = QueueObj.BlinkCount;//闪烁次数
                     string color = QueueObj.BlinkColor;
-                    string[] da = ((List<object>)obj)[0].ToString().Split(',');//参数记录
-                    string ticketNumber = da[2];
-                    string winnumber = da[1];
-                    string winName = da[3];
-                    string name = da[0];
+                    string[] fields = ((List<object>)obj)[0].ToString().Split(',');//参数记录
+                    string ticketNumber = fields[2];
+                    string winnumber = fields[1];
+                    string winName = fields[3];
+                    string name = fields[0];
 
                     TextBlock tx = (TextBlock)((List<object>)obj)[1];//原始块
                     List<TextBlock> txList = new List<TextBlock>();
@@ -249,10 +249,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                                 {
                                     spList.Children.Remove(txList[i - 1]);
                                 }
-                                TextBlock textBlock1 = spList.FindName("A" + ticketNumber) as TextBlock;
-                                if (textBlock1 != null)
+                                TextBlock existingBlock = spList.FindName("A" + ticketNumber) as TextBlock;
+                                if (existingBlock != null)
                                 {
-                                    spList.Children.Remove(textBlock1);
+                                    spList.Children.Remove(existingBlock);
                                     spList.UnregisterName("A" + ticketNumber);
                                 }
                                 textBlock.Name = "A" + ticketNumber;
@@ -270,10 +270,10 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                                 {
                                     spList.Children.Remove(txList[i - 1]);
                                 }
-                                TextBlock textBlock1 = spList.FindName("A" + ticketNumber) as TextBlock;
-                                if (textBlock1 != null)
+                                TextBlock existingBlock = spList.FindName("A" + ticketNumber) as TextBlock;
+                                if (existingBlock != null)
                                 {
-                                    spList.Children.Remove(textBlock1);
+                                    spList.Children.Remove(existingBlock);
                                     spList.UnregisterName("A" + ticketNumber);
                                 }
                                 textBlock.Name = "A" + winnumber;
@@ -294,9 +294,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 {
                     return;
                 }
-                catch (Exception Error)
+                catch (Exception ex)
                 {
-                    LogManger.log.Error(Error);
+                    LogManger.log.Error(ex);
                 }
                 finally
                 {
@@ -313,7 +313,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                 if (isCall)
                 {
                     int height = 0;
-                    string xmlStr2 = "";
+                    string xaml = "";
                     if (spList.Height != 0 && QueueObj.MaxCallShowCount != 0)
                     {
                         height = (int)spList.Height / QueueObj.MaxCallShowCount;
@@ -322,23 +322,23 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             height = (int)spList.Height;
                         }
                     }
-                    string str = QueueObj.Synthesize.Lines[0].Align;
-                    if (str == "left")
+                    string align = QueueObj.Synthesize.Lines[0].Align;
+                    if (align == "left")
                     {
-                        xmlStr2 = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'  Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Left\">{0}</TextBlock>"
+                        xaml = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'  Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Left\">{0}</TextBlock>"
                                     , content, height);
                     }
-                    else if (str == "right")
+                    else if (align == "right")
                     {
-                        xmlStr2 = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Right\">{0}</TextBlock>"
+                        xaml = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Right\">{0}</TextBlock>"
                                     , content, height);
                     }
                     else
                     {
-                        xmlStr2 = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Center\">{0}</TextBlock>"
+                        xaml = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Center\">{0}</TextBlock>"
                                     , content, height);
                     }
-                    obj = XamlReader.Load(new XmlTextReader(new StringReader(xmlStr2)));
+                    obj = XamlReader.Load(new XmlTextReader(new StringReader(xaml)));
                 }
                 else
                 {
@@ -424,19 +424,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                     queueList.RemoveAt(queueListIndex);
                     if (txList.Count > 0)
                     {
-                        TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                        if (TextBlock != null)
+                        TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                        if (oldBlock != null)
                         {
-                            spList.Children.Remove(TextBlock);
+                            spList.Children.Remove(oldBlock);
                             spList.UnregisterName("A" + oldTickNum);
                         }
                     }
                 }
                 textBlock.Name = "A" + tickNum;
-                TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                if (textBlock1 != null)
+                TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                if (existingBlock != null)
                 {
-                    spList.Children.Remove(textBlock1);
+                    spList.Children.Remove(existingBlock);
                     spList.UnregisterName("A" + tickNum);
                 }
                 spList.RegisterName("A" + tickNum, textBlock);
@@ -454,19 +454,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
                         textBlock.Name = "A" + tickNum;
-                        TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                        if (textBlock1 != null)
+                        TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                        if (existingBlock != null)
                         {
-                            spList.Children.Remove(textBlock1);
+                            spList.Children.Remove(existingBlock);
                             spList.UnregisterName("A" + tickNum);
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
@@ -480,19 +480,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                         }
                         textBlock.Name = "A" + tickNum;
-                        TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                        if (textBlock1 != null)
+                        TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                        if (existingBlock != null)
                         {
-                            spList.Children.Remove(textBlock1);
+                            spList.Children.Remove(existingBlock);
                             spList.UnregisterName("A" + tickNum);
                         }
                         spList.RegisterName("A" + tickNum, textBlock);
@@ -509,18 +509,18 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
-                            TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                            if (textBlock1 != null)
+                            TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            if (existingBlock != null)
                             {
-                                spList.Children.Remove(textBlock1);
+                                spList.Children.Remove(existingBlock);
                                 spList.UnregisterName("A" + tickNum);
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
@@ -531,19 +531,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         {
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + queueList[0].QueueNumber) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + queueList[0].QueueNumber) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + queueList[0].QueueNumber);
                                     queueList.RemoveAt(0);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
-                            TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                            if (textBlock1 != null)
+                            TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            if (existingBlock != null)
                             {
-                                spList.Children.Remove(textBlock1);
+                                spList.Children.Remove(existingBlock);
                                 spList.UnregisterName("A" + tickNum);
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
@@ -558,18 +558,18 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             queueList.RemoveAt(queueListIndex);
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + oldTickNum);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
-                            TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                            if (textBlock1 != null)
+                            TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            if (existingBlock != null)
                             {
-                                spList.Children.Remove(textBlock1);
+                                spList.Children.Remove(existingBlock);
                                 spList.UnregisterName("A" + tickNum);
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
@@ -580,19 +580,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         {
                             if (txList.Count > 0)
                             {
-                                TextBlock TextBlock = spList.FindName("A" + queueList[0].QueueNumber) as TextBlock;
-                                if (TextBlock != null)
+                                TextBlock oldBlock = spList.FindName("A" + queueList[0].QueueNumber) as TextBlock;
+                                if (oldBlock != null)
                                 {
-                                    spList.Children.Remove(TextBlock);
+                                    spList.Children.Remove(oldBlock);
                                     spList.UnregisterName("A" + queueList[0].QueueNumber);
                                     queueList.RemoveAt(0);
                                 }
                             }
                             textBlock.Name = "A" + tickNum;
-                            TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                            if (textBlock1 != null)
+                            TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                            if (existingBlock != null)
                             {
-                                spList.Children.Remove(textBlock1);
+                                spList.Children.Remove(existingBlock);
                                 spList.UnregisterName("A" + tickNum);
                             }
                             spList.RegisterName("A" + tickNum, textBlock);
@@ -611,19 +611,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                            if (TextBlock != null)
+                            TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                            if (oldBlock != null)
                             {
-                                spList.Children.Remove(TextBlock);
+                                spList.Children.Remove(oldBlock);
                                 spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
                     textBlock.Name = "A" + tickNum;
-                    TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                    if (textBlock1 != null)
+                    TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                    if (existingBlock != null)
                     {
-                        spList.Children.Remove(textBlock1);
+                        spList.Children.Remove(existingBlock);
                         spList.UnregisterName("A" + tickNum);
                     }
                     spList.RegisterName("A" + tickNum, textBlock);
@@ -637,19 +637,19 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                         queueList.RemoveAt(queueListIndex);
                         if (txList.Count > 0)
                         {
-                            TextBlock TextBlock = spList.FindName("A" + oldTickNum) as TextBlock;
-                            if (TextBlock != null)
+                            TextBlock oldBlock = spList.FindName("A" + oldTickNum) as TextBlock;
+                            if (oldBlock != null)
                             {
-                                spList.Children.Remove(TextBlock);
+                                spList.Children.Remove(oldBlock);
                                 spList.UnregisterName("A" + oldTickNum);
                             }
                         }
                     }
                     textBlock.Name = "A" + tickNum;
-                    TextBlock textBlock1 = spList.FindName("A" + tickNum) as TextBlock;
-                    if (textBlock1 != null)
+                    TextBlock existingBlock = spList.FindName("A" + tickNum) as TextBlock;
+                    if (existingBlock != null)
                     {
-                        spList.Children.Remove(textBlock1);
+                        spList.Children.Remove(existingBlock);
                         spList.UnregisterName("A" + tickNum);
                     }
                     spList.RegisterName("A" + tickNum, textBlock);
