@@ -74,7 +74,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     }
                     for (int i = 0; i < QueueObj.MaxCallShowCount; i++)
                     {
-                        string lsWinNum = "";
+                        string winNumber = "";
                         int next = index * QueueObj.MaxCallShowCount + i + 1;
                         if (next > queueList.Count)
                         {
@@ -86,18 +86,18 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                             if (index == 0)
                             {
                                 str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[queueList.Count % QueueObj.MaxCallShowCount + i].Name, queueList[queueList.Count % QueueObj.MaxCallShowCount + i].QueueNumber, queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinNumber, queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                lsWinNum = queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinNumber;
+                                winNumber = queueList[queueList.Count % QueueObj.MaxCallShowCount + i].WinNumber;
                             }
                             else
                             {
                                 str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].Name, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].QueueNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber, queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                                lsWinNum = queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber;
+                                winNumber = queueList[(queueList.Count % QueueObj.MaxCallShowCount + next - 1) % queueList.Count].WinNumber;
                             }
                         }
                         else
                         {
                             str = QueueObj.Synthesize.ToRunForWPF_nowaitZonghe(queueList[next - 1].Name, queueList[next - 1].QueueNumber, queueList[next - 1].WinNumber, queueList[next - 1].WinName, QueueObj.NamePlaceholderLength, QueueObj.TicketPlaceholderLength, QueueObj.WindowPlaceholderLength, QueueObj.WinNamePlaceholderLength);
-                            lsWinNum = queueList[next - 1].WinNumber;
+                            winNumber = queueList[next - 1].WinNumber;
                         }
                         if (string.IsNullOrEmpty(str))
                         {
@@ -105,14 +105,14 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         }
                         TextBlock block = null;
                         block = GetTextBlockFromContent(str, true);
-                        TextBlock tx = spList.FindName("A" + lsWinNum) as TextBlock;
+                        TextBlock tx = spList.FindName("A" + winNumber) as TextBlock;
                         if (tx != null)
                         {
                             spList.Children.Remove(tx);
-                            spList.UnregisterName("A" + lsWinNum);
+                            spList.UnregisterName("A" + winNumber);
                         }
-                        block.Name = "A" + lsWinNum;
-                        spList.RegisterName("A" + lsWinNum, block);
+                        block.Name = "A" + winNumber;
+                        spList.RegisterName("A" + winNumber, block);
                         if (sender.Equals(1))
                         {
                             if (next != queueList.Count)
@@ -172,8 +172,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 {
                     timer = new DispatcherTimer();
                     timer.Tick += new EventHandler(timer_Tick);
-                    int ss = 2;
-                    timer.Interval = new TimeSpan(0, 0, ss);
+                    int tickInterval = 2;
+                    timer.Interval = new TimeSpan(0, 0, tickInterval);
                     timer.Start();
                     timer.Interval = TimeSpan.FromMilliseconds(QueueObj.PageInterval);
                 }
@@ -186,13 +186,13 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 Children.Add(spList);
                 base.Prepare();
             }
-            catch (Exception aE)
+            catch (Exception ex)
             {
-                NTrace.LogAppError("Player", aE);
+                NTrace.LogAppError("Player", ex);
             }
         }
 
-        private void zx_PickDataEventHandler(QueueMode.ZXData obj)
+        private void zx_PickDataEventHandler(QueueMode.ZXData callData)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -204,16 +204,16 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 {
                     return;
                 }
-                if (obj.State == QueueMode.zx_State.W)
+                if (callData.State == QueueMode.zx_State.W)
                 {
 
-                    TextBlock tx = ModifySpList_Call(QueueObj.Synthesize, SecurityElement.Escape(obj.kindNum.ToString()), SecurityElement.Escape(obj.TickNum.ToString()), SecurityElement.Escape(obj.WinNum.ToString()), SecurityElement.Escape(obj.AliasName.ToString()));
-                    List<object> objlist = new List<object>();
-                    objlist.Add(obj);
-                    objlist.Add(tx);
+                    TextBlock tx = ModifySpList_Call(QueueObj.Synthesize, SecurityElement.Escape(callData.kindNum.ToString()), SecurityElement.Escape(callData.TickNum.ToString()), SecurityElement.Escape(callData.WinNum.ToString()), SecurityElement.Escape(callData.AliasName.ToString()));
+                    List<object> threadArgs = new List<object>();
+                    threadArgs.Add(callData);
+                    threadArgs.Add(tx);
                     thread = new Thread(new ParameterizedThreadStart(ThreadRun));
                     thread.IsBackground = true;
-                    thread.Start(objlist);
+                    thread.Start(threadArgs);
                 }
             }));
         }
@@ -228,11 +228,11 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     var list = (List<object>)obj;
                     int blinkcont = QueueObj.BlinkCount;
                     string color = QueueObj.BlinkColor;
-                    string[] zxstr = list[0].ToString().Split(',');
-                    string ticketNumber = SecurityElement.Escape(zxstr[2]);
-                    string winnumber = SecurityElement.Escape(zxstr[1]);
-                    string winName = SecurityElement.Escape(zxstr[3]);
-                    string name = SecurityElement.Escape(zxstr[0]);
+                    string[] fields = list[0].ToString().Split(',');
+                    string ticketNumber = SecurityElement.Escape(fields[2]);
+                    string winnumber = SecurityElement.Escape(fields[1]);
+                    string winName = SecurityElement.Escape(fields[3]);
+                    string name = SecurityElement.Escape(fields[0]);
                     TextBlock tx = (TextBlock)list[1];
                     List<TextBlock> txList = new List<TextBlock>();
                     double interval = QueueObj.BlinkInterval / 1000.0;
@@ -323,7 +323,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
         {
             try
             {
-                object firedText = null;
+                object loaded = null;
                 if (isCall)
                 {
                     int height = 0;
@@ -349,13 +349,13 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     {
                         xaml = string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Background=\"Transparent\" Height=\"{1}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Center\">{0}</TextBlock>", content, height);
                     }
-                    firedText = System.Windows.Markup.XamlReader.Load(new XmlTextReader(new StringReader(xaml)) { DtdProcessing = DtdProcessing.Prohibit });
+                    loaded = System.Windows.Markup.XamlReader.Load(new XmlTextReader(new StringReader(xaml)) { DtdProcessing = DtdProcessing.Prohibit });
                 }
                 else
                 {
-                    firedText = System.Windows.Markup.XamlReader.Load(new XmlTextReader(new StringReader(string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'  Background=\"Transparent\" VerticalAlignment=\"Top\" HorizontalAlignment=\"Left\">{0}</TextBlock>", content))) { DtdProcessing = DtdProcessing.Prohibit });
+                    loaded = System.Windows.Markup.XamlReader.Load(new XmlTextReader(new StringReader(string.Format("<TextBlock xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'  Background=\"Transparent\" VerticalAlignment=\"Top\" HorizontalAlignment=\"Left\">{0}</TextBlock>", content))) { DtdProcessing = DtdProcessing.Prohibit });
                 }
-                return (TextBlock)firedText;
+                return (TextBlock)loaded;
             }
             catch (Exception ex)
             {
@@ -406,22 +406,22 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
             int MaxCallShowCount = QueueObj.MaxCallShowCount;
             int tickLength = QueueObj.TicketPlaceholderLength;
             int WindowLength = QueueObj.WindowPlaceholderLength;
-            int camelLength = QueueObj.WinNamePlaceholderLength;
-            int namLength = QueueObj.NamePlaceholderLength;
-            string cont = block.ToRunForWPF_nowaitZonghe(name, tickNum, winNum, winName, namLength, tickLength, WindowLength, camelLength);
-            TextBlock addTextBlock = GetTextBlockFromContent(cont, true);
-            var list = GetChildObjects<TextBlock>(spList);
-            if (string.IsNullOrEmpty(cont))
+            int winNameLength = QueueObj.WinNamePlaceholderLength;
+            int nameLength = QueueObj.NamePlaceholderLength;
+            string synthesisText = block.ToRunForWPF_nowaitZonghe(name, tickNum, winNum, winName, nameLength, tickLength, WindowLength, winNameLength);
+            TextBlock addTextBlock = GetTextBlockFromContent(synthesisText, true);
+            var textBlocks = GetChildObjects<TextBlock>(spList);
+            if (string.IsNullOrEmpty(synthesisText))
             {
                 return null;
             }
-            int index = queueList.FindIndex(x => x.WinNumber == winNum);
+            int queueListIndex = queueList.FindIndex(x => x.WinNumber == winNum);
             if (spList.Children.Count == 0)
             {
-                if (index >= 0)
+                if (queueListIndex >= 0)
                 {
-                    queueList.RemoveAt(index);
-                    if (list.Count > 0)
+                    queueList.RemoveAt(queueListIndex);
+                    if (textBlocks.Count > 0)
                     {
                         TextBlock tx = spList.FindName("A" + winNum) as TextBlock;
                         if (tx != null)
@@ -442,10 +442,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 {
                     if (QueueObj.InsertStart)
                     {
-                        if (index >= 0)
+                        if (queueListIndex >= 0)
                         {
-                            queueList.RemoveAt(index);
-                            if (list.Count > 0)
+                            queueList.RemoveAt(queueListIndex);
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx2 = spList.FindName("A" + winNum) as TextBlock;
                                 if (tx2 != null)
@@ -464,10 +464,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     }
                     else
                     {
-                        if (index >= 0)
+                        if (queueListIndex >= 0)
                         {
-                            queueList.RemoveAt(index);
-                            if (list.Count > 0)
+                            queueList.RemoveAt(queueListIndex);
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx2 = spList.FindName("A" + winNum) as TextBlock;
                                 if (tx2 != null)
@@ -489,10 +489,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 {
                     if (QueueObj.InsertStart)
                     {
-                        if (index >= 0)
+                        if (queueListIndex >= 0)
                         {
-                            queueList.RemoveAt(index);
-                            if (list.Count > 0)
+                            queueList.RemoveAt(queueListIndex);
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx = spList.FindName("A" + winNum) as TextBlock;
                                 if (tx != null)
@@ -509,7 +509,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         }
                         else
                         {
-                            if (list.Count > 0)
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx2 = spList.FindName("A" + queueList[0].WinNumber) as TextBlock;
                                 if (tx2 != null)
@@ -528,10 +528,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                     }
                     else
                     {
-                        if (index >= 0)
+                        if (queueListIndex >= 0)
                         {
-                            queueList.RemoveAt(index);
-                            if (list.Count > 0)
+                            queueList.RemoveAt(queueListIndex);
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx = spList.FindName("A" + winNum) as TextBlock;
                                 if (tx != null)
@@ -548,7 +548,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                         }
                         else
                         {
-                            if (list.Count > 0)
+                            if (textBlocks.Count > 0)
                             {
                                 TextBlock tx2 = spList.FindName("A" + queueList[0].WinNumber) as TextBlock;
                                 if (tx2 != null)
@@ -570,10 +570,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
             {
                 if (QueueObj.InsertStart)
                 {
-                    if (index >= 0)
+                    if (queueListIndex >= 0)
                     {
-                        queueList.RemoveAt(index);
-                        if (list.Count > 0)
+                        queueList.RemoveAt(queueListIndex);
+                        if (textBlocks.Count > 0)
                         {
                             TextBlock tx = spList.FindName("A" + winNum) as TextBlock;
                             if (tx != null)
@@ -590,10 +590,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Queuesynthesize
                 }
                 else
                 {
-                    if (index >= 0)
+                    if (queueListIndex >= 0)
                     {
-                        queueList.RemoveAt(index);
-                        if (list.Count > 0)
+                        queueList.RemoveAt(queueListIndex);
+                        if (textBlocks.Count > 0)
                         {
                             TextBlock tx = spList.FindName("A" + winNum) as TextBlock;
                             if (tx != null)
