@@ -336,15 +336,15 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         // colIndex：列序号
         public static bool IsBold(String programContent, int rowIndex, int colIndex)
         {
-            var fontStyle = GetCellStyle(programContent, rowIndex, colIndex, "font-weight");
-            if (String.IsNullOrEmpty(fontStyle))
+            var fontWeight = GetCellStyle(programContent, rowIndex, colIndex, "font-weight");
+            if (String.IsNullOrEmpty(fontWeight))
             {
-                fontStyle = GetTableStyle(programContent, "font-weight");
+                fontWeight = GetTableStyle(programContent, "font-weight");
             }
 
             // Only the keyword bold counts; any other value, numeric weights such as 700 included,
             // gives false.
-            if (fontStyle.Trim().ToLower() == "bold")
+            if (fontWeight.Trim().ToLower() == "bold")
                 return true;
 
             return false;
@@ -356,15 +356,15 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         // colIndex：列序号
         public static bool IsUnderline(String programContent, int rowIndex, int colIndex)
         {
-            var pFontStyle = GetCellStyle(programContent, rowIndex, colIndex, "text-decoration");
-            if (String.IsNullOrEmpty(pFontStyle))
+            var textDecoration = GetCellStyle(programContent, rowIndex, colIndex, "text-decoration");
+            if (String.IsNullOrEmpty(textDecoration))
             {
-                pFontStyle= GetTableStyle(programContent, "text-decoration");
+                textDecoration= GetTableStyle(programContent, "text-decoration");
             }
 
             // The whole value must be underline, so a combined value such as "underline overline"
             // gives false.
-            if (pFontStyle.Trim().ToLower() == "underline")
+            if (textDecoration.Trim().ToLower() == "underline")
                 return true;
 
             return false;
