@@ -29,7 +29,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         ElementData data;
 
-        bool flag = false;
+        bool polling = false;
 
         Thread thread;
 
@@ -49,7 +49,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 thread.Abort();
                 thread = null;
             }
-            flag = true;
+            polling = true;
             thread = new System.Threading.Thread(ThreadRun);
             thread.IsBackground = true;
             thread.Start();
@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 {
                     table.IsPause = false;
                 }
-                flag = true;
+                polling = true;
                 if (thread != null)
                 {
                     thread.Abort();
@@ -93,7 +93,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private void ThreadRun()
         {
-            while (flag)
+            while (polling)
             {
                 try
                 {
@@ -122,12 +122,12 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     RendaDex.Media.Constant.system_clear.FlushMemory();
                 }
 
-                int result;
-                if (!int.TryParse(data["refreshInterval"], out result))
+                int refreshInterval;
+                if (!int.TryParse(data["refreshInterval"], out refreshInterval))
                 {
-                    result = 15 * 60;
+                    refreshInterval = 15 * 60;
                 }
-                Thread.Sleep(TimeSpan.FromSeconds(result));
+                Thread.Sleep(TimeSpan.FromSeconds(refreshInterval));
             }
 
         }
@@ -155,20 +155,20 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     JToken content = jsonObject["second"];
                     if (content != null)
                     {
-                        var con = content as JArray;
-                        for(int i=0;i<con.Count;i++)
+                        var items = content as JArray;
+                        for(int i=0;i<items.Count;i++)
                         {
-                            var ii = con[i].ToString();
-                            if (!string.IsNullOrEmpty(ii))
+                            var itemJson = items[i].ToString();
+                            if (!string.IsNullOrEmpty(itemJson))
                             {
-                                ii = Regex.Replace(ii, @"\\/Date\((\d+)\)\\/", match =>
+                                itemJson = Regex.Replace(itemJson, @"\\/Date\((\d+)\)\\/", match =>
                                 {
                                     DateTime dt = new DateTime(1970, 1, 1);
                                     dt = dt.AddMilliseconds(long.Parse(match.Groups[1].Value));
                                     dt = dt.ToLocalTime();
                                     return dt.ToString("yyyy-MM-dd HH:mm:ss");
                                 });
-                                Booking model = JsonConvert.DeserializeObject<Booking>(ii);
+                                Booking model = JsonConvert.DeserializeObject<Booking>(itemJson);
                                 if (model!= null)
                                 {
                                     list.Add(model);
@@ -198,7 +198,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             int interval = 15;
             if (!int.TryParse(data["pageInterval"], out interval)) interval = 15;
             Size size = new Size(element.width, element.height);
-            table = new MeetingTableElement(list, data["content"], (int)interval, size, null);
+            table = new MeetingTableElement(list, data["content"], interval, size, null);
             Children.Clear();
             Children.Add(table);
         }
@@ -210,7 +210,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             if (CurrentState == PlayState.PLAYING)
             {
-                flag = false;
+                polling = false;
                 if (table != null)
                 {
                     table.IsPause = true;

@@ -22,7 +22,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private RendaDex.Media.Model.ProgramData.ElementData data;
 
-        private bool flag;
+        private bool polling;
 
         private Thread thread;
 
@@ -41,7 +41,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 thread.Abort();
                 thread = null;
             }
-            flag = true;
+            polling = true;
             thread = new Thread(ThreadRun);
             thread.IsBackground = true;
             thread.Start();
@@ -65,7 +65,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 {
                     table.IsPause = false;
                 }
-                flag = true;
+                polling = true;
                 if (thread != null)
                 {
                     thread.Abort();
@@ -81,7 +81,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private void ThreadRun()
         {
-            while (flag)
+            while (polling)
             {
                 try
                 {
@@ -130,11 +130,11 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     Newtonsoft.Json.Linq.JToken secondDBModels = ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(response))["second"];
                     if (secondDBModels != null)
                     {
-                        Newtonsoft.Json.Linq.JArray jArrUser = secondDBModels as Newtonsoft.Json.Linq.JArray;
-                        for (int i = 0; i < jArrUser.Count; i++)
+                        Newtonsoft.Json.Linq.JArray items = secondDBModels as Newtonsoft.Json.Linq.JArray;
+                        for (int i = 0; i < items.Count; i++)
                         {
                             Model.SecondaryDB.Booking booking = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.SecondaryDB.Booking>(System.Text.RegularExpressions.Regex.Replace(
-                            (jArrUser[i]).ToString(),
+                            (items[i]).ToString(),
                             @"\\/Date\((\d+)\)\\/",
                             match =>
                             {
@@ -176,7 +176,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             if (CurrentState == PlayState.PLAYING)
             {
-                flag = false;
+                polling = false;
                 if (table != null)
                 {
                     table.IsPause = true;

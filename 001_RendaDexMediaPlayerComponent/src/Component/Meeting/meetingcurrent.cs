@@ -23,7 +23,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private RendaDex.Media.Model.ProgramData.ElementData data;
 
-        private bool flag;
+        private bool polling;
 
         private Thread thread;
 
@@ -42,7 +42,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 thread.Abort();
                 thread = null;
             }
-            flag = true;
+            polling = true;
             thread = new Thread(ThreadRun);
             thread.IsBackground = true;
             thread.Start();
@@ -62,7 +62,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             }
             if (CurrentState != PlayState.NONE)
             {
-                flag = true;
+                polling = true;
                 if (thread != null)
                 {
                     thread.Abort();
@@ -78,7 +78,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private void ThreadRun()
         {
-            while (flag)
+            while (polling)
             {
                 try
                 {
@@ -126,11 +126,11 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     Newtonsoft.Json.Linq.JToken secondDBModels = ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(response))["second"];
                     if (secondDBModels != null)
                     {
-                        Newtonsoft.Json.Linq.JArray jArrUser = secondDBModels as Newtonsoft.Json.Linq.JArray;
-                        if (jArrUser.Count > 0)
+                        Newtonsoft.Json.Linq.JArray items = secondDBModels as Newtonsoft.Json.Linq.JArray;
+                        if (items.Count > 0)
                         {
                             booking = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.SecondaryDB.Booking>(System.Text.RegularExpressions.Regex.Replace(
-                            (jArrUser[0]).ToString(),
+                            (items[0]).ToString(),
                             @"\\/Date\((\d+)\)\\/",
                             match =>
                             {
@@ -157,38 +157,38 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             if (booking == null)
             {
-                bool border = false;
-                BorderTextElement border2 = new BorderTextElement();
+                bool reuseElement = false;
+                BorderTextElement textElement = new BorderTextElement();
                 if (this.Children.Count == 1)
                 {
-                    UIElement logo1 = this.Children[0];
-                    Type space1 = typeof(BorderTextElement);
-                    if (logo1.GetType().Name == space1.Name)
+                    UIElement onlyChild = this.Children[0];
+                    Type textElementType = typeof(BorderTextElement);
+                    if (onlyChild.GetType().Name == textElementType.Name)
                     {
-                        border2 = (BorderTextElement)logo1;
-                        border = true;
+                        textElement = (BorderTextElement)onlyChild;
+                        reuseElement = true;
                     }
                 }
-                double fontSize1 = 15.0D;
-                if (!double.TryParse(data["textSize"], out fontSize1)) fontSize1 = 15.0D;
-                string textColor1 = "#000000";
+                double fontSize = 15.0D;
+                if (!double.TryParse(data["textSize"], out fontSize)) fontSize = 15.0D;
+                string textColor = "#000000";
                 if (!string.IsNullOrEmpty(data["textColor"]))
                 {
-                    textColor1 = data["textColor"];
+                    textColor = data["textColor"];
                 }
-                System.Drawing.Color color1 = ColorTranslator.FromHtml(textColor1);
-                System.Windows.Media.Color testColor1 = System.Windows.Media.Color.FromArgb(color1.A, color1.R, color1.G,
-                    color1.B);
-                border2.TextFontSize = fontSize1;
-                border2.Foreground = new SolidColorBrush(testColor1);
-                border2.IsScroll = false;
-                border2.IsFixFontSize = true;
-                border2.Border = new Thickness(0, 0, 0, 0);
-                border2.Text = data["text"];
-                if (!border)
+                System.Drawing.Color color = ColorTranslator.FromHtml(textColor);
+                System.Windows.Media.Color foreground = System.Windows.Media.Color.FromArgb(color.A, color.R, color.G,
+                    color.B);
+                textElement.TextFontSize = fontSize;
+                textElement.Foreground = new SolidColorBrush(foreground);
+                textElement.IsScroll = false;
+                textElement.IsFixFontSize = true;
+                textElement.Border = new Thickness(0, 0, 0, 0);
+                textElement.Text = data["text"];
+                if (!reuseElement)
                 {
                     this.Children.Clear();
-                    this.Children.Add(border2);
+                    this.Children.Add(textElement);
                 }
                 return;
             }
@@ -203,7 +203,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             if (CurrentState == PlayState.PLAYING)
             {
-                flag = false;
+                polling = false;
                 if (thread != null)
                 {
                     thread.Abort();

@@ -20,7 +20,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private RendaDex.Media.Model.ProgramData.ElementData data;
 
-        private bool flag;
+        private bool polling;
 
         private Thread thread;
 
@@ -39,7 +39,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 thread.Abort();
                 thread = null;
             }
-            flag = true;
+            polling = true;
             thread = new Thread(ThreadRun);
             thread.IsBackground = true;
             thread.Start();
@@ -59,7 +59,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
             }
             if (CurrentState != PlayState.NONE)
             {
-                flag = true;
+                polling = true;
                 if (thread != null)
                 {
                     thread.Abort();
@@ -75,7 +75,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
 
         private void ThreadRun()
         {
-            while (flag)
+            while (polling)
             {
                 try
                 {
@@ -122,11 +122,11 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                     Newtonsoft.Json.Linq.JToken secondDBModels = ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(response))["second"];
                     if (secondDBModels != null)
                     {
-                        Newtonsoft.Json.Linq.JArray jArrUser = secondDBModels as Newtonsoft.Json.Linq.JArray;
-                        if (jArrUser.Count > 0)
+                        Newtonsoft.Json.Linq.JArray items = secondDBModels as Newtonsoft.Json.Linq.JArray;
+                        if (items.Count > 0)
                         {
                             room = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.SecondaryDB.MeetingRoom>(System.Text.RegularExpressions.Regex.Replace(
-                            (jArrUser[0]).ToString(),
+                            (items[0]).ToString(),
                             @"\\/Date\((\d+)\)\\/",
                             match =>
                             {
@@ -165,11 +165,11 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
                 textColor = data["textColor"];
             }
             System.Drawing.Color color = ColorTranslator.FromHtml(textColor);
-            System.Windows.Media.Color testColor = System.Windows.Media.Color.FromArgb(color.A, color.R, color.G,
+            System.Windows.Media.Color foreground = System.Windows.Media.Color.FromArgb(color.A, color.R, color.G,
               color.B);
             BorderTextElement border = new BorderTextElement();
             border.TextFontSize = fontSize;
-            border.Foreground = new SolidColorBrush(testColor);
+            border.Foreground = new SolidColorBrush(foreground);
             border.IsScroll = false;
             border.IsFixFontSize = true;
             border.Border = new Thickness(0, 0, 0, 0);
@@ -182,7 +182,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Meeting
         {
             if (CurrentState == PlayState.PLAYING)
             {
-                flag = false;
+                polling = false;
                 if (thread != null)
                 {
                     thread.Abort();
