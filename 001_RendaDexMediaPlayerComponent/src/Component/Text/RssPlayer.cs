@@ -233,20 +233,20 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
             //通过读取本地Rss xml 里的NameText 与播放列表的CatItemBh进行匹配显示相应的内容
             string strRss = item["content"];
 
-            string filepahnew = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp\\list\\RSS.xml");
-            string createnew = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp\\list\\new\\RSS.xml");
+            string rssPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp\\list\\RSS.xml");
+            string rssCopyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp\\list\\new\\RSS.xml");
 
             
 
             try
             {
-                ReadXml(filepahnew, strRss);
-                Directory.CreateDirectory(Path.GetDirectoryName(createnew));
-                File.Copy(filepahnew, createnew, true);
+                ReadXml(rssPath, strRss);
+                Directory.CreateDirectory(Path.GetDirectoryName(rssCopyPath));
+                File.Copy(rssPath, rssCopyPath, true);
             }
             catch
             {
-                ReadXml(createnew, strRss);
+                ReadXml(rssCopyPath, strRss);
             }
         }
 
@@ -266,20 +266,20 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                     if (node.HasChildNodes)
                     {
                         bool matched = false;
-                        foreach (XmlNode node2 in node.ChildNodes)
+                        foreach (XmlNode child in node.ChildNodes)
                         {
-                            if (node2.Name.ToLower() == "rssname" && node2.InnerText == strRss)
+                            if (child.Name.ToLower() == "rssname" && child.InnerText == strRss)
                             {
                                 matched = true;
                             }
                         }
                         if (matched)
                         {
-                            foreach (XmlNode node2 in node.ChildNodes)
+                            foreach (XmlNode child in node.ChildNodes)
                             {
-                                if (node2.Name.ToLower() == "rssvalue")
+                                if (child.Name.ToLower() == "rssvalue")
                                 {
-                                    strXml.Append(node2.InnerText.Replace("!@#", " "));
+                                    strXml.Append(child.InnerText.Replace("!@#", " "));
                                 }
                             }
                         }
@@ -298,8 +298,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
             //设置字体颜色
             int color = 0xff0000;
             if (!int.TryParse(item["forecolor"], out color)) color = 0xff0000;
-            System.Windows.Media.Color c3 = System.Windows.Media.Color.FromRgb((byte)(color >> 0x10), (byte)((color & 0xff00) >> 8), (byte)color);
-            txtBlock.Foreground = new SolidColorBrush(c3);
+            System.Windows.Media.Color foreColor = System.Windows.Media.Color.FromRgb((byte)(color >> 0x10), (byte)((color & 0xff00) >> 8), (byte)color);
+            txtBlock.Foreground = new SolidColorBrush(foreColor);
 
 
             //设置背景色，透明时背景色设置为黑色，再设置透明度，不透明时直接设置背景色
@@ -313,8 +313,8 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
             {
                 int bakcolor = 0;
                 int.TryParse(item["backcolor"], out bakcolor);
-                System.Windows.Media.Color c1 = System.Windows.Media.Color.FromRgb((byte)(bakcolor >> 0x10), (byte)((bakcolor & 0xff00) >> 8), (byte)bakcolor);
-                this.Background = new SolidColorBrush(c1);
+                System.Windows.Media.Color backColor = System.Windows.Media.Color.FromRgb((byte)(bakcolor >> 0x10), (byte)((bakcolor & 0xff00) >> 8), (byte)bakcolor);
+                this.Background = new SolidColorBrush(backColor);
             }
         }
 
@@ -384,12 +384,12 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                 case "tb":
                 case "s":
                     //进行上下滚动和显示
-                    DoubleAnimation upanddown = new DoubleAnimation();
+                    DoubleAnimation verticalAnimation = new DoubleAnimation();
 
                     double from = 0;
                     double to = 0;
                     int.TryParse(item["speed"], out speed);
-                    Storyboard.SetTarget(upanddown, txtBlock);
+                    Storyboard.SetTarget(verticalAnimation, txtBlock);
                     DependencyProperty[] propertyChain = new DependencyProperty[]{ UserControl.RenderTransformProperty,
                             TranslateTransform.XProperty,TranslateTransform.YProperty };
                     switch (movedirection)
@@ -410,7 +410,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                             }
                             this.scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             this.scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-                            Storyboard.SetTargetProperty(upanddown, new PropertyPath("(0).(2)", propertyChain));
+                            Storyboard.SetTargetProperty(verticalAnimation, new PropertyPath("(0).(2)", propertyChain));
 
                             dur = (element.height + textHeight) / (speed * 5 + 10);
                             break;
@@ -419,16 +419,16 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
                             //进行逐屏播放
                             this.scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                             this.scroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
-                            Storyboard.SetTargetProperty(upanddown, new PropertyPath("(0).(1)", propertyChain));
+                            Storyboard.SetTargetProperty(verticalAnimation, new PropertyPath("(0).(1)", propertyChain));
                             if (!double.TryParse(item["len"], out dur) || dur <= 0) dur = 1;
                             break;
 
                     }
-                    upanddown.From = from;
-                    upanddown.To = to;
+                    verticalAnimation.From = from;
+                    verticalAnimation.To = to;
 
-                    upanddown.Duration = TimeSpan.FromSeconds(dur);
-                    storyboard.Children.Add(upanddown);
+                    verticalAnimation.Duration = TimeSpan.FromSeconds(dur);
+                    storyboard.Children.Add(verticalAnimation);
                     int utimes = 0;
                     int.TryParse(item["times"], out utimes);
                     storyboard.RepeatBehavior = new RepeatBehavior(utimes);
@@ -449,12 +449,12 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
         {
             //切换到下一小项，整组播放完毕时通知完成，否则继续播放
             CurrentIndex = ++CurrentIndex % data.Items.Count;
-            bool c = false;
+            bool finished = false;
             if (CurrentIndex == 0)
             {
-                c = element.OnComplate();
+                finished = element.OnComplate();
             }
-            if (!c)
+            if (!finished)
             {
                 if (data.Items.Count > 1 || storyboard == null)
                 {
@@ -548,10 +548,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
         private string SortTextByBT(string text)
         {
             StringBuilder sb = new StringBuilder();
-            string[] strlong = text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = strlong.Length - 1; i >= 0; i--)
+            string[] lines = text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = lines.Length - 1; i >= 0; i--)
             {
-                sb.Append(strlong[i] + "\r" + "\n");
+                sb.Append(lines[i] + "\r" + "\n");
             }
             return sb.ToString();
         }
