@@ -174,9 +174,9 @@ namespace RendaDex.Media.PlayerComponent.Component.Week
             model.FontName = item["font"];
 
             // double.TryParse leaves 0 when fontsize is missing or cannot be parsed.
-            double d = 0.0;
-            double.TryParse(item["fontsize"], out d);
-            model.FontSize = d;
+            double fontSize = 0.0;
+            double.TryParse(item["fontsize"], out fontSize);
+            model.FontSize = fontSize;
 
             // The same t serves every flag. Each bool.TryParse overwrites it, with false on
             // failure, so one flag's value never carries into the next.
@@ -199,10 +199,10 @@ namespace RendaDex.Media.PlayerComponent.Component.Week
 
             bool.TryParse(item["stretch"], out t);
             model.IsStretch = t;
-            TextModel.AlignType type;
+            TextModel.AlignType align;
             // A position that does not parse leaves the default value of AlignType.
-            Enum.TryParse(item["position"], out type);
-            model.Align = type;
+            Enum.TryParse(item["position"], out align);
+            model.Align = align;
 
             // Any exception while reading the two position entries is ignored. HAlign and VAlign
             // then keep the values the new TextModel started with.
