@@ -131,9 +131,9 @@ namespace RendaDex.Media.PlayerComponent.Component.Web
         /// <summary>
         /// 构造函数
         /// </summary>
-        public CefSharpWebBrowser(BrowserCore c):this()
+        public CefSharpWebBrowser(BrowserCore core):this()
         {
-            Core = c;
+            Core = core;
             // The engine is built right away, so a Chromium engine created here never sees an
             // EnablePopupWindow value set after this constructor.
             InitializeBrowser();
@@ -202,13 +202,13 @@ namespace RendaDex.Media.PlayerComponent.Component.Web
         /// <summary>
         /// web 是否显示滚动条
         /// </summary>
-        /// <param name="v"></param>
-        public void SetScrollBarEnable(bool v)
+        /// <param name="enable"></param>
+        public void SetScrollBarEnable(bool enable)
         {
             // The IE path needs no frame because it styles the document body directly.
             if (Core == BrowserCore.IE)
             {
-                SetScrollBarEnable(v, null);
+                SetScrollBarEnable(enable, null);
             }
             else
             {
@@ -221,20 +221,20 @@ namespace RendaDex.Media.PlayerComponent.Component.Web
                     frame = Cr.GetBrowser().MainFrame;
                 }
 
-                SetScrollBarEnable(v, frame);
+                SetScrollBarEnable(enable, frame);
             }
         }
 
         /// <summary>
         /// 是否显示滚动条
         /// </summary>
-        /// <param name="v"></param>
+        /// <param name="enable"></param>
         /// <param name="frame"></param>
-        void SetScrollBarEnable(bool v, IFrame frame)
+        void SetScrollBarEnable(bool enable, IFrame frame)
         {
             if (Core == BrowserCore.IE)
             {
-                if (v)
+                if (enable)
                 {
                     // This replaces the whole inline body style, so ZOOM is written again with the
                     // current Zoom each time. The IE engine gets Zoom only through this style.
@@ -247,7 +247,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Web
             }
             else
             {
-                if (v)
+                if (enable)
                 {
                     // Showing only clears the rule inside an existing style element, so a page
                     // that never had the hiding style is left unchanged. about:blank and 1 are
