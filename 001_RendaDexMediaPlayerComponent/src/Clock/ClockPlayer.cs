@@ -71,7 +71,7 @@ namespace RendaDex.Media.PlayerComponent.Clock
                 }
 
                 // A high z-index places this view above sibling panels that have lower values.
-                Panel.SetZIndex(this, 1000);
+                Panel.SetZIndex(this, ElementZIndex.TopMask);
                 CurrentStatus = new ElementStatus();
                 CurrentStatus.ID = data["id"];
                 CurrentStatus.Typename = data["type"];

@@ -58,7 +58,7 @@ namespace RendaDex.Media.PlayerComponent.Date
                     Status = "PLAYING"
                 });
             }
-            Panel.SetZIndex(this, 1000);
+            Panel.SetZIndex(this, ElementZIndex.TopMask);
             LoadColor();
             LoadTextStyle();
             base.Prepare();

@@ -307,7 +307,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             bool.TryParse(mData["topmost"], out isTopmost);
             if (isTopmost)
             {
-                Panel.SetZIndex(this, 1000);
+                Panel.SetZIndex(this, Core.ElementZIndex.TopMask);
             }
         }
 

@@ -133,7 +133,7 @@ namespace RendaDex.Media.PlayerComponent.Queue
             bool.TryParse(mData["topmost"], out isTop);
             if (isTop)
             {
-                SetZIndex(this, 1000);
+                SetZIndex(this, ElementZIndex.TopMask);
             }
         }
 

@@ -54,7 +54,7 @@ namespace RendaDex.Media.PlayerComponent.Weather
                 var data_current_weather = dp.GetData("current_weather", Current["cityId"]);
             }
 
-            Panel.SetZIndex(this, 1000);
+            Panel.SetZIndex(this, ElementZIndex.TopMask);
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];
             CurrentStatus.Typename = data["type"];

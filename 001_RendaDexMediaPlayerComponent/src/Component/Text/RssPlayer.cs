@@ -77,7 +77,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Text
         {
             //获取播放数据并修改视图的一些属性
             data = element.ElementData;
-            Panel.SetZIndex(this, 1000);
+            Panel.SetZIndex(this, Core.ElementZIndex.TopMask);
             Visibility = Visibility.Hidden;
             base.Prepare();
         }

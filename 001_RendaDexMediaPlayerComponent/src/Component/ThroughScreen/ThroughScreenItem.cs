@@ -89,7 +89,7 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
         public override void Play()
         {
             data = element.ElementData;
-            Panel.SetZIndex(this, 1000);
+            Panel.SetZIndex(this, Core.ElementZIndex.TopMask);
 
             CurrentStatus = new ElementStatus();
             CurrentStatus.ID = data["id"];

@@ -85,7 +85,7 @@ namespace RendaDex.Media.PlayerComponent.Component.Week
         {
             data = element.ElementData;
             // A high Z index keeps the weekday text above sibling elements in the same panel.
-            System.Windows.Controls.Panel.SetZIndex(this, 1000);
+            System.Windows.Controls.Panel.SetZIndex(this, ElementZIndex.TopMask);
             // Status is rebuilt from the id and type entries on every call, even when already
             // playing, and before the early return.
             CurrentStatus = new ElementStatus();
