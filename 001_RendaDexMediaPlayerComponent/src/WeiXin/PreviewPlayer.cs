@@ -26,7 +26,7 @@ namespace RendaDex.Media.PlayerComponent.WeiXin
             data = element.ElementData;
 
             dataProvider = element.DataProvider;
-            Preview = PreviewFactory.CreatePlayerCode(data["themestyle"]);
+            Preview = PreviewFactory.CreatePreview(data["themestyle"]);
             this.Children.Clear();
             this.Children.Add(Preview);
             dataProvider.AttachObserver(IDataProvider.PRINT, IDataProvider.REMOVELISTENER, this);

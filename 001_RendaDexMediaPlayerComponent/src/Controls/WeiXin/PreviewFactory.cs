@@ -8,7 +8,7 @@ namespace RendaDex.Media.PlayerComponent.Controls.WeiXin
 {
     public class PreviewFactory
     {
-        public static BasePreview CreatePlayerCode(string style)
+        public static BasePreview CreatePreview(string style)
         {
             BasePreview preview = null;
             if (style.ToLower() == "stylea")
