@@ -91,10 +91,9 @@ namespace RendaDex.Media.PlayerComponent.Component.ThroughScreen
                             socket.Bind(point);
                             EndPoint remote = new IPEndPoint(0, 0);
                             int length = socket.ReceiveFrom(data, ref remote);
-                            sData = Encoding.GetEncoding("GB2312").GetString(data, 0, length);
+                            sData = Encoding.GetEncoding("GB2312").GetString(data, 0, length); //编码格式为GB2312
                             NTrace.LogMessage(sData);
 
-                            sData = Encoding.GetEncoding("GB2312").GetString(data, 0, length); //编码格式为GB2312
                             socket.SendTo(data, remote);
                         }
                         if (string.IsNullOrEmpty(sData))
