@@ -255,7 +255,6 @@ namespace RendaDex.Media.PlayerComponent.PPT
 							interval = int.MaxValue / 1000;
 						}
 						SwitchTimer.Interval = TimeSpan.FromSeconds(interval);
-						SwitchTimer.Start();
 					}
 				}
 			}
