@@ -320,7 +320,7 @@ namespace ixneNor
                 foreach (ElementData ewmElement in ewmElementData)
                 {
 
-                    Bitmap bitmap = new Bitmap(UrlToImage(ewmaddress));
+                    Image bitmap = UrlToImage(ewmaddress);
                     //实例化一个内存流
                     MemoryStream ms = new MemoryStream();
                     //生成的Image对象保存到内存流
