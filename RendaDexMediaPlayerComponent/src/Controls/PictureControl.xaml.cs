@@ -235,7 +235,6 @@ namespace RendaDex.Media.PlayerComponent.Controls
             int manipulatorCount = e.Manipulators.Count();
             Matrix m = ((MatrixTransform)element.RenderTransform).Matrix;
             ManipulationDelta deltaManipulation = e.DeltaManipulation;
-            ManipulationDelta cumulativeManipulation = e.CumulativeManipulation;
             // With more than one finger, the scale is applied about the element's centre mapped
             // through the current matrix, so zoom stays centred on what is shown.
             if (manipulatorCount > 1)
