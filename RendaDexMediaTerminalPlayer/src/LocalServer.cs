@@ -61,7 +61,7 @@ namespace RendaDex.Media.Terminal.Player
                 {
                     socket.Shutdown(SocketShutdown.Both);
                 }
-                catch (SocketException e)
+                catch (SocketException)
                 {
                     // A listening socket has no connection to shut down.
                 }
