@@ -150,14 +150,17 @@ namespace RendaDex.Media.Terminal.Player.Manager
                             }
                             else if (time <= 0)
                             {
-                                PrintTaskList.RemoveAt(0);
-                                IsDoWaiting = false;
-                                ResponcePrintListener(5);
-                                time = OUTTIME;
-                                InputCoinFinished();
-                                if (PrintTaskList.Count > 0)
+                                lock (lockTaskList)
                                 {
-                                    SetInputCoinTask();
+                                    PrintTaskList.RemoveAt(0);
+                                    IsDoWaiting = false;
+                                    ResponcePrintListener(5);
+                                    time = OUTTIME;
+                                    InputCoinFinished();
+                                    if (PrintTaskList.Count > 0)
+                                    {
+                                        SetInputCoinTask();
+                                    }
                                 }
                                 break;
                             }
