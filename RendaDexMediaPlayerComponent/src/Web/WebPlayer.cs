@@ -174,7 +174,7 @@ namespace RendaDex.Media.PlayerComponent.Web
             browserSubprocessPath = Path.Combine(cefFolder, "CefSharp.BrowserSubprocess.exe");
             locales = Path.Combine(cefFolder, "locales\\");
             res = cefFolder;
-            var handle = new CefLibraryHandle(lib);
+            new CefLibraryHandle(lib);
 
             InitializeCef();
         }
