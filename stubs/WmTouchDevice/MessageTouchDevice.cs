@@ -1,4 +1,4 @@
-// STAND-IN for the WmTouchDevice library's WM_TOUCH support (a touch device), of which 001 holds only
+// STAND-IN for the WmTouchDevice library's WM_TOUCH support (a touch device), of which Media.PlayerComponent holds only
 // the native declarations (src/WmTouchDevice/Native): no touch device is attached, none is removed,
 // and a window keeps WPF's own touch handling.
 using System.Windows;
